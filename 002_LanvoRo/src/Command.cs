@@ -1,0 +1,1170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Forms;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Acap = Autodesk.AutoCAD.ApplicationServices;
+using Adt = Autodesk.AutoCAD.DatabaseServices;
+using AuBase = Autodesk.AutoCAD.ApplicationServices.Core;
+using Autodesk.AutoCAD.Runtime;
+using LanvoRo.About;
+using LanvoRo.Auth;
+using LanvoRo.Commands;
+using LanvoRo.Language;
+using LanvoRo.Lib;
+using LanvoRo.Models;
+using LanvoRo.OtherTools;
+using LanvoRo.Resources;
+using LanvoRo.Services;
+using LanvoRo.Windows;
+using Newtonsoft.Json;
+using Path = System.IO.Path;
+using Sle = System.Windows.Forms.MessageBox;
+// ReSharper disable InconsistentNaming
+
+namespace LanvoRo;
+
+public sealed class Command
+{
+    private class GarvoRio
+    {
+        public bool ChangeColorEntity;
+        public List<string> OrientationList;
+        public List<double> PaperHeightList;
+        public List<double> PaperWidthList;
+        public string PrinterName;
+        public bool RasterToOle;
+        public bool RunAcadSilent;
+        public bool RunAcadVisible;
+        public List<string> SheetFiles;
+        public List<string> SheetFolder;
+        public string FilePath;
+        public double Offset;
+        public string ProjectDir;
+        public bool HiddenViewport;
+        public bool MergeLayers;
+        public bool AutoAudit;
+        public bool GenSheetSetManager;
+        public bool ShowSettings;
+    }
+
+    private class AcadPrinters
+    {
+        public List<string> Printers; //Danh Sách Máy In
+        public string SePrinter; //Chọn Máy In
+        public List<string> PaperSizeList; //danh sách các khổ giấy của máy in
+        public List<string> MediaList; //danh sách các loại giấy của khổ giấy
+        public string SeSize; //Chọn Khổ Giấy
+        public string SeMedia; //Chọn Loại Giấy
+        public bool TurnOnPrinterSettings;
+    }
+
+    private readonly List<string> _layoutNames = [];
+    private List<double> _paperHeightList;
+    private List<double> _paperWidthList;
+    private List<string> _orientationList = [];
+    private string _printerName;
+    private CustomAppLanguage _setLanguage; //Variable language
+    private double _numberDwgs;
+    private bool _runAcadVisible;
+    private bool _runAcadSilent;
+    private bool _changeColorEntity;
+    private bool _mergeLayers;
+    private bool _autoAudit;
+    private bool _genSheetSetManager;
+    private bool _rasterToOle;
+    private string _filePath;
+    private string _projectDir;
+    private string _seMedia;
+    private string _seSize;
+    private string _sePrinter;
+    private bool _turnonPrinterSettings;
+    private double _offset;
+    private List<string> TotalError = [];
+    private string _quatevik = "LanvoRo";
+
+    private void ShowProgressBar(ProgressWindow progressWindow)
+    {
+        switch (_runAcadSilent)
+        {
+            case true:
+                progressWindow.Topmost = true;
+                progressWindow.WindowStartupLocation = WindowStartupLocation.Manual;
+                progressWindow.TbProgress.FontSize = 12;
+                progressWindow.TbProgress.FontWeight = FontWeight.FromOpenTypeWeight(500);
+                progressWindow.TbProgress.Foreground = new SolidColorBrush(Colors.Red);
+                progressWindow.Top = 0;
+                progressWindow.Left = 0;
+                progressWindow.Show();
+                break;
+            default:
+                Acap.Core.Application.ShowModelessWindow(Acap.Core.Application.MainWindow.Handle, progressWindow);
+                break;
+        }
+    }
+
+    private void SetLanguage()
+    {
+        try
+        {
+            _setLanguage = new CustomAppLanguage();
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception)
+        {
+            // ignored
+        }
+    }
+
+    private string[] GetDwgFiles(string drawingFolder)
+    {
+        // The test is case sensitive on the last four characters, so files ending in ".DWG" are
+        // not picked up.
+        var PdfFiles = Directory.GetFiles(drawingFolder).Where(s => s.Substring(s.Length - 4) == ".dwg").ToArray();
+        return PdfFiles;
+    }
+
+    private Autodesk.AutoCAD.Geometry.Point2d GetExtraPoint(Adt.Database db, Autodesk.AutoCAD.Geometry.Point2d maxP)
+    {
+        // The next folder is stacked above the current drawing: its height plus the offset times
+        // 1000. For example, extents from 0 to 500 with offset 2 place the next base point at Y =
+        // 0 + 500 + 2000 = 2500.
+        var ff = db.Extmax.Y - db.Extmin.Y;
+        var m = maxP.Y + ff + _offset * 1000;
+        return new Autodesk.AutoCAD.Geometry.Point2d(0, m);
+    }
+
+    //Merging Folders in Drawings
+    private void MergeDrawingInFolders(string[] drawingFolders, ProgressWindow progressWindow)
+    {
+        
+        Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+
+        Adt.Database acCurDb = doc.Database;
+
+        ShowProgressBar(progressWindow);
+        progressWindow.ProgressBar.Maximum = drawingFolders.Length;
+
+        List<int> numbersList = [];
+
+        using (doc.LockDocument())
+        {
+            var i0 = 0;
+            foreach (var drawingFolder in drawingFolders)
+            {
+                var PdfFiles = GetDwgFiles(drawingFolder);
+                numbersList.Add(PdfFiles.Length);
+
+                Autodesk.AutoCAD.Geometry.Point2d oP = Autodesk.AutoCAD.Geometry.Point2d.Origin;
+
+                // The first folder starts at the origin; only later folders are shifted up by the
+                // drawing height.
+                switch (i0)
+                {
+                    case > 0:
+                    {
+                        oP = GetExtraPoint(acCurDb, oP);
+                        break;
+                    }
+                }
+
+                var microStationActions = new SheetsImportService();
+                // drawingFolder.Length is the length of the path string, so progress counts
+                // folders for any path longer than one character; the per-file branch below runs
+                // only for a one-character path.
+                switch (drawingFolder.Length)
+                {
+                    case > 1:
+                        i0++;
+                        progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i0,
+                            DispatcherPriority.Background);
+                        progressWindow.TbProgress.Text =  $"{_setLanguage.Content5} -> {i0}/{drawingFolders.Length}";
+                        break;
+                }
+
+                var listPdfFiles = PdfFiles.OrderBy(s => s, new SemiNumericComparer()).ToList();
+                foreach (var f in listPdfFiles)
+                {
+                    switch (drawingFolder.Length)
+                    {
+                        case 1:
+                            i0++;
+                            progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i0,
+                                DispatcherPriority.Background);
+                            progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {i0}/{listPdfFiles.Count}";
+                            break;
+                    }
+
+                    _quatevik = Path.GetFileNameWithoutExtension(f);
+                    _layoutNames.Add(_quatevik);
+                    microStationActions.ImportSheets(f, AutoRunCmd(), ref oP);
+                }
+            }
+
+            // The total of drawings found is kept so OverrideNewLayouts can tell imported layouts
+            // from those that were already in the drawing.
+            _numberDwgs = numbersList.Sum(i => i);
+        }
+    }
+
+    // Merging drawings
+    private void MergeDrawingsInOneFolder(ProgressWindow progressWindow)
+
+    {
+        var bPoint = GetPoint();
+        var listPdfFiles = SelectMergingFiles().OrderBy(s => s, new SemiNumericComparer()).ToList();
+
+        var microStationActions = new SheetsImportService();
+
+        ShowProgressBar(progressWindow);
+        // The drawing count and the progress bar maximum are set to the same number so layout
+        // handling later can compare against it.
+        _numberDwgs = progressWindow.ProgressBar.Maximum = listPdfFiles.Count;
+
+        var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+        using (doc.LockDocument())
+        {
+            var idx0 = 0;
+            var k0 = 0;
+
+            // The outer loop restarts the file list after a failed import; idx0 is stepped back on
+            // failure so the inner loop resumes at the file that failed instead of skipping it.
+            while (idx0 == 0 || idx0 + 1 < listPdfFiles.Count)
+            {
+                foreach (var fn in listPdfFiles)
+                {
+                    // IndexOf returns the first match, so a path listed twice is counted at its
+                    // first position and is skipped after the first pass moves past it.
+                    var iK = listPdfFiles.IndexOf(fn);
+                    if (iK < idx0)
+                    {
+                        continue;
+                    }
+
+                    idx0++; //Bắt đầu từ số 1
+                    _quatevik = Path.GetFileNameWithoutExtension(fn);
+                    _layoutNames.Add(_quatevik);
+                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = idx0,
+                        DispatcherPriority.Background);
+                    progressWindow.TbProgress.Text =  $"{_setLanguage.Content5} -> {idx0}/{listPdfFiles.Count}";
+                    try
+                    {
+                        microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
+                    }
+                    catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                    {
+                        idx0--;
+                        var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
+                            MessageBoxButtons.YesNo);
+                        if (rs == DialogResult.No)
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                // k0 counts passes of the outer loop; after three passes the merge gives up with
+                // an error message so a file that keeps failing cannot loop forever.
+                k0++;
+                if (k0 <= 2)
+                {
+                    continue;
+                }
+
+                Sle.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+                break;
+            }
+        }
+    }
+
+    // Merging Manually
+    private void MergeDrawingsManually(ProgressWindow progressWindow)
+
+    {
+        var bPoint = GetPoint();
+        var listPdfFiles = SelectMergingFiles().OrderBy(s => s, new SemiNumericComparer()).ToList();
+        
+        ShowProgressBar(progressWindow);
+        var microStationActions = new SheetsImportService();
+        _numberDwgs = progressWindow.ProgressBar.Maximum = listPdfFiles.Count;
+
+        var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+        using (doc.LockDocument())
+        {
+            var idx0 = 0;
+            var k0 = 0;
+
+            while (idx0 == 0 || idx0 + 1 < listPdfFiles.Count)
+            {
+                foreach (var fn in listPdfFiles)
+                {
+                    var iK = listPdfFiles.IndexOf(fn);
+                    if (iK < idx0)
+                    {
+                        continue;
+                    }
+
+                    idx0++; //Bắt đầu từ số 1
+                    _quatevik = Path.GetFileNameWithoutExtension(fn);
+                    _layoutNames.Add(_quatevik);
+                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = idx0,
+                        DispatcherPriority.Background);
+                    progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {idx0}/{listPdfFiles.Count}";
+                    try
+                    {
+                        microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
+                    }
+                    catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                    {
+                        idx0--;
+                        var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
+                            MessageBoxButtons.YesNo);
+                        if (rs == DialogResult.No)
+                        {
+                            break;
+                        }
+                    }
+                }
+
+                // This variant gives up after two passes instead of three, so a file that keeps
+                // failing is retried once fewer than in the one-folder merge.
+                k0++;
+                if (k0 >= 2)
+                {
+                    Sle.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
+                        MessageBoxIcon.Error);
+                    break;
+                }
+            }
+        }
+    }
+
+    public void SheetsMergingCommand()
+    {
+        SetLanguage();
+        SetPrinterSettings();
+        ReadExportSheets();
+        var progressWindow = new ProgressWindow();
+
+        Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+        Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
+        
+        try
+        {
+            if (AutoRunCmd())
+            {
+                // In automated runs, subfolders of the project directory are merged folder by
+                // folder; if there are none, the project directory's own files are merged.
+                var projectFolders = Directory.GetDirectories(_projectDir);
+                if (projectFolders.Length != 0)
+                {
+                    MergeDrawingInFolders(projectFolders, progressWindow);
+                }
+                else
+                {
+                    MergeDrawingsInOneFolder(progressWindow);
+                }
+            }
+            else
+            {
+                var warningDialogue = new WarningDialogueAcad();
+                var dialogResult = warningDialogue.ShowDialog();
+                // Closing or cancelling the warning dialog ends the command before anything is
+                // imported.
+                if (dialogResult == false)
+                {
+                    return;
+                }
+                MergeDrawingsManually(progressWindow);
+            }
+
+            if (_mergeLayers)
+            {
+                MergeLayers(progressWindow);
+            }
+
+            OverrideNewLayouts(progressWindow);
+        }
+        catch (OperationCanceledException)
+        {
+            // ignored
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+        {
+            Sle.Show(ex.Message);
+            TotalError.Add(ex.ToString());
+        }
+        finally
+        {
+            progressWindow.Close();
+        }
+
+        // Runs after the finally block, so the settings are written back even when the merge
+        // failed with an AutoCAD exception.
+        WriteExportSheets();
+    }
+
+    // Clone from Folder
+    public void FoldersMergingCommand()
+    {
+        var progressWindow = new ProgressWindow();
+        Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+        try
+        {
+            ReadExportSheets();
+
+            switch (_sheetFolders.FirstOrDefault())
+            {
+                // With more than one sheet folder, the output file is named after their common
+                // parent, for example "Merged_Project.dwg" beside the folders.
+                case not null when _sheetFolders.Count > 1:
+                {
+                    var parent = new DirectoryInfo(_sheetFolders.FirstOrDefault()!).Parent;
+                    _filePath = Path.Combine(parent!.FullName, "Merged_" + parent.Name + ".dwg");
+                    break;
+                }
+            }
+
+            var bPoint = GetPoint();
+
+            if (!AutoRunCmd() || !_sheetFolders.Any())
+            {
+                var warningDialogue = new WarningDialogueAcad();
+                var dialogResult = warningDialogue.ShowDialog();
+                if (dialogResult == false)
+                {
+                    return;
+                }
+            }
+
+            var folderDwgs = SelectMergingFolder();
+            if (folderDwgs == null)
+            {
+                return;
+            }
+
+            var nestedList = new List<List<string>>();
+            foreach (var f in folderDwgs)
+            {
+                var files = new DirectoryInfo(f)
+                    .GetFiles("*.dwg")
+                    .Select(file => file.FullName)
+                    .ToList();
+                nestedList.Add(files);
+            }
+
+            var dwgList = FlattenNestedList(nestedList);
+
+            if (dwgList == null || dwgList.Count == 0)
+            {
+                return;
+            }
+
+            ShowProgressBar(progressWindow);
+            var microStationActions = new SheetsImportService();
+            progressWindow.ProgressBar.Maximum = dwgList.Count;
+
+            using (doc.LockDocument())
+            {
+                var idx0 = 0;
+                var k0 = 0;
+
+                // Unlike the other merge loops, this loop has no pass limit; it ends only when
+                // idx0 + 1 reaches the list count, so a file that always fails is retried until
+                // the third-failure branch moves past it.
+                while (idx0 == 0 || idx0 + 1 < dwgList.Count)
+                {
+                    foreach (var fn in dwgList)
+                    {
+                        var iK = dwgList.IndexOf(fn);
+                        if (iK < idx0)
+                        {
+                            continue;
+                        }
+
+                        idx0++; //Bắt đầu từ số 1
+                        _quatevik = Path.GetFileNameWithoutExtension(fn);
+                        _layoutNames.Add(_quatevik);
+                        progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = idx0,
+                            DispatcherPriority.Background);
+                        progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {idx0}/{dwgList.Count}";
+                        try
+                        {
+                            microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
+                        }
+                        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                        {
+                            // Failures here are counted across files; on the third failure the
+                            // file is reported and skipped with continue, otherwise idx0 is
+                            // stepped back and the inner loop breaks so the outer loop retries
+                            // from the failed file.
+                            k0++;
+                            if (k0 > 2)
+                            {
+                                Sle.Show($"\"{Path.GetFileName(fn)}\" {_setLanguage.Content6}\n\n{ex}", _quatevik,
+                                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                k0 = 0;
+                                continue;
+                            }
+
+                            idx0--;
+                            doc.Editor.WriteMessage(ex.Message + " -> \"" + Path.GetFileName(fn) + "\"");
+                            break;
+                        }
+                    }
+                }
+            }
+        }
+        catch (OperationCanceledException)
+        {
+            // ignored
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+        {
+            doc.Editor.WriteMessage(ex.ToString());
+            TotalError.Add(ex.ToString());
+        }
+
+        try
+        {
+            if (_mergeLayers)
+            {
+                MergeLayers(progressWindow);
+            }
+
+            // A warning result of 3 skips the layout overrides; the merged sheets are left with
+            // the paper settings they came with.
+            if (WarningDialogueAcad.WarningResultNumber != 3)
+            {
+                OverrideNewLayouts(progressWindow);
+            }
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+        {
+            doc.Editor.WriteMessage(ex.ToString());
+            TotalError.Add(ex.ToString());
+        }
+        finally
+        {
+            progressWindow.Close();
+            WriteExportSheets();
+        }
+
+        if (TotalError.Any())
+        {
+            // Errors are joined with a line of ten dashes so each report stays readable.
+            GetWebContent.ReportError = string.Join("\n" + new string('-', 10) + "\n", TotalError);
+        }
+    }
+
+    private static IEnumerable<T> Flatten<T>(IEnumerable<IEnumerable<T>> nestedList)
+    {
+        foreach (var sublist in nestedList)
+        {
+            foreach (var item in sublist)
+            {
+                yield return item;
+            }
+        }
+    }
+
+    private static List<string> FlattenNestedList(List<List<string>> nestedList)
+    {
+        return Flatten(nestedList).ToList();
+    }
+
+    //Get Point to Insert
+    private Autodesk.AutoCAD.Geometry.Point2d GetPoint()
+    {
+        using (Acap.Core.Application.DocumentManager.MdiActiveDocument.LockDocument())
+        {
+            // Automated runs always insert at the origin; interactive runs ask for a point, and a
+            // cancelled prompt also falls back to the origin.
+            switch (AutoRunCmd())
+            {
+                case true:
+                    return new Autodesk.AutoCAD.Geometry.Point2d(0, 0);
+                default:
+                {
+                    var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+                    var ed = doc.Editor;
+                    var pPtOpts = new Autodesk.AutoCAD.EditorInput.PromptPointOptions("")
+                    {
+                        Message = _setLanguage.Content1
+                    };
+                    var pPtRes = ed.GetPoint(pPtOpts);
+                    if (pPtRes.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Cancel)
+                    {
+                        return new Autodesk.AutoCAD.Geometry.Point2d(0, 0);
+                    }
+
+                    var pt = pPtRes.Value;
+                    var basePoint = new Autodesk.AutoCAD.Geometry.Point2d(pt.X, pt.Y);
+                    return basePoint;
+                }
+            }
+        }
+    }
+
+    private List<string> SelectMergingFiles()
+    {
+        try
+        {
+            switch (AutoRunCmd())
+            {
+                case true:
+                    return GetDwgFiles(_projectDir).ToList();
+            }
+
+            var ad = new Autodesk.AutoCAD.Windows.OpenFileDialog("Select DWG files",
+                  string.Empty, "dwg", string.Empty,
+                Autodesk.AutoCAD.Windows.OpenFileDialog.OpenFileDialogFlags.AllowMultiple);
+            var dr = ad.ShowModal();
+
+            // A cancelled file dialog becomes OperationCanceledException, which the commands catch
+            // to end quietly.
+            if (dr != true) throw new OperationCanceledException();
+            {
+                var n1 = ad.GetFilenames().OrderBy(i => i, new OrdinalStringComparer()).ToList();
+                return n1;
+            }
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception)
+        {
+            throw new OperationCanceledException();
+        }
+    }
+
+    private List<string> SelectMergingFolder()
+    {
+        try
+        {
+            switch (AutoRunCmd())
+            {
+                case true:
+                    return _sheetFolders;
+            }
+            var brownCmd = new BrownSavePath();
+            var dr = brownCmd.BrownFolder();
+            // Returns null when the folder dialog is dismissed; the caller treats null as a
+            // cancel.
+            if (dr == false)
+            {
+                return null;
+            }
+
+            return BrownSavePath.FolderPathXs.ToList();
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception)
+        {
+            throw new OperationCanceledException();
+        }
+    }
+
+    private void MergeLayers(ProgressWindow progressWindow)
+    {
+        Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+        Adt.Database db = doc.Database;
+        Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
+
+        List<LayerInfo> layerKeeps = [];
+        List<LayerInfo> layerNoNames = [];
+
+        using (doc.LockDocument())
+        {
+            using (var tr = db.TransactionManager.StartTransaction())
+            {
+                //Đưa Layer vào 2 nhóm List
+                using (var layerTab = ObjectIdExtensions.OpenAs
+                           <Adt.LayerTable>(db.LayerTableId, false, false, true))
+                {
+                    foreach (Adt.ObjectId id in layerTab)
+                    {
+                        try
+                        {
+                            var layer = id.GetObjectAs<Adt.LayerTableRecord>(true, false, true);
+                            var n = layer.Name;
+                            // Layer "0" cannot be renamed or erased, so it is left out of both
+                            // groups.
+                            if (n == "0")
+                            {
+                                continue;
+                            }
+
+                            // Only unlocked, non-current layers whose names start with "$" and
+                            // hold at least two "$" are merge candidates; all others go to the
+                            // replacement list.
+                            switch (!layer.IsLocked && db.Clayer != layer.Id && n.StartsWith("$") &&
+                                    n.Count(c => c == '$') > 1)
+                            {
+                                case true:
+                                    layerKeeps.Add(new LayerInfo(layer));
+                                    break;
+                                default:
+                                    layerNoNames.Add(new LayerInfo(layer));
+                                    break;
+                            }
+                        }
+                        catch (Autodesk.AutoCAD.Runtime.Exception exception)
+                        {
+                            ed.WriteMessage(exception.ToString());
+                        }
+                    }
+                }
+
+                //Gom Nhóm LAYER
+                using (var block = ObjectIdExtensions.GetObjectAs<Adt.BlockTable>
+                           (db.BlockTableId, false, false, true))
+                {
+                    foreach (var idGroup in layerKeeps.GroupBy(l => l.UniqLayerName))
+                    {
+                        try
+                        {
+                            // Sorting by full name makes the choice of master stable: the first
+                            // name in order keeps its layer, the rest are merged into it and
+                            // erased.
+                            var layers = idGroup.OrderBy(l => l.FullName).ToList();
+                            var layerMaster = layers[0];
+                            _quatevik = "MERGE LAYERS... " + layerMaster.UniqLayerName;
+                            progressWindow.Dispatcher.Invoke(() => progressWindow.TbProgress.Text = _quatevik,
+                                DispatcherPriority.Background);
+                            List<string> layerMasters = layers.Skip(1)
+                                .Select(l => l.FullName).ToList();
+                            LayerInfo layerReplace = null;
+                            foreach (Adt.ObjectId blockId in block)
+                            {
+                                var btr = blockId.GetObjectAs<Adt.BlockTableRecord>(false, false, true);
+                                foreach (var entity in GetEntities(btr))
+                                {
+                                    // Each entity is first matched against the non-candidate
+                                    // layers by substring of the full name; a match moves it
+                                    // there, and only unmatched entities on a duplicate layer move
+                                    // to the master layer.
+                                    layerReplace = layerNoNames
+                                        .FirstOrDefault(info => entity.Layer
+                                            .Contains(info.FullName));
+                                    if (layerReplace != null)
+                                    {
+                                        entity.SetLayerId(layerReplace.Layer.Id, false);
+                                    }
+                                    else
+                                    {
+                                        if (!layerMasters.Contains(entity.Layer))
+                                        {
+                                            continue;
+                                        }
+
+                                        entity.SetLayerId(layerMaster.Layer.Id,
+                                            false);
+                                    }
+                                }
+                            }
+
+                            //Erase other layer
+                            var layersOthers = layers.Skip(1);
+                            foreach (var lo in layersOthers)
+                            {
+                                lo.Layer.Erase(true);
+                            }
+
+                            //Remane Layermaster from layerList
+                            //Chỉ rename nếu không có layer replace
+                            switch (layerReplace)
+                            {
+                                case null:
+                                    layerMaster.Layer.Name = layerMaster.UniqLayerName;
+                                    break;
+                                case not null:
+                                    layerMaster.Layer.Erase(true);
+                                    break;
+                            }
+                        }
+                        catch (Autodesk.AutoCAD.Runtime.Exception e)
+                        {
+                            ed.WriteMessage(e.ToString());
+                        }
+                    }
+                }
+
+                // The commit covers all renames and erasures at once; a group that throws is
+                // reported and skipped, while the groups already changed are still committed.
+                tr.Commit();
+            }
+        }
+    }
+
+    //Override layouts 
+    public void OverrideNewLayouts(ProgressWindow progressWindow)
+    {
+        Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+        Adt.Database db = doc.Database;
+        Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
+        
+        var regeneratingLayout = _setLanguage.Content3;
+        try
+        {
+            using (Acap.Core.Application.DocumentManager.MdiActiveDocument.LockDocument())
+            {
+                using (var trans = doc.TransactionManager.StartTransaction())
+                {
+                    var lanvoro = trans.GetObject(db.LayoutDictionaryId,
+                        Adt.OpenMode.ForRead) as Adt.DBDictionary;
+                    var dCnt = lanvoro.Count;
+                    var i = 0;
+                    foreach (Adt.DBDictionaryEntry entry in lanvoro)
+                    {
+                        try
+                        {
+                            var objId = entry.Value;
+                            using (var obj = trans.GetObject(objId, Adt.OpenMode.ForWrite))
+                            {
+                                if (obj is Adt.Layout layout)
+                                {
+                                    // The layout name shown in the progress text is cut to the
+                                    // length of the message text.
+                                    int txtLen = regeneratingLayout.Length;
+                                    var importName = layout.LayoutName;
+                                    if (layout.LayoutName.Length > txtLen)
+                                    {
+                                        importName = importName.Substring(0, txtLen);
+                                    }
+
+                                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.TbProgress.Text =
+                                        regeneratingLayout + " -> " + importName + "...",
+                                        DispatcherPriority.Background);
+
+                                    //Remove First Layout
+                                    if (AutoRunCmd() && i >= _numberDwgs)
+                                    {
+                                        var numbers = ExtractLastNumbers(layout.LayoutName);
+                                        if (int.TryParse(numbers, out var n))
+                                        {
+                                            switch (n)
+                                            {
+                                                case > 0 and <= 2:
+                                                    Adt.LayoutManager.Current.DeleteLayout(layout.LayoutName);
+                                                    dCnt--;
+                                                    continue;
+                                            }
+                                        }
+                                    }
+
+                                    //Override
+                                    switch (layout.ModelType)
+                                    {
+                                        case false:
+                                        {
+                                            var psv = Adt.PlotSettingsValidator.Current;
+                                            ReadPrinterSettings();
+                                            // Paper sizes are taken by position, so the i-th paper
+                                            // layout gets the i-th width and height; layouts past
+                                            // the end of the lists keep their current paper.
+                                            switch (AutoRunCmd() && i < _paperWidthList.Count)
+                                            {
+                                                case true:
+                                                    switch (_printerList)
+                                                    {
+                                                        // The saved printer and media are used only when a
+                                                        // printer list exists, the chosen printer differs
+                                                        // from the first entry and a media is set; otherwise
+                                                        // the printer name from the sheet settings is used
+                                                        // without media.
+                                                        case not null when _printerList.Any() && _sePrinter != _printerList.First()
+                                                                                             && !string.IsNullOrEmpty(_seMedia):
+                                                            new SetLayoutPaper().SetPaperSize(psv, _sePrinter, layout,
+                                                                _paperWidthList[i], _paperHeightList[i], _seMedia);
+                                                            break;
+                                                        default:
+                                                            new SetLayoutPaper().SetPaperSize(psv, _printerName, layout,
+                                                                _paperWidthList[i], _paperHeightList[i], false);
+                                                            break;
+                                                    }
+                                                    break;
+                                            }
+
+                                            psv.SetPlotType(layout, Adt.PlotType.Extents);
+                                            psv.SetUseStandardScale(layout, true);
+                                            psv.SetPlotCentered(layout, true);
+                                            psv.SetStdScaleType(layout, Adt.StdScaleType.ScaleToFit);
+                                            psv.SetZoomToPaperOnUpdate(layout, true);
+                                            psv.RefreshLists(layout);
+                                            // i counts only paper layouts and is raised before
+                                            // CloneVp, so CloneVp receives a one-based count.
+                                            i++;
+                                            CloneVp(db, ed, layout, i);
+                                            break;
+                                        }
+                                        default:
+                                            Adt.LayoutManager.Current.CurrentLayout = layout.LayoutName;
+                                            ed.ZoomExtents();
+                                            break;
+                                    }
+                                }
+                            }
+                        }
+                        catch (Autodesk.AutoCAD.Runtime.Exception e)
+                        {
+                            Sle.Show(e.ToString());
+                        }
+                    }
+
+                    trans.Commit();
+                }
+            }
+
+
+            progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.TbProgress.Text = _setLanguage.Content4,
+                DispatcherPriority.Background);
+            ChangeObjectsInBlock.ChangeTextBlockLayout();
+            switch (_autoAudit)
+            {
+                case true:
+                    new Audit().AuditProject();
+                    new PurgeLayer().PurgeLayers();
+                    break;
+            }
+
+            // The drawing is saved only in automated runs with an output path; sheet set creation
+            // and raster binding are queued after the save and run once the command returns.
+            switch (AutoRunCmd() && !string.IsNullOrEmpty(_filePath))
+            {
+                case true:
+                    doc.Database.SaveAs(_filePath, true,
+                        Adt.DwgVersion.Current,
+                        null);
+                    switch (_genSheetSetManager)
+                    {
+                        case true:
+                            doc.SendStringToExecute("MSCreateSSM ", true, false, false);
+                            break;
+                    }
+
+                    switch (_rasterToOle)
+                    {
+                        case true:
+                            doc.SendStringToExecute("MsBindRaster ", true, false, false);
+                            break;
+                    }
+                    break;
+            }
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception ex)
+        {
+            ed.WriteMessage(ex.ToString());
+            Sle.Show(ex.ToString());
+            TotalError.Add(ex.ToString());
+        }
+    }
+
+    private void CloneVp(Adt.Database db, Autodesk.AutoCAD.EditorInput.Editor ed, Adt.Layout layout, int count)
+    {
+        Adt.LayoutManager.Current.CurrentLayout = layout.LayoutName;
+        ed.ZoomExtents();
+        var vpIds = layout.GetViewports();
+        // A paper layout always has its own overall viewport, so fewer than two means no drawing
+        // viewport to copy.
+        if (vpIds.Count < 2)
+        {
+            return;
+        }
+
+        var btrId = layout.BlockTableRecordId;
+        var mapping = new Adt.IdMapping();
+
+        try
+        {
+            // The viewports are deep-cloned into the same layout, then every unlocked viewport,
+            // old or new, is erased; locked ones survive the erase pass.
+            db.DeepCloneObjects(vpIds, btrId, mapping, false);
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception e)
+        {
+            Sle.Show($"{layout.LayoutName}\n{e}");
+        }
+
+        foreach (Adt.ObjectId vid in layout.GetViewports())
+        {
+            var vp = vid.GetObjectAs<Adt.Viewport>(true, false, true);
+            if (vp.Locked)
+            {
+                continue;
+            }
+
+            vp.Erase(true);
+        }
+    }
+
+    private static string ExtractLastNumbers(string input)
+    {
+        // Captures the digits at the end of a name that has at least one non-digit before them:
+        // "Layout12" gives "12"; a name with no trailing digits, or made only of digits, gives an
+        // empty string.
+        var match = Regex.Match(input, @"\D+(\d+)$");
+        var number = match.Success ? match.Groups[1].Value : string.Empty;
+        return number;
+    }
+
+    private void ExplodeBtr(Adt.Database database, Adt.Transaction transaction, Adt.BlockTableRecord btrs)
+    {
+        foreach (Adt.ObjectId ids in btrs)
+        {
+            try
+            {
+                var obj = transaction.GetObject(ids, Adt.OpenMode.ForWrite);
+                if (obj is Adt.BlockReference block)
+                {
+                    block.ExplodeToOwnerSpace();
+                }
+            }
+            catch (Autodesk.AutoCAD.Runtime.Exception)
+            {
+                // ignored
+            }
+        }
+    }
+
+    private void CreateNewVp(Adt.Transaction tran, Adt.Layout layout)
+    {
+        Adt.BlockTableRecord black = (Adt.BlockTableRecord)tran.GetObject(layout.BlockTableRecordId,
+            Adt.OpenMode.ForWrite);
+        var newVp = new Adt.Viewport();
+        newVp.Height = 200;
+        newVp.Width = 200;
+
+
+        black.AppendEntity(newVp);
+        tran.AddNewlyCreatedDBObject(newVp, true);
+    }
+
+    private IEnumerable<Adt.Entity> GetEntities(Adt.BlockTableRecord btr)
+    {
+        foreach (Adt.ObjectId objectId in btr)
+        {
+            var id = objectId;
+            var ent = id.TryGetObjectAs<Adt.Entity>(true, true);
+
+            switch (ent != null)
+            {
+                case true:
+                    yield return ent;
+                    break;
+            }
+        }
+    }
+
+    private bool AutoRunCmd()
+    {
+        return _runAcadSilent || _runAcadVisible;
+    }
+
+    private void WriteExportSheets()
+        {
+            switch (AutoRunCmd())
+            {
+                case true:
+                {
+                    //First Settings
+                    var settingsJson = new GarvoRio
+                    {
+                        ChangeColorEntity = false,
+                        RasterToOle = false,
+                        RunAcadSilent = false,
+                        RunAcadVisible = false,
+                        MergeLayers = _mergeLayers,
+                        AutoAudit = _autoAudit,
+                        GenSheetSetManager = _genSheetSetManager
+                    };
+
+                    var asAString = JsonConvert.SerializeObject(settingsJson, Formatting.Indented);
+                    File.WriteAllText(AcadAppFolder.AcadCmd, asAString);
+
+                    // Only automated runs write the settings file back; the run flags and the
+                    // colour and raster options are reset to false so the next start is
+                    // interactive unless the caller rewrites the file, while the merge, audit and
+                    // sheet set choices are kept.
+                    break;
+                }
+            }
+        }
+
+        private void ReadExportSheets()
+        {
+            try
+            {
+                var file = Path.Combine(AcadAppFolder.AcadCmd);
+                var asText = File.ReadAllText(file);
+                var settingsJson = new GarvoRio();
+                // Any read or parse failure leaves all fields unchanged, so a missing settings
+                // file means an interactive run.
+                settingsJson = JsonConvert.DeserializeObject<GarvoRio>(asText);
+
+                _runAcadSilent = settingsJson.RunAcadSilent;
+                _runAcadVisible = settingsJson.RunAcadVisible;
+                _sheetFolders = settingsJson.SheetFolder;
+                _paperWidthList = settingsJson.PaperWidthList;
+                _paperHeightList = settingsJson.PaperHeightList;
+                _printerName = settingsJson.PrinterName;
+                _orientationList = settingsJson.OrientationList;
+                _changeColorEntity = settingsJson.ChangeColorEntity;
+                _rasterToOle = settingsJson.RasterToOle;
+                _filePath = settingsJson.FilePath;
+                _projectDir = settingsJson.ProjectDir;
+                _offset = settingsJson.Offset;
+                _mergeLayers = settingsJson.MergeLayers;
+                _autoAudit = settingsJson.AutoAudit;
+                _genSheetSetManager = settingsJson.GenSheetSetManager;
+            }
+            catch
+            {
+                // ignored
+            }
+        }
+    private List<string> _printerList = [];
+    private List<string> _sheetFolders = [];
+
+    private void ReadPrinterSettings()
+    {
+        try
+        {
+            // Without a printer settings file the previous printer values stay as they are.
+            if (!File.Exists(AcadAppFolder.PrinterSettings))
+            {
+                return;
+            }
+            string asText = File.ReadAllText(AcadAppFolder.PrinterSettings);
+
+            var settingsJson = new AcadPrinters();
+
+            settingsJson = JsonConvert.DeserializeObject<AcadPrinters>(asText);
+
+            _printerList = settingsJson.Printers;
+            _sePrinter = settingsJson.SePrinter;
+            _seSize = settingsJson.SeSize;
+            _seMedia = settingsJson.SeMedia;
+            _turnonPrinterSettings = settingsJson.TurnOnPrinterSettings;
+
+        }
+        catch (Autodesk.AutoCAD.Runtime.Exception)
+        {
+            // ignored
+        }
+    }
+
+    private void SetPrinterSettings()
+    {
+        //1. Read Settings From Config File
+        ReadPrinterSettings();
+
+        //2. Show Windows
+        var printerSettingsWd = new PrinterSettingsWd();
+        // The printer dialog is shown only when the saved settings ask for it.
+        if (_turnonPrinterSettings)
+        {
+            printerSettingsWd.ShowDialog();
+        }
+    }
+}

@@ -1,0 +1,108 @@
+using Autodesk.AutoCAD.Runtime;
+using MahApps.Metro.Controls;
+using System.Windows;
+using System.Windows.Input;
+using Autodesk.AutoCAD.Internal;
+using Autodesk.AutoCAD.UserInterface;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using LanvoRo.Auth;
+using LanvoRo.Properties;
+using LanvoRo.Resources;
+using Button = System.Windows.Controls.Button;
+using CheckBox = System.Windows.Controls.CheckBox;
+using DataFormats = System.Windows.DataFormats;
+using DragEventArgs = System.Windows.DragEventArgs;
+using MouseEventArgs = System.Windows.Input.MouseEventArgs;
+using TextBox = System.Windows.Controls.TextBox;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+
+namespace LanvoRo.ConvertEntity;
+
+/// <summary>
+/// Interaction logic for ConvertFeaturesWd.xaml
+/// </summary>
+public partial class ConvertFeaturesWd : INotifyPropertyChanged
+{
+    readonly MNConstraint mlaConstraint = new MNConstraint();
+
+    public ConvertFeaturesWd()
+    {
+        InitializeComponent();
+
+        // Depth zero turns off the Material Design shadow on this window.
+        MaterialDesignThemes.Wpf.ShadowAssist.SetShadowDepth(this, MaterialDesignThemes.Wpf.ShadowDepth.Depth0);
+
+        Icon = mlaConstraint.IconWindow;
+    }
+
+    private void btnLayer_Click(object sender, RoutedEventArgs e)
+    {
+        // Closing does not end the handler, so the rest still runs and the chosen tool opens after
+        // this chooser is gone. Every button handler keeps this order.
+        Close();
+
+        string commandName = "ConvertLayers";
+        
+        // The choice is recorded as the current command before the tool window is created and
+        // shown.
+        GetWebContent.CommandName = commandName;
+        
+        var read = new ConvertLayers();
+
+        // Owned by the drafting program's main window and shown modeless, so the tool floats
+        // beside it and does not block work in the drawing.
+        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+    }
+
+    private void btnDim_Click(object sender, RoutedEventArgs e)
+    {
+        Close();
+
+        string commandName = "ConvertDims";
+        
+        GetWebContent.CommandName = commandName;
+
+        var read = new ConvertDims();
+
+        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+    }
+
+    private void btnCancel_Click(object sender, RoutedEventArgs e)
+    {
+        Close();
+    }
+
+    private void btnText_Click(object sender, RoutedEventArgs e)
+    {
+        Close();
+
+        string commandName = "ConvertText";
+        
+        GetWebContent.CommandName = commandName;
+
+        var read = new ConvertText();
+
+        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+    }
+
+    private void btnHatch_Click(object sender, RoutedEventArgs e)
+    {
+        Close();
+
+        string commandName = "ConvertHatch";
+        
+        GetWebContent.CommandName = commandName;
+
+        var read = new ConvertHatch();
+
+        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+    }
+
+    public event PropertyChangedEventHandler PropertyChanged;
+    [NotifyPropertyChangedInvocator]
+    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+}
