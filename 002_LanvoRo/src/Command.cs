@@ -16,8 +16,7 @@ using LanvoRo.Auth;
 using LanvoRo.Commands;
 using LanvoRo.Language;
 using LanvoRo.Lib;
-using LanvoRo.Models;
-using LanvoRo.OtherTools;
+using RvtSheetsToDWG.OtherTools;
 using LanvoRo.Resources;
 using LanvoRo.Services;
 using LanvoRo.Windows;
@@ -83,6 +82,7 @@ public sealed class Command
     private string _seSize;
     private string _sePrinter;
     private bool _turnonPrinterSettings;
+    private bool _showSettings;
     private double _offset;
     private List<string> TotalError = [];
     private string _quatevik = "LanvoRo";
@@ -172,10 +172,8 @@ public sealed class Command
                 }
 
                 var microStationActions = new SheetsImportService();
-                // drawingFolder.Length is the length of the path string, so progress counts
-                // folders for any path longer than one character; the per-file branch below runs
-                // only for a one-character path.
-                switch (drawingFolder.Length)
+                // With more than one folder, progress counts folders; with one, it counts files.
+                switch (drawingFolders.Length)
                 {
                     case > 1:
                         i0++;
@@ -188,7 +186,7 @@ public sealed class Command
                 var listPdfFiles = PdfFiles.OrderBy(s => s, new SemiNumericComparer()).ToList();
                 foreach (var f in listPdfFiles)
                 {
-                    switch (drawingFolder.Length)
+                    switch (drawingFolders.Length)
                     {
                         case 1:
                             i0++;
@@ -259,7 +257,7 @@ public sealed class Command
                         idx0--;
                         var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
                             MessageBoxButtons.YesNo);
-                        if (rs == DialogResult.No)
+                        if (rs == DialogResult.Yes)
                         {
                             break;
                         }
@@ -323,7 +321,7 @@ public sealed class Command
                         idx0--;
                         var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
                             MessageBoxButtons.YesNo);
-                        if (rs == DialogResult.No)
+                        if (rs == DialogResult.Yes)
                         {
                             break;
                         }
@@ -346,8 +344,8 @@ public sealed class Command
     public void SheetsMergingCommand()
     {
         SetLanguage();
-        SetPrinterSettings();
         ReadExportSheets();
+        SetPrinterSettings();
         var progressWindow = new ProgressWindow();
 
         Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
@@ -411,6 +409,7 @@ public sealed class Command
     // Clone from Folder
     public void FoldersMergingCommand()
     {
+        SetLanguage();
         var progressWindow = new ProgressWindow();
         Acap.Document doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
         try
@@ -919,7 +918,7 @@ public sealed class Command
 
             progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.TbProgress.Text = _setLanguage.Content4,
                 DispatcherPriority.Background);
-            ChangeObjectsInBlock.ChangeTextBlockLayout();
+            ChangeMTextInBlock.ChangeTextBlockLayout();
             switch (_autoAudit)
             {
                 case true:
@@ -1104,7 +1103,7 @@ public sealed class Command
 
                 _runAcadSilent = settingsJson.RunAcadSilent;
                 _runAcadVisible = settingsJson.RunAcadVisible;
-                _sheetFolders = settingsJson.SheetFolder;
+                _sheetFolders = settingsJson.SheetFolder ?? [];
                 _paperWidthList = settingsJson.PaperWidthList;
                 _paperHeightList = settingsJson.PaperHeightList;
                 _printerName = settingsJson.PrinterName;
@@ -1117,6 +1116,7 @@ public sealed class Command
                 _mergeLayers = settingsJson.MergeLayers;
                 _autoAudit = settingsJson.AutoAudit;
                 _genSheetSetManager = settingsJson.GenSheetSetManager;
+                _showSettings = settingsJson.ShowSettings;
             }
             catch
             {
@@ -1161,8 +1161,8 @@ public sealed class Command
 
         //2. Show Windows
         var printerSettingsWd = new PrinterSettingsWd();
-        // The printer dialog is shown only when the saved settings ask for it.
-        if (_turnonPrinterSettings)
+        // The printer dialog is shown only when the merge settings ask for it ("Show settings").
+        if (_showSettings)
         {
             printerSettingsWd.ShowDialog();
         }

@@ -14,6 +14,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using QuateVik;
+using LanvoRo.Windows;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using Newtonsoft.Json;
 using MessageBox = System.Windows.Forms.MessageBox;
 using Path = System.IO.Path;

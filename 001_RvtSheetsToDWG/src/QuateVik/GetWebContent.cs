@@ -11,7 +11,8 @@ using Google.Apis.Services;
 using Google.Apis.Sheets.v4.Data;
 
 using Newtonsoft.Json;
-using RvtSheetsToDWG.Auth;
+using LanvoRo.Auth;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using System.Net;
 
 namespace QuateVik

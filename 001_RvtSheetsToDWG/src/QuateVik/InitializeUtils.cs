@@ -15,6 +15,7 @@ using Google.Apis.Sheets.v4;
 using Google.Apis.Services;
 using Google.Apis.Sheets.v4.Data;
 using System.IO;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
 namespace QuateVik

@@ -15,8 +15,11 @@ using System.Windows.Forms;
 using Autodesk.AutoCAD.Runtime;
 using QuateVik;
 using QuateVik.Lib;
+using CustomMn = QuateVik.Lib.CustomMn;
 using Newtonsoft.Json;
-using RvtSheetsToDWG.About;
+using LanvoRo;
+using LanvoRo.About;
+using LanvoRo.SettingWindow;
 using RvtSheetsToDWG.Lib;
 using RvtSheetsToDWG.Language;
 using RvtSheetsToDWG.OtherTools;
@@ -246,6 +249,8 @@ namespace RvtSheetsToDWG
 
         public void FoldersMergingCommand()
         {
+            SetLanguage();
+
             // Progress bar
             var progressWindow = new ProgressWindow();
 

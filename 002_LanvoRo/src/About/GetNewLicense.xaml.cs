@@ -14,6 +14,7 @@ using Google.Apis.Sheets.v4;
 using Google.Apis.Sheets.v4.Data;
 using MahApps.Metro.Controls;
 using MaterialDesignThemes.Wpf;
+using AboutMe.Lib;
 using LanvoRo.Auth;
 using LanvoRo.Resources;
 using LanvoRo.Windows;

@@ -1,5 +1,6 @@
 using LanvoRo.Auth;
 using LanvoRo.ConvertEntity;
+using ConvertEntitiesWd = RvtSheetsToDWG.ConvertEntity.ConvertEntitiesWd;
 using LanvoRo.Windows;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;

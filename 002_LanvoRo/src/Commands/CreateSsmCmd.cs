@@ -1,5 +1,5 @@
 using LanvoRo.Auth;
-using LanvoRo.OtherTools;
+using RvtSheetsToDWG.OtherTools;
 using LanvoRo.Windows;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;

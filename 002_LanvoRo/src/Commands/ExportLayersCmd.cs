@@ -1,5 +1,5 @@
 using LanvoRo.Auth;
-using LanvoRo.OtherTools;
+using RvtSheetsToDWG.OtherTools;
 using Autodesk.AutoCAD.Runtime;
 
 namespace LanvoRo.Commands;

@@ -16,9 +16,9 @@ using LanvoRo.Auth;
 public class ExtentsLayout : ICadCommand
 {
     /// <summary>
-    /// All work happens in the constructor, so creating an instance applies the settings.
+    /// Applies the settings to every paper layout; Execute calls it after the licence check.
     /// </summary>
-    public ExtentsLayout()
+    public void SetExtentsLayouts()
     {
         var doc = ApplicationServices.Application.DocumentManager.MdiActiveDocument;
         var db = doc.Database;
@@ -89,7 +89,6 @@ public class ExtentsLayout : ICadCommand
         }
         loading.Close();
         
-        // A new instance runs the layout changes; the object is thrown away.
-        new ExtentsLayout();
+        SetExtentsLayouts();
     }
 }

@@ -27,6 +27,8 @@ public partial class ConvertDims : MetroWindow
 
     public ConvertDims()
     {
+        // The lists are filled before the bindings read them.
+        BuildDimList();
         InitializeComponent();
         MaterialDesignThemes.Wpf.ShadowAssist.SetShadowDepth(this,
             MaterialDesignThemes.Wpf.ShadowDepth.Depth0);
@@ -37,9 +39,6 @@ public partial class ConvertDims : MetroWindow
         Icon = new System.Windows.Media.Imaging.BitmapImage(
             new Uri(Path.Combine(mlaConstraint.ResourcesFolder, "About.ico")));
         MainWindow.Title = "CONVERT DIMENSION STYLE - VER: " + InitializeUtils.AssemVersion;
-
-        // Build the dimension styles list
-        BuildDimList();
     }
 
     /// <summary>

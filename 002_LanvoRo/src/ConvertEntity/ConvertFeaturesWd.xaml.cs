@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using LanvoRo.Auth;
 using LanvoRo.Properties;
 using LanvoRo.Resources;
+using ConvertText = RvtSheetsToDWG.ConvertEntity.ConvertText;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using DataFormats = System.Windows.DataFormats;

@@ -38,14 +38,14 @@ public partial class ConvertHatch
 
     public ConvertHatch()
     {
+        // The lists are filled before the bindings read them.
+        BuildHatchList();
         InitializeComponent();
         ShadowAssist.SetShadowDepth(this, ShadowDepth.Depth0);
         DataContext = this;
         
         Icon = new BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, @"About.ico")));
         MainWindow.Title = $"CONVERT HATCH - VER: {InitializeUtils.AssemVersion}";
-        
-        BuildHatchList();
     }
 
     public static int TargetHatchIndex { get; set; }
@@ -71,8 +71,7 @@ public partial class ConvertHatch
         }
 
         // Replaces the collection object after the loop, so only one row per pattern name remains,
-        // sorted semi-numerically. The grid takes its ItemsSource when InitializeComponent runs,
-        // which is before this line.
+        // sorted semi-numerically.
         HatchExtensions = new ObservableCollection<HatchExtension>(HatchExtensions
             .DistinctBy(x => x.FullName)
             .OrderBy(x => x.FullName, new SemiNumericComparer()).ToList());

@@ -38,22 +38,21 @@ public partial class ConvertLayers
 
     public ConvertLayers()
     {
+        // The lists are filled before the bindings read them.
+        BuildLayerList();
         InitializeComponent();
         ShadowAssist.SetShadowDepth(this, ShadowDepth.Depth0);
         DataContext = this;
         
         Icon = new BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, @"About.ico")));
         MainWindow.Title = $"CONVERT LAYER - VER: {InitializeUtils.AssemVersion}";
-        
-        BuildLayerList();
     }
     
     public static int TargetLayerIndex { get; set; }
 
     private void BuildLayerList()
     {
-        // A new collection is assigned here, after InitializeComponent has already bound the grid,
-        // and again after sorting.
+        // A new collection is assigned here, and again after sorting.
         LayerExtensions = new ObservableCollection<LayerExtension>();
         var db = Application.DocumentManager.MdiActiveDocument.Database;
         

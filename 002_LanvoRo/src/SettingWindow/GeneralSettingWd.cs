@@ -20,6 +20,29 @@ public partial class GeneralSettingWd
         public bool AutoAudit;
         public bool GenSheetSetManager;
         public bool ShowSettings;
+        public bool FreezeVp;
+    }
+
+    /// <summary>
+    /// Set from the saved settings by JsonSetting.ReadJson; the window has no box for it.
+    /// </summary>
+    public static bool FreezeVp;
+
+    /// <summary>
+    /// Reads the saved settings without opening the window.
+    /// </summary>
+    public static class JsonSetting
+    {
+        public static void ReadJson()
+        {
+            try
+            {
+                FreezeVp = JsonConvert.DeserializeObject<GarvoRio>(File.ReadAllText(AcadAppFolder.AcadCmd)).FreezeVp;
+            }
+            catch (Exception)
+            {
+            }
+        }
     }
     public bool MergeLayers { get; set; }
     public bool AutoAudit { get; set; }

@@ -1,6 +1,6 @@
 using System;
 using LanvoRo.Commands;
-using LanvoRo.OtherTools;
+using RvtSheetsToDWG.OtherTools;
 using LanvoRo.Resources;
 using System.IO;
 using System.Windows;
@@ -30,7 +30,7 @@ public partial class MsToolBox
     /// </summary>
     private void SetLayout_btn(object sender, RoutedEventArgs e)
     {
-        new ExtentsLayout();
+        new ExtentsLayout().SetExtentsLayouts();
         Close();
     }
 

@@ -4,6 +4,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using MahApps.Metro.Controls;
 using Microsoft.VisualBasic.Devices;
+using EntityId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using MahApps.Metro.Controls;
 using Microsoft.VisualBasic.Devices;
-using LanvoRo.Methods;
+using EntityId = Autodesk.AutoCAD.DatabaseServices.ObjectId;
 
 namespace LanvoRo.UserInterface
 {

@@ -11,6 +11,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using MahApps.Metro.Controls;
 using QuateVik;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Matrix = System.Windows.Media.Matrix;

@@ -11,6 +11,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows.Data;
 using MahApps.Metro.Controls;
 using QuateVik;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using Visibility = System.Windows.Visibility;
 
@@ -45,13 +46,7 @@ namespace RvtSheetsToDWG.ConvertEntity
         /// </summary>
         public ConvertEntitiesWd(PromptSelectionResult psr)
         {
-            InitializeComponent();
-
-            MaterialDesignThemes.Wpf.ShadowAssist.SetShadowDepth(this, MaterialDesignThemes.Wpf.ShadowDepth.Depth0);
-            DataContext = this;
-            Icon = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, "About.ico")));
-            MainWindow.Title = "CONVERT ENTITIES - VER: " + InitializeUtils.AssemVersion;
-
+            // The lists are filled before the bindings read them.
             EntityExtensions = new ObservableCollection<EntityExtension>();
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             
@@ -67,7 +62,14 @@ namespace RvtSheetsToDWG.ConvertEntity
             BuildTextList();
             BuildHatchList();
 
+            InitializeComponent();
+
+            MaterialDesignThemes.Wpf.ShadowAssist.SetShadowDepth(this, MaterialDesignThemes.Wpf.ShadowDepth.Depth0);
+            Icon = new System.Windows.Media.Imaging.BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, "About.ico")));
+            MainWindow.Title = "CONVERT ENTITIES - VER: " + InitializeUtils.AssemVersion;
+
             SetTargetList();
+            DataContext = this;
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Windows.Data;
 using MahApps.Metro.Controls;
 using QuateVik;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using static RvtSheetsToDWG.ConvertEntity.HatchExtension;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;

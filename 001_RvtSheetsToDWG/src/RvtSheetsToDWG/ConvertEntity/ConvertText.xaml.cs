@@ -16,6 +16,7 @@ using Autodesk.AutoCAD.Runtime;
 using MahApps.Metro.Controls;
 using MaterialDesignThemes.Wpf;
 using QuateVik;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
@@ -35,12 +36,13 @@ public partial class ConvertText
 
     public ConvertText()
     {
+        // The lists are filled before the bindings read them.
+        BuildTextList();
         InitializeComponent();
         ShadowAssist.SetShadowDepth(this, ShadowDepth.Depth0);
         DataContext = this;
         Icon = new BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, "About.ico")));
         MainWindow.Title = "CONVERT TEXT STYLE - VER: " + InitializeUtils.AssemVersion;
-        BuildTextList();
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Windows;
+using Commands = LanvoRo.Commands;
 
 namespace RvtSheetsToDWG.Lib
 {
@@ -14,7 +15,7 @@ namespace RvtSheetsToDWG.Lib
         /// </summary>
         public const string RibbonTitle = "SellaTro";
         public const string RibbonId = "SellaTro";
-        private static readonly QuateVik.MNConstraint sollevoConstraint = new();
+        private static readonly LanvoRo.Resources.MNConstraint sollevoConstraint = new();
 
         /// <summary>
         /// Running this command again rebuilds the tab instead of adding a second copy of it.

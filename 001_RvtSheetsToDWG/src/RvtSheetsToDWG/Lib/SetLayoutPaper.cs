@@ -151,7 +151,7 @@ namespace RvtSheetsToDWG.Lib
         /// comes from the orientations of the page and the printable area. It returns without
         /// changing the layout when no device matches.
         /// </summary>
-        public void SetPaperSize(PlotSettingsValidator psv, string printerName, Layout layout, double pageWidth, double pageHeight, bool matchPrintableArea)
+        public void SetPaperSize(PlotSettingsValidator psv, string printerName, Layout layout, double pageWidth, double pageHeight, bool matchPrintableArea = false)
         {
             StringCollection devicesList = psv.GetPlotDeviceList();
             String device = null;
@@ -203,6 +203,14 @@ namespace RvtSheetsToDWG.Lib
             psv.SetPlotRotation(layout, rotation);
 
 
+        }
+
+        /// <summary>
+        /// Saved-printer variant: puts the named device and its canonical media on the layout.
+        /// </summary>
+        public void SetPaperSize(PlotSettingsValidator psv, string printerName, Layout layout, double pageWidth, double pageHeight, string mediaName)
+        {
+            psv.SetPlotConfigurationName(layout, printerName, mediaName);
         }
     }
 

@@ -1,6 +1,7 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using RvtSheetsToDWG.About;
+using LanvoRo;
+using LanvoRo.About;
 using RvtSheetsToDWG.Lib;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -12,7 +12,7 @@ namespace RvtSheetsToDWG.OtherTools
 {
     public class SheetSetManager
     {
-        private readonly QuateVik.MNConstraint _mnConstraint = new();
+        private readonly LanvoRo.Resources.MNConstraint _mnConstraint = new();
         private string _dstFileName = "Lanvoro_ssm.dst";
 
         public SheetSetManager()

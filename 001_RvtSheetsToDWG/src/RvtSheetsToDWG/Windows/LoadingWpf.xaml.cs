@@ -1,9 +1,10 @@
 using System.Windows.Media.Imaging;
 using QuateVik;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
-using Annotations;
+using LanvoRo.Properties;
 
 
 namespace RvtSheetsToDWG.Windows

@@ -12,6 +12,7 @@ using Autodesk.AutoCAD.PlottingServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.Windows;
 using QuateVik.Lib;
+using CustomMn = QuateVik.Lib.CustomMn;
 using Newtonsoft.Json;
 using RvtSheetsToDWG.Language;
 using Exception = System.Exception;

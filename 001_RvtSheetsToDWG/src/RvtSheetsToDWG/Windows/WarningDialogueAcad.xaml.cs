@@ -4,11 +4,12 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using System.Windows.Controls;
 using QuateVik;
+using MNConstraint = LanvoRo.Resources.MNConstraint;
 using QuateVik.Lib;
 using MaterialDesignThemes.Wpf;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Annotations;
+using LanvoRo.Properties;
 using RvtSheetsToDWG.Language;
 
 
