@@ -22,6 +22,7 @@ using LanvoRo.Services;
 using LanvoRo.Windows;
 using Newtonsoft.Json;
 using Path = System.IO.Path;
+using SetLayoutPaper = RvtSheetsToDWG.Lib.SetLayoutPaper;
 using Sle = System.Windows.Forms.MessageBox;
 // ReSharper disable InconsistentNaming
 

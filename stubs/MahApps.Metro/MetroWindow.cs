@@ -27,4 +27,9 @@ namespace MahApps.Metro.Controls
 
 namespace MahApps.Metro.Controls.Dialogs
 {
+    // Imported by the add-in, which uses no type from it; a namespace stands in metadata only
+    // through a type.
+    internal static class NamespaceMarker
+    {
+    }
 }

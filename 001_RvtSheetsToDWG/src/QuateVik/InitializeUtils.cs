@@ -17,6 +17,7 @@ using Google.Apis.Sheets.v4.Data;
 using System.IO;
 using MNConstraint = LanvoRo.Resources.MNConstraint;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+using Exception = System.Exception;
 
 namespace QuateVik
 {

@@ -31,6 +31,7 @@ using Line = System.Windows.Shapes.Line;
 using DataGrid = System.Windows.Controls.DataGrid;
 using MessageBox = System.Windows.Forms.MessageBox;
 using OpenFileDialog = Autodesk.AutoCAD.Windows.OpenFileDialog;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 namespace RvtSheetsToDWG
 {

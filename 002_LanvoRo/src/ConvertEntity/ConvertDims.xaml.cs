@@ -15,6 +15,7 @@ using Autodesk.AutoCAD.Geometry;
 using LanvoRo.Auth;
 using LanvoRo.Language;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
+using RvtSheetsToDWG.ConvertEntity;
 
 namespace LanvoRo.ConvertEntity;
 

@@ -19,6 +19,7 @@ using LanvoRo.Resources;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Exception = System.Exception;
 using InvalidOperationException = System.InvalidOperationException;
+using RvtSheetsToDWG.ConvertEntity;
 
 namespace LanvoRo.ConvertEntity;
 

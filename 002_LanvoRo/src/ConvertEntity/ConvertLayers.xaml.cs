@@ -20,6 +20,7 @@ using LayerTableRecord = Autodesk.AutoCAD.DatabaseServices.LayerTableRecord;
 using Layout = Autodesk.AutoCAD.DatabaseServices.Layout;
 using SymbolTableRecord = Autodesk.AutoCAD.DatabaseServices.SymbolTableRecord;
 using TextStyleTable = Autodesk.AutoCAD.DatabaseServices.TextStyleTable;
+using RvtSheetsToDWG.ConvertEntity;
 
 namespace LanvoRo.ConvertEntity;
 

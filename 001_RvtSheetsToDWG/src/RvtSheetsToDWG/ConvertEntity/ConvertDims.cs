@@ -15,6 +15,7 @@ using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Matrix = System.Windows.Media.Matrix;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 namespace RvtSheetsToDWG.ConvertEntity
 {

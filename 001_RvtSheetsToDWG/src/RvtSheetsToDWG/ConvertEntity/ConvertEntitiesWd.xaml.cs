@@ -14,6 +14,7 @@ using QuateVik;
 using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using Visibility = System.Windows.Visibility;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 namespace RvtSheetsToDWG.ConvertEntity
 {

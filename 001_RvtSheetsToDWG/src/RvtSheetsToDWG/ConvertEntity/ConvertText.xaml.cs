@@ -19,6 +19,7 @@ using QuateVik;
 using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 #endregion
 

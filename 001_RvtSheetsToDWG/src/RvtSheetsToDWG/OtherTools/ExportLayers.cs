@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using app = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 namespace RvtSheetsToDWG.OtherTools
 {

@@ -4,6 +4,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using RvtSheetsToDWG.Lib;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 namespace RvtSheetsToDWG.Services
 {

@@ -3,6 +3,8 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using RvtSheetsToDWG.Lib;
 using RvtSheetsToDWG.Windows;
+using CopyLayoutService = LanvoRo.Services.CopyLayoutService;
+using static LanvoRo.Lib.ObjectIdExtensions;
 
 namespace RvtSheetsToDWG.Services;
 
