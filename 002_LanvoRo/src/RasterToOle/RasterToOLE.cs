@@ -67,7 +67,7 @@ namespace LanvoRo.RasterToOle
                         if (Explode) ExplodeBlocks(tr, btr);
                         foreach (var id in btr.Cast<ObjectId>().ToList())
                         {
-                            if (tr.GetObject(id, OpenMode.ForWrite) is not RasterImage image) continue;
+                            if (tr.GetObject(id, OpenMode.ForWrite, false, true) is not RasterImage image) continue;
                             var imageDef = (RasterImageDef)tr.GetObject(image.ImageDefId, OpenMode.ForRead);
                             var extents = image.GeometricExtents;
                             var ole = new Ole2Frame
@@ -109,7 +109,7 @@ namespace LanvoRo.RasterToOle
         {
             foreach (var id in btr.Cast<ObjectId>().ToList())
             {
-                if (tr.GetObject(id, OpenMode.ForWrite) is not BlockReference blockReference) continue;
+                if (tr.GetObject(id, OpenMode.ForWrite, false, true) is not BlockReference blockReference) continue;
                 blockReference.ExplodeToOwnerSpace();
                 blockReference.Erase();
             }

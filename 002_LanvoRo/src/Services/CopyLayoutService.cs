@@ -34,12 +34,16 @@ namespace LanvoRo.Services
                 var layout = layoutManager.CreateLayout(layoutName).GetObjectAs<Layout>();
                 layout.CopyFrom(importLayout);
 
+                // The new layout has an overall viewport of its own, so the imported one is left
+                // out.
+                var importViewports = importLayout.GetViewports();
+                var overallViewportId = importViewports.Count > 0 ? importViewports[0] : ObjectId.Null;
                 var importIds = new ObjectIdCollection();
                 using (var importPs = importLayout.BlockTableRecordId.OpenAs<BlockTableRecord>(false))
                 {
                     foreach (ObjectId id in importPs)
                     {
-                        if (id.IsFullyValid()) importIds.Add(id);
+                        if (id.IsFullyValid() && id != overallViewportId) importIds.Add(id);
                     }
                 }
 

@@ -60,13 +60,20 @@ public sealed partial class Database
     }
 
     /// <summary>With fixErrors, repairs references to objects that are gone: entities go to layer "0" and the
-    /// "Standard" styles, references to missing blocks or image definitions are erased, lost ids are dropped.</summary>
+    /// "Standard" styles, references to missing blocks or image definitions are erased, lost ids are dropped.
+    /// With echo, the count of errors found and fixed is written to the command line.</summary>
     public void Audit(bool fixErrors, bool echo)
     {
         var layer0 = LayerTableObject.Find("0")?.Id ?? ObjectId.Null;
         var textStyle = TextStyleTableObject.Find("Standard")?.Id ?? ObjectId.Null;
         var dimStyle = DimStyleTableObject.Find("Standard")?.Id ?? ObjectId.Null;
-        bool Broken<T>(ObjectId id) where T : DBObject => fixErrors && id.Target is not T { IsErased: false };
+        var found = 0;
+        bool Broken<T>(ObjectId id) where T : DBObject
+        {
+            if (id.Target is T { IsErased: false }) return false;
+            found++;
+            return fixErrors;
+        }
 
         foreach (var obj in Objects.Values.Where(o => !o.IsErased).ToList())
         {
@@ -87,14 +94,16 @@ public sealed partial class Database
                     obj.SetErased(true);
                     break;
                 case BlockTableRecord b when fixErrors:
-                    b.EntityIds.RemoveAll(id => id.Target == null);
+                    found += b.EntityIds.RemoveAll(id => id.Target == null);
                     break;
                 case SymbolTable s when fixErrors:
-                    s.Records.RemoveAll(id => id.Target == null);
+                    found += s.Records.RemoveAll(id => id.Target == null);
                     break;
             }
         }
         if (Broken<LayerTableRecord>(Clayer)) Header.Clayer = layer0;
+        // The command line of this host is standard output.
+        if (echo) Console.WriteLine($"\nAudit: {found} errors found, {(fixErrors ? found : 0)} fixed");
     }
 
     private void CloneInto(ObjectIdCollection identifiers, ObjectId ownerId, IdMapping mapping, DuplicateRecordCloning cloning)

@@ -24,7 +24,7 @@ namespace RvtSheetsToDWG.OtherTools
                         var btr = (BlockTableRecord)transaction.GetObject(btrId, OpenMode.ForRead);
                         foreach (ObjectId id in btr)
                         {
-                            if (transaction.GetObject(id, OpenMode.ForWrite) is Entity entity)
+                            if (transaction.GetObject(id, OpenMode.ForWrite, false, true) is Entity entity)
                             {
                                 // Colour index 256 is ByLayer.
                                 entity.ColorIndex = 256;

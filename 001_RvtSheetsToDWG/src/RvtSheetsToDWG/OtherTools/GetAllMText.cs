@@ -41,7 +41,7 @@ namespace RvtSheetsToDWG.OtherTools
                         if (layoutsOnly && (!btr.IsLayout || btrId == modelSpaceId)) continue;
                         foreach (ObjectId id in btr)
                         {
-                            if (transaction.GetObject(id, OpenMode.ForWrite) is MText mText)
+                            if (transaction.GetObject(id, OpenMode.ForWrite, false, true) is MText mText)
                             {
                                 change(mText);
                             }
