@@ -19,7 +19,7 @@ internal static class Drawing
     [ModuleInitializer]
     internal static void UseOwnDocumentsFolder()
     {
-        var home = Path.Combine(Path.GetTempPath(), "LanvoRo.Tests-" + Environment.ProcessId);
+        var home = Path.Combine(Path.GetTempPath(), "LanvoRo.Tests");
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("HOME", home);
     }
