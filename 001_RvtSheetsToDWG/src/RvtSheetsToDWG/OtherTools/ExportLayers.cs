@@ -66,7 +66,7 @@ namespace RvtSheetsToDWG.OtherTools
             }
             File.WriteAllText(BrownSavePath.ExportFileTxt, textAll.ToString());
             // Opens the written file with whatever program the system has set for .txt files.
-            Process.Start(BrownSavePath.ExportFileTxt);
+            Process.Start(new ProcessStartInfo(BrownSavePath.ExportFileTxt) { UseShellExecute = true });
         }
     }
 }
