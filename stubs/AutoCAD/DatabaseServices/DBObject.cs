@@ -41,8 +41,6 @@ public abstract class DBObject : IDisposable
 
     public void UpgradeOpen() => _writeEnabled = true;
 
-    public void DowngradeOpen() => _writeEnabled = false;
-
     public void Dispose() { }
 
     /// <summary>The object's DXF type name ("INSERT", "MTEXT", ...), matched by selection filters (DxfCode.Start).</summary>
@@ -77,8 +75,6 @@ public class TransactionManager
     internal TransactionManager() { }
 
     public Transaction? TopTransaction => _active.Count == 0 ? null : _active[^1];
-
-    public int NumberOfActiveTransactions => _active.Count;
 
     public Transaction StartTransaction()
     {
@@ -123,8 +119,6 @@ public class Transaction : IDisposable
     }
 
     public void Commit() => End();
-
-    public void Abort() => End();
 
     public void Dispose() => End();
 

@@ -61,7 +61,6 @@ public sealed partial class Database : IDisposable
     }
 
     /// <summary>The block of the current layout (model space when TileMode is on).</summary>
-    public ObjectId CurrentSpaceId => CurrentLayoutObject?.BlockId ?? ObjectId.Null;
 
     /// <summary>Model-space extents; with nothing drawn Extmin lies above Extmax.</summary>
     public Point3d Extmin => ModelExtents().MinPoint;

@@ -181,7 +181,6 @@ public class Viewport : Entity
     private double _height;
     private Point2d _viewCenter;
     private double _viewHeight;
-    private Point3d _viewTarget;
     private bool _on = true;
     private bool _locked;
 
@@ -218,12 +217,6 @@ public class Viewport : Entity
     {
         get => _viewHeight;
         set => _viewHeight = value;
-    }
-
-    public Point3d ViewTarget
-    {
-        get => _viewTarget;
-        set => _viewTarget = value;
     }
 
     /// <summary>Paper units per model unit (Height / ViewHeight).</summary>
@@ -287,12 +280,6 @@ public class Dimension : Entity
 
     public string DimensionStyleName => (_dimensionStyle.Target as DimStyleTableRecord)?.Name ?? "";
 
-    public Point3d TextPosition
-    {
-        get => _textPosition;
-        set => _textPosition = value;
-    }
-
     internal override string DxfName => "DIMENSION";
 
     public override void TransformBy(Matrix3d transform) => _textPosition = _textPosition.TransformBy(transform);
@@ -334,7 +321,6 @@ public class MText : Entity
     private double _textHeight = 2.5;
     private ObjectId _textStyleId;
     private bool _backgroundFill;
-    private bool _useBackgroundColor;
 
     public Point3d Location
     {
@@ -355,12 +341,6 @@ public class MText : Entity
         set => _width = value;
     }
 
-    public double TextHeight
-    {
-        get => _textHeight;
-        set => _textHeight = value;
-    }
-
     public ObjectId TextStyleId
     {
         get => _textStyleId;
@@ -375,14 +355,8 @@ public class MText : Entity
         set => _backgroundFill = value;
     }
 
-    public bool UseBackgroundColor
-    {
-        get => _useBackgroundColor;
-        set => _useBackgroundColor = value;
-    }
-
     /// <summary>Width of the widest (wrapped) line.</summary>
-    public double ActualWidth
+    internal double ActualWidth
     {
         get
         {
@@ -390,8 +364,6 @@ public class MText : Entity
             return _width > 0 ? Math.Min(_width, natural) : natural;
         }
     }
-
-    public double ActualHeight => _textHeight + (LineCount - 1) * _textHeight * TextSize.LineSpacing;
 
     private int LineCount => TextSize.Lines(_contents)
         .Sum(l => _width > 0 ? Math.Max(1, (int)Math.Ceiling(l.Length * _textHeight * TextSize.CharWidth / _width)) : 1);
@@ -433,12 +405,6 @@ public class DBText : Entity
     {
         get => _position;
         set => _position = value;
-    }
-
-    public string TextString
-    {
-        get => _textString;
-        set => _textString = value ?? "";
     }
 
     public double Height

@@ -78,8 +78,6 @@ public class PlotSettings : DBObject
     internal bool StandardScale = true;
     internal StdScaleType ScaleType = StdScaleType.StdScale1To1;
     internal bool ZoomToPaper;
-    internal Extents2d WindowArea;
-    internal Point2d Origin;
 
     public PlotSettings(bool modelType)
     {
@@ -101,13 +99,7 @@ public class PlotSettings : DBObject
 
     public bool PlotCentered => Centered;
 
-    public bool UseStandardScale => StandardScale;
-
     public StdScaleType StdScaleType => ScaleType;
-
-    public Extents2d PlotWindowArea => WindowArea;
-
-    public Point2d PlotOrigin => Origin;
 
     /// <summary>The media's width and height, in the plot paper units.</summary>
     public Point2d PlotPaperSize
@@ -141,8 +133,6 @@ public class PlotSettings : DBObject
         StandardScale = source.StandardScale;
         ScaleType = source.ScaleType;
         ZoomToPaper = source.ZoomToPaper;
-        WindowArea = source.WindowArea;
-        Origin = source.Origin;
     }
 
     internal override string DxfName => "PLOTSETTINGS";
@@ -180,12 +170,6 @@ public sealed class Layout : PlotSettings
 
     public ObjectId BlockTableRecordId => BlockId;
 
-    public int TabOrder
-    {
-        get => Tab;
-        set => Tab = value;
-    }
-
     /// <summary>The viewports on the layout, its overall (paper) viewport first.</summary>
     public ObjectIdCollection GetViewports() =>
         new((BlockId.Target as BlockTableRecord)?.Entities().OfType<Viewport>().Select(v => v.Id) ?? Enumerable.Empty<ObjectId>());
@@ -215,8 +199,6 @@ public sealed class LayoutManager
         get => Db.CurrentLayoutName;
         set => Db.SetCurrentLayout(FindLayout(value).Name);
     }
-
-    public int LayoutCount => Db.LayoutDictionaryObject.Count;
 
     public bool LayoutExists(string name) => Db.LayoutDictionaryObject.Contains(name);
 
@@ -283,7 +265,6 @@ public sealed class PlotSettingsValidator
     public void SetCanonicalMediaName(PlotSettings plotSet, string mediaName)
     {
         plotSet.Media = (PlotCatalog.Find(mediaName) ?? throw Errors.New(ErrorStatus.InvalidInput, "media " + mediaName)).Name;
-        plotSet.Origin = Point2d.Origin;
     }
 
     public void SetPlotType(PlotSettings plotSet, PlotType plotType) => plotSet.Type = plotType;
@@ -299,10 +280,6 @@ public sealed class PlotSettingsValidator
     public void SetPlotPaperUnits(PlotSettings plotSet, PlotPaperUnit paperUnits) => plotSet.Units = paperUnits;
 
     public void SetPlotRotation(PlotSettings plotSet, PlotRotation rotationType) => plotSet.Rotation = rotationType;
-
-    public void SetPlotWindowArea(PlotSettings plotSet, Extents2d window) => plotSet.WindowArea = window;
-
-    public void SetPlotOrigin(PlotSettings plotSet, Point2d origin) => plotSet.Origin = origin;
 
     /// <summary>Re-reads the device's lists; here it only checks that the device is still known.</summary>
     public void RefreshLists(PlotSettings plotSet)

@@ -100,7 +100,6 @@ public sealed class LayerTableRecord : SymbolTableRecord
     private Color _color = Color.FromColorIndex(ColorMethod.ByAci, 7);
     private bool _isLocked;
     private bool _isFrozen;
-    private bool _isOff;
     private bool _isHidden;
     private LineWeight _lineWeight = LineWeight.ByLineWeightDefault;
 
@@ -120,12 +119,6 @@ public sealed class LayerTableRecord : SymbolTableRecord
     {
         get => _isFrozen;
         set => _isFrozen = value;
-    }
-
-    public bool IsOff
-    {
-        get => _isOff;
-        set => _isOff = value;
     }
 
     public bool IsHidden
@@ -269,6 +262,4 @@ public sealed class ViewTableRecord : SymbolTableRecord
 public static class SymbolUtilityServices
 {
     public static ObjectId GetBlockModelSpaceId(Database db) => db.BlockTableObject[BlockTableRecord.ModelSpace];
-
-    public static ObjectId GetBlockPaperSpaceId(Database db) => db.BlockTableObject[BlockTableRecord.PaperSpace];
 }

@@ -54,8 +54,6 @@ public readonly record struct Vector3d(double X, double Y, double Z)
         return this * (1 / length);
     }
 
-    public double DotProduct(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
-
     public Vector3d CrossProduct(Vector3d v) => new(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
 
     public Vector3d TransformBy(Matrix3d transform)
@@ -76,8 +74,6 @@ public readonly struct Matrix3d
     private readonly double[]? _m;
 
     private Matrix3d(double[] m) => _m = m;
-
-    public static Matrix3d Identity => default;
 
     private double this[int row, int column] => _m?[row * 4 + column] ?? (row == column ? 1 : 0);
 
