@@ -466,7 +466,7 @@ public sealed class Command
 
             ShowProgressBar(progressWindow);
             var microStationActions = new SheetsImportService();
-            progressWindow.ProgressBar.Maximum = dwgList.Count;
+            _numberDwgs = progressWindow.ProgressBar.Maximum = dwgList.Count;
 
             using (doc.LockDocument())
             {
@@ -977,8 +977,8 @@ public sealed class Command
 
         try
         {
-            // The viewports are deep-cloned into the same layout, then every unlocked viewport,
-            // old or new, is erased; locked ones survive the erase pass.
+            // The viewports are deep-cloned into the same layout, then the unlocked ones that were
+            // cloned are erased, so the clones take their place; locked ones survive the erase pass.
             db.DeepCloneObjects(vpIds, btrId, mapping, false);
         }
         catch (Autodesk.AutoCAD.Runtime.Exception e)
@@ -986,7 +986,7 @@ public sealed class Command
             Sle.Show($"{layout.LayoutName}\n{e}");
         }
 
-        foreach (Adt.ObjectId vid in layout.GetViewports())
+        foreach (Adt.ObjectId vid in vpIds)
         {
             var vp = vid.GetObjectAs<Adt.Viewport>(true, false, true);
             if (vp.Locked)
@@ -1076,7 +1076,8 @@ public sealed class Command
                         RunAcadVisible = false,
                         MergeLayers = _mergeLayers,
                         AutoAudit = _autoAudit,
-                        GenSheetSetManager = _genSheetSetManager
+                        GenSheetSetManager = _genSheetSetManager,
+                        ShowSettings = _showSettings
                     };
 
                     var asAString = JsonConvert.SerializeObject(settingsJson, Formatting.Indented);
@@ -1084,8 +1085,8 @@ public sealed class Command
 
                     // Only automated runs write the settings file back; the run flags and the
                     // colour and raster options are reset to false so the next start is
-                    // interactive unless the caller rewrites the file, while the merge, audit and
-                    // sheet set choices are kept.
+                    // interactive unless the caller rewrites the file, while the merge, audit,
+                    // sheet set and show-settings choices are kept.
                     break;
                 }
             }

@@ -3,20 +3,21 @@ using Autodesk.AutoCAD.DatabaseServices;
 namespace LanvoRo.Lib
 {
     /// <summary>
-    /// Opening helpers. The flags are (forWrite, openErased, forceOpenOnLockedLayer); by default an
-    /// object opens for write, also on a locked layer, so callers can change what they open.
-    /// OpenAs opens without a transaction and the caller disposes the object; GetObjectAs opens
-    /// through the top transaction. The Try forms give null when the id does not open as T.
+    /// Opening helpers. The flags are (forWrite, openErased, forceOpenOnLockedLayer), also on a
+    /// locked layer by default. OpenAs opens without a transaction, for read by default, and the
+    /// caller disposes the object; GetObjectAs opens through the top transaction, for write by
+    /// default, so callers can change what they open. The Try forms give null when the id does not
+    /// open as T.
     /// </summary>
     public static class ObjectIdExtensions
     {
-        public static T OpenAs<T>(this ObjectId id, bool forWrite = true, bool openErased = false,
+        public static T OpenAs<T>(this ObjectId id, bool forWrite = false, bool openErased = false,
             bool forceOpenOnLockedLayer = true) where T : DBObject
         {
             return (T)id.Open(Mode(forWrite), openErased, forceOpenOnLockedLayer);
         }
 
-        public static T TryOpenAs<T>(this ObjectId id, bool forWrite = true, bool openErased = false,
+        public static T TryOpenAs<T>(this ObjectId id, bool forWrite = false, bool openErased = false,
             bool forceOpenOnLockedLayer = true) where T : DBObject
         {
             if (!id.IsValid || (id.IsErased && !openErased)) return null;
