@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Windows;
-using LanvoRo.About;
 
 namespace AboutMe.Lib
 {
@@ -23,7 +22,7 @@ namespace AboutMe.Lib
 
         private void LicenseKey_Click(object sender, RoutedEventArgs e)
         {
-            new GetNewLicense(_vm).Show();
+            new LanvoRo.About.GetNewLicense(_vm).Show();
         }
     }
 }
