@@ -250,8 +250,6 @@ namespace RvtSheetsToDWG
 
         public void FoldersMergingCommand()
         {
-            SetLanguage();
-
             // Progress bar
             var progressWindow = new ProgressWindow();
 

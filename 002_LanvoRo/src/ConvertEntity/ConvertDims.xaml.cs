@@ -28,6 +28,7 @@ public partial class ConvertDims : MetroWindow
 
     public ConvertDims()
     {
+        // Build the dimension styles list
         // The lists are filled before the bindings read them.
         BuildDimList();
         InitializeComponent();
