@@ -6,12 +6,7 @@ namespace MaterialDesignThemes.Wpf
 {
     public enum ShadowDepth
     {
-        Depth0,
-        Depth1,
-        Depth2,
-        Depth3,
-        Depth4,
-        Depth5
+        Depth0
     }
 
     public static class ShadowAssist
@@ -20,7 +15,5 @@ namespace MaterialDesignThemes.Wpf
             "ShadowDepth", typeof(ShadowDepth), typeof(ShadowAssist), new FrameworkPropertyMetadata(ShadowDepth.Depth0));
 
         public static void SetShadowDepth(DependencyObject element, ShadowDepth value) => element.SetValue(ShadowDepthProperty, value);
-
-        public static ShadowDepth GetShadowDepth(DependencyObject element) => (ShadowDepth)element.GetValue(ShadowDepthProperty);
     }
 }

@@ -27,9 +27,6 @@ public class RibbonCollection<T> : IEnumerable<T>
 {
     private readonly List<T> _items = new();
 
-    public int Count => _items.Count;
-    public T this[int index] => _items[index];
-
     /// <summary>Appends the item and returns its index.</summary>
     public int Add(T item)
     {
@@ -64,7 +61,6 @@ public class RibbonPanelSource
 
 public enum RibbonItemSize
 {
-    Standard,
     Large
 }
 

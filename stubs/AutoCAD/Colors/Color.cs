@@ -23,8 +23,6 @@ public sealed class Color
         _index = index;
     }
 
-    public ColorMethod ColorMethod => _method;
-
     public short ColorIndex => _index;
 
     public bool IsByLayer => _method == ColorMethod.ByLayer;
@@ -73,10 +71,4 @@ public sealed class Color
         if (colorIndex < 1 || colorIndex > 255) throw Errors.New(ErrorStatus.InvalidInput, $"colour index {colorIndex}");
         return new Color(ColorMethod.ByAci, colorIndex);
     }
-
-    public override bool Equals(object? obj) => obj is Color c && c._method == _method && c._index == _index;
-
-    public override int GetHashCode() => _index;
-
-    public override string ToString() => IsByLayer ? "BYLAYER" : IsByBlock ? "BYBLOCK" : _index.ToString();
 }

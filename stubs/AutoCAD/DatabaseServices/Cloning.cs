@@ -136,7 +136,7 @@ public sealed partial class Database
                     table.Records.Add(copy.Id);
                     break;
             }
-            mapping.Add(new IdPair(source.Id, copy.Id, true));
+            mapping.Add(new IdPair(source.Id, copy.Id));
             copy.VisitIds(Translate);
             if (source is BlockTableRecord sourceBlock)
                 foreach (var entity in sourceBlock.Entities().ToList()) Clone(entity, copy);
@@ -164,7 +164,7 @@ public sealed partial class Database
             if (existing == null) return Clone(record, table);
             if (existing.KeepsName || cloning is DuplicateRecordCloning.Ignore or DuplicateRecordCloning.NotApplicable)
             {
-                mapping.Add(new IdPair(record.Id, existing.Id, false));
+                mapping.Add(new IdPair(record.Id, existing.Id));
                 return existing.Id;
             }
             if (cloning == DuplicateRecordCloning.Replace)
@@ -182,7 +182,7 @@ public sealed partial class Database
         /// <summary>Gives an existing record the source record's data (a block: its entities).</summary>
         private void Replace(SymbolTableRecord existing, SymbolTableRecord source)
         {
-            mapping.Add(new IdPair(source.Id, existing.Id, true));
+            mapping.Add(new IdPair(source.Id, existing.Id));
             if (existing is BlockTableRecord block && source is BlockTableRecord sourceBlock)
             {
                 foreach (var entity in block.Entities()) entity.SetErased(true);

@@ -18,8 +18,6 @@ public abstract class DBObject : IDisposable
 
     public ObjectId OwnerId => Db == null || OwnerHandle == 0 ? ObjectId.Null : new ObjectId(Db, OwnerHandle);
 
-    public Database Database => Db!;
-
     public bool IsErased => _erased;
 
     public bool IsWriteEnabled
@@ -100,8 +98,6 @@ public class Transaction : IDisposable
     public TransactionManager TransactionManager { get; }
 
     public DBObject GetObject(ObjectId id, OpenMode mode) => GetObject(id, mode, false, false);
-
-    public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) => GetObject(id, mode, openErased, false);
 
     public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer)
     {

@@ -60,8 +60,6 @@ public sealed partial class Database : IDisposable
         }
     }
 
-    /// <summary>The block of the current layout (model space when TileMode is on).</summary>
-
     /// <summary>Model-space extents; with nothing drawn Extmin lies above Extmax.</summary>
     public Point3d Extmin => ModelExtents().MinPoint;
 
@@ -72,29 +70,13 @@ public sealed partial class Database : IDisposable
 
     public Point3d Pextmax => PaperExtents().MaxPoint;
 
-    public Point2d Limmin
-    {
-        get => Header.Limmin;
-        set => Header.Limmin = value;
-    }
+    public Point2d Limmin => Header.Limmin;
 
-    public Point2d Limmax
-    {
-        get => Header.Limmax;
-        set => Header.Limmax = value;
-    }
+    public Point2d Limmax => Header.Limmax;
 
-    public Point2d Plimmin
-    {
-        get => Header.Plimmin;
-        set => Header.Plimmin = value;
-    }
+    public Point2d Plimmin => Header.Plimmin;
 
-    public Point2d Plimmax
-    {
-        get => Header.Plimmax;
-        set => Header.Plimmax = value;
-    }
+    public Point2d Plimmax => Header.Plimmax;
 
     public void ReadDwgFile(string fileName, FileShare shareOption, bool allowCPConversion, string? password) =>
         DrawingFile.Read(this, fileName);
@@ -200,15 +182,6 @@ public sealed partial class Database : IDisposable
         if (papers.Count == 0) CreateLayout("Layout1", false);
         if (LayoutByName(Header.CurrentLayout) == null) Header.CurrentLayout = Layouts().First(l => l.IsModel).Name;
         if (LayoutByName(Header.PaperLayout) == null) Header.PaperLayout = PaperLayoutObject?.Name ?? "";
-    }
-
-    internal void RenameLayout(Layout layout, string newName)
-    {
-        var oldName = layout.Name;
-        LayoutDictionaryObject.Rename(oldName, newName);
-        layout.Name = newName;
-        if (string.Equals(Header.CurrentLayout, oldName, StringComparison.OrdinalIgnoreCase)) Header.CurrentLayout = newName;
-        if (string.Equals(Header.PaperLayout, oldName, StringComparison.OrdinalIgnoreCase)) Header.PaperLayout = newName;
     }
 
     private static string PaperSpaceName(BlockTable blocks)

@@ -51,8 +51,6 @@ public abstract class Entity : DBObject
         set => _visible = value;
     }
 
-    public ObjectId BlockId => OwnerId;
-
     public Extents3d GeometricExtents => Bounds() ?? throw Errors.New(ErrorStatus.InvalidExtents);
 
     public abstract void TransformBy(Matrix3d transform);
@@ -119,12 +117,6 @@ public class BlockReference : Entity
     {
         var owner = OwnerId.Target as BlockTableRecord ?? throw Errors.New(ErrorStatus.NotInDatabase);
         foreach (var entity in Exploded()) owner.AppendEntity(entity);
-    }
-
-    /// <summary>Puts copies of the definition's entities, placed as this reference shows them, into entitySet.</summary>
-    public void Explode(DBObjectCollection entitySet)
-    {
-        foreach (var entity in Exploded()) entitySet.Add(entity);
     }
 
     private List<Entity> Exploded()
@@ -220,15 +212,7 @@ public class Viewport : Entity
     }
 
     /// <summary>Paper units per model unit (Height / ViewHeight).</summary>
-    public double CustomScale
-    {
-        get => _viewHeight == 0 ? 1 : _height / _viewHeight;
-        set
-        {
-            if (value <= 0) throw Errors.New(ErrorStatus.InvalidInput, "scale");
-            _viewHeight = _height / value;
-        }
-    }
+    public double CustomScale => _viewHeight == 0 ? 1 : _height / _viewHeight;
 
     public bool On
     {
@@ -241,12 +225,6 @@ public class Viewport : Entity
         get => _locked;
         set => _locked = value;
     }
-
-    /// <summary>1 for a layout's first (overall) viewport, 2, 3... for the next ones; -1 outside a layout.</summary>
-    public int Number =>
-        OwnerId.Target is BlockTableRecord { IsLayout: true } owner
-            ? owner.Entities().OfType<Viewport>().ToList().IndexOf(this) + 1
-            : -1;
 
     internal override string DxfName => "VIEWPORT";
 
@@ -312,7 +290,7 @@ internal static class TextSize
         width <= 0 ? null : Entity.Box(topLeft, topLeft + new Vector3d(width, -height - (lines - 1) * height * LineSpacing, 0));
 }
 
-/// <summary>Multi-line text; Location is its top-left corner.</summary>
+/// <summary>Multi-line text; its location is its top-left corner.</summary>
 public class MText : Entity
 {
     private Point3d _location;
@@ -321,12 +299,6 @@ public class MText : Entity
     private double _textHeight = 2.5;
     private ObjectId _textStyleId;
     private bool _backgroundFill;
-
-    public Point3d Location
-    {
-        get => _location;
-        set => _location = value;
-    }
 
     public string Contents
     {
@@ -393,25 +365,13 @@ public class MText : Entity
     }
 }
 
-/// <summary>Single-line text; Position is its bottom-left corner.</summary>
+/// <summary>Single-line text; its position is its bottom-left corner.</summary>
 public class DBText : Entity
 {
     private Point3d _position;
     private string _textString = "";
     private double _height = 2.5;
     private ObjectId _textStyleId;
-
-    public Point3d Position
-    {
-        get => _position;
-        set => _position = value;
-    }
-
-    public double Height
-    {
-        get => _height;
-        set => _height = value;
-    }
 
     public ObjectId TextStyleId
     {
@@ -486,12 +446,6 @@ public class RasterImage : Entity
     {
         get => _imageDefId;
         set => _imageDefId = value;
-    }
-
-    public CoordinateSystem3d Orientation
-    {
-        get => _orientation;
-        set => _orientation = value;
     }
 
     internal override string DxfName => "IMAGE";

@@ -27,7 +27,7 @@ public sealed class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
     }
 
     public IEnumerator<DBDictionaryEntry> GetEnumerator() =>
-        Keys.Select((key, i) => new DBDictionaryEntry(key, Values[i])).ToList().GetEnumerator();
+        Values.Select(value => new DBDictionaryEntry(value)).ToList().GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
@@ -48,19 +48,14 @@ public sealed class DBDictionary : DBObject, IEnumerable<DBDictionaryEntry>
         Keys.RemoveAt(i);
         Values.RemoveAt(i);
     }
-
-    internal void Rename(string oldKey, string newKey) => Keys[IndexOf(oldKey)] = newKey;
 }
 
 public readonly struct DBDictionaryEntry
 {
-    public DBDictionaryEntry(string key, ObjectId value)
+    public DBDictionaryEntry(ObjectId value)
     {
-        Key = key;
         Value = value;
     }
-
-    public string Key { get; }
 
     public ObjectId Value { get; }
 }
@@ -90,8 +85,6 @@ public class PlotSettings : DBObject
     public string PlotConfigurationName => Device;
 
     public string CanonicalMediaName => Media;
-
-    public PlotPaperUnit PlotPaperUnits => Units;
 
     public PlotRotation PlotRotation => Rotation;
 
@@ -158,15 +151,7 @@ public sealed class Layout : PlotSettings
 
     internal Layout(bool modelType) : base(modelType) { }
 
-    public string LayoutName
-    {
-        get => Name;
-        set
-        {
-            if (Db == null) Name = value;
-            else new LayoutManager(Db).RenameLayout(Name, value);
-        }
-    }
+    public string LayoutName => Name;
 
     public ObjectId BlockTableRecordId => BlockId;
 
@@ -182,7 +167,7 @@ public sealed class Layout : PlotSettings
     internal override void VisitIds(Func<ObjectId, ObjectId> visit) => BlockId = visit(BlockId);
 }
 
-/// <summary>Creates, deletes, renames and switches the layouts of the working database.</summary>
+/// <summary>Creates, deletes and switches the layouts of the working database.</summary>
 public sealed class LayoutManager
 {
     private readonly Database? _db;
@@ -209,16 +194,6 @@ public sealed class LayoutManager
     public ObjectId CreateLayout(string newName) => Db.CreateLayout(newName, false);
 
     public void DeleteLayout(string delName) => Db.DeleteLayout(FindLayout(delName));
-
-    public void RenameLayout(string oldName, string newName)
-    {
-        var layout = FindLayout(oldName);
-        if (layout.IsModel) throw Errors.New(ErrorStatus.InvalidInput, "Model cannot be renamed");
-        if (string.IsNullOrWhiteSpace(newName)) throw Errors.New(ErrorStatus.InvalidInput, "empty name");
-        if (LayoutExists(newName) && !string.Equals(oldName, newName, StringComparison.OrdinalIgnoreCase))
-            throw Errors.New(ErrorStatus.DuplicateRecordName, newName);
-        Db.RenameLayout(layout, newName);
-    }
 
     private Layout FindLayout(string name) =>
         GetLayoutId(name).Target as Layout ?? throw Errors.New(ErrorStatus.KeyNotFound, "layout " + name);

@@ -103,11 +103,7 @@ public sealed class LayerTableRecord : SymbolTableRecord
     private bool _isHidden;
     private LineWeight _lineWeight = LineWeight.ByLineWeightDefault;
 
-    public Color Color
-    {
-        get => _color;
-        set => _color = value ?? throw new ArgumentNullException(nameof(value));
-    }
+    public Color Color => _color;
 
     public bool IsLocked
     {
@@ -121,17 +117,9 @@ public sealed class LayerTableRecord : SymbolTableRecord
         set => _isFrozen = value;
     }
 
-    public bool IsHidden
-    {
-        get => _isHidden;
-        set => _isHidden = value;
-    }
+    public bool IsHidden => _isHidden;
 
-    public LineWeight LineWeight
-    {
-        get => _lineWeight;
-        set => _lineWeight = value;
-    }
+    public LineWeight LineWeight => _lineWeight;
 
     internal override bool KeepsName => RecordName == "0";
 
@@ -211,11 +199,7 @@ public sealed class DimStyleTableRecord : SymbolTableRecord
 {
     private double _dimscale = 1;
 
-    public double Dimscale
-    {
-        get => _dimscale;
-        set => _dimscale = value;
-    }
+    public double Dimscale => _dimscale;
 
     internal override string DxfName => "DIMSTYLE";
 }
@@ -225,18 +209,10 @@ public sealed class TextStyleTableRecord : SymbolTableRecord
     private string _fileName = "txt";
     private double _textSize;
 
-    public string FileName
-    {
-        get => _fileName;
-        set => _fileName = value ?? "";
-    }
+    public string FileName => _fileName;
 
     /// <summary>Fixed text height; 0 lets each text choose its own.</summary>
-    public double TextSize
-    {
-        get => _textSize;
-        set => _textSize = value;
-    }
+    public double TextSize => _textSize;
 
     internal override string DxfName => "STYLE";
 }

@@ -12,9 +12,8 @@ using Autodesk.AutoCAD.Runtime;
 namespace Autodesk.AutoCAD.EditorInput;
 
 /// <summary>
-/// The command line of a document. Messages go to standard output. Prompts take their answers,
-/// in order, from Input (Point3d or Point2d for a point, int, double, a sequence of ObjectId for a
-/// selection); an empty queue, or an answer of another kind, cancels the prompt.
+/// The command line of a document. Messages go to standard output. Nobody answers a prompt here,
+/// so every prompt is cancelled.
 /// </summary>
 public class Editor
 {
@@ -24,9 +23,6 @@ public class Editor
 
     public Document Document { get; }
 
-    /// <summary>Answers for the coming prompts, supplied by the host or a test.</summary>
-    public Queue<object> Input { get; } = new();
-
     public void WriteMessage(string message) => Console.Write(message);
 
     public void WriteMessage(string format, params object[] args) =>
@@ -35,49 +31,38 @@ public class Editor
     public PromptPointResult GetPoint(PromptPointOptions options)
     {
         WriteMessage(options.Message);
-        return Answer() switch
-        {
-            Point3d p => new PromptPointResult(PromptStatus.OK, p),
-            Point2d p => new PromptPointResult(PromptStatus.OK, new Point3d(p.X, p.Y, 0)),
-            _ => new PromptPointResult(PromptStatus.Cancel)
-        };
+        return new PromptPointResult(PromptStatus.Cancel);
     }
 
-    /// <summary>A value outside the limits is refused and the next answer is taken, as the command line re-prompts.</summary>
     public PromptIntegerResult GetInteger(PromptIntegerOptions options)
     {
         WriteMessage(options.Message);
-        while (Answer() is int value)
-        {
-            if (value >= options.LowerLimit && value <= options.UpperLimit)
-                return new PromptIntegerResult(PromptStatus.OK, value);
-            WriteMessage($"\nValue must be between {options.LowerLimit} and {options.UpperLimit}.\n{options.Message}");
-        }
         return new PromptIntegerResult(PromptStatus.Cancel);
     }
 
     public PromptDoubleResult GetDouble(PromptDoubleOptions options)
     {
         WriteMessage(options.Message);
-        return Answer() switch
-        {
-            double d => new PromptDoubleResult(PromptStatus.OK, d),
-            int i => new PromptDoubleResult(PromptStatus.OK, i),
-            _ => new PromptDoubleResult(PromptStatus.Cancel)
-        };
+        return new PromptDoubleResult(PromptStatus.Cancel);
     }
 
-    /// <summary>The picked objects that pass the filter; Error when none does.</summary>
     public PromptSelectionResult GetSelection(PromptSelectionOptions options, SelectionFilter filter)
     {
         WriteMessage(options.MessageForAdding);
-        if (Answer() is not IEnumerable<ObjectId> picked) return new PromptSelectionResult(PromptStatus.Cancel);
-        var picks = picked.ToHashSet();
-        return Select(filter, id => picks.Contains(id));
+        return new PromptSelectionResult(PromptStatus.Cancel);
     }
 
     /// <summary>Every entity of model space and of the paper layouts that passes the filter; Error when none does.</summary>
-    public PromptSelectionResult SelectAll(SelectionFilter filter) => Select(filter, _ => true);
+    public PromptSelectionResult SelectAll(SelectionFilter filter)
+    {
+        var selected = DrawingEntities(Document.Database)
+            .Where(e => filter.Value.All(condition => Matches(condition, e.Entity, e.InModelSpace)))
+            .Select(e => new SelectedObject(e.Entity.Id))
+            .ToList();
+        return selected.Count == 0
+            ? new PromptSelectionResult(PromptStatus.Error)
+            : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(selected));
+    }
 
     /// <summary>A copy of the view of the current layout; each layout keeps its own view.</summary>
     public ViewTableRecord GetCurrentView() =>
@@ -114,19 +99,6 @@ public class Editor
         }
     }
 
-    private object? Answer() => Input.Count > 0 ? Input.Dequeue() : null;
-
-    private PromptSelectionResult Select(SelectionFilter filter, Func<ObjectId, bool> picked)
-    {
-        var selected = DrawingEntities(Document.Database)
-            .Where(e => picked(e.Entity.Id) && filter.Value.All(condition => Matches(condition, e.Entity, e.InModelSpace)))
-            .Select(e => new SelectedObject(e.Entity.Id))
-            .ToList();
-        return selected.Count == 0
-            ? new PromptSelectionResult(PromptStatus.Error)
-            : new PromptSelectionResult(PromptStatus.OK, new SelectionSet(selected));
-    }
-
     /// <summary>The entities of model space and of every paper layout, in layout and drawing order.</summary>
     internal static IEnumerable<(Entity Entity, bool InModelSpace)> DrawingEntities(Database database) =>
         from layout in database.Layouts()
@@ -139,8 +111,6 @@ public class Editor
         int code = condition.TypeCode;
         if (code == (int)DxfCode.Start)
             return string.Equals(entity.DxfName, (string)condition.Value, StringComparison.OrdinalIgnoreCase);
-        if (code == (int)DxfCode.LayerName)
-            return string.Equals(entity.Layer, (string)condition.Value, StringComparison.OrdinalIgnoreCase);
         if (code == (int)DxfCode.ViewportVisibility) // 0 model space, 1 paper space
             return Convert.ToInt32(condition.Value) == (inModelSpace ? 0 : 1);
         if (code == (int)DxfCode.Visibility) // 0 visible, 1 invisible

@@ -37,15 +37,9 @@ public readonly record struct Vector3d(double X, double Y, double Z)
 
     public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
-    public static Vector3d operator +(Vector3d a, Vector3d b) => new(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-
     public static Vector3d operator -(Vector3d a, Vector3d b) => new(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
-    public static Vector3d operator -(Vector3d a) => new(-a.X, -a.Y, -a.Z);
-
     public static Vector3d operator *(Vector3d a, double f) => new(a.X * f, a.Y * f, a.Z * f);
-
-    public static Vector3d operator *(double f, Vector3d a) => a * f;
 
     public Vector3d GetNormal()
     {

@@ -18,10 +18,6 @@ public sealed class PlotConfigInfoCollection : IEnumerable<PlotConfigInfo>
 
     internal PlotConfigInfoCollection(List<PlotConfigInfo> items) => _items = items;
 
-    public int Count => _items.Count;
-
-    public PlotConfigInfo this[int index] => _items[index];
-
     public IEnumerator<PlotConfigInfo> GetEnumerator() => _items.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

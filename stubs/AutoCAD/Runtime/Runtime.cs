@@ -30,9 +30,7 @@ public class Exception : System.Exception
 {
     public Exception(ErrorStatus errorStatus) : this(errorStatus, "e" + errorStatus) { }
 
-    public Exception(ErrorStatus errorStatus, string message) : base(message) => ErrorStatus = errorStatus;
-
-    public ErrorStatus ErrorStatus { get; }
+    public Exception(ErrorStatus errorStatus, string message) : base(message) { }
 }
 
 /// <summary>Marks a method as the command of the given name.</summary>

@@ -9,7 +9,6 @@ public class OpenFileDialog
     [Flags]
     public enum OpenFileDialogFlags
     {
-        None = 0,
         AllowMultiple = 1
     }
 
