@@ -3,11 +3,11 @@ using Autodesk.AutoCAD.DatabaseServices;
 namespace LanvoRo.Lib
 {
     /// <summary>
-    /// Opening helpers. The flags are (forWrite, openErased, forceOpenOnLockedLayer), also on a
-    /// locked layer by default. OpenAs opens without a transaction, for read by default, and the
-    /// caller disposes the object; GetObjectAs opens through the top transaction, for write by
-    /// default, so callers can change what they open. The Try forms give null when the id does not
-    /// open as T.
+    /// Opening helpers. The flags are (forWrite, openErased, forceOpenOnLockedLayer); by default an
+    /// object opens also on a locked layer. OpenAs opens without a transaction, for read by default,
+    /// and the caller disposes the object; GetObjectAs opens through the top transaction, for write
+    /// by default, so callers can change what they open. The Try forms give null when the id does
+    /// not open as T.
     /// </summary>
     public static class ObjectIdExtensions
     {
