@@ -122,9 +122,10 @@ public sealed class Command
 
     private string[] GetDwgFiles(string drawingFolder)
     {
-        // The test is case sensitive on the last four characters, so files ending in ".DWG" are
-        // not picked up.
-        var PdfFiles = Directory.GetFiles(drawingFolder).Where(s => s.Substring(s.Length - 4) == ".dwg").ToArray();
+        // The extension is compared without regard to case, so files ending in ".DWG" are picked
+        // up too.
+        var PdfFiles = Directory.GetFiles(drawingFolder)
+            .Where(s => s.Substring(s.Length - 4).Equals(".dwg", StringComparison.OrdinalIgnoreCase)).ToArray();
         return PdfFiles;
     }
 
@@ -229,9 +230,10 @@ public sealed class Command
             var idx0 = 0;
             var k0 = 0;
 
-            // The outer loop restarts the file list after a failed import; idx0 is stepped back on
-            // failure so the inner loop resumes at the file that failed instead of skipping it.
-            while (idx0 == 0 || idx0 + 1 < listPdfFiles.Count)
+            // The outer loop restarts the file list after a failed import; when the user answers
+            // Yes, idx0 is stepped back so the inner loop resumes at the file that failed; with No
+            // that file is skipped.
+            while (idx0 == 0 || idx0 < listPdfFiles.Count)
             {
                 foreach (var fn in listPdfFiles)
                 {
@@ -255,20 +257,21 @@ public sealed class Command
                     }
                     catch (Autodesk.AutoCAD.Runtime.Exception ex)
                     {
-                        idx0--;
                         var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
                             MessageBoxButtons.YesNo);
                         if (rs == DialogResult.Yes)
                         {
+                            idx0--;
                             break;
                         }
                     }
                 }
 
-                // k0 counts passes of the outer loop; after three passes the merge gives up with
-                // an error message so a file that keeps failing cannot loop forever.
+                // k0 counts passes of the outer loop; after three passes that leave files to do,
+                // the merge gives up with an error message so a file that keeps failing cannot
+                // loop forever.
                 k0++;
-                if (k0 <= 2)
+                if (k0 <= 2 || (idx0 > 0 && idx0 >= listPdfFiles.Count))
                 {
                     continue;
                 }
@@ -297,7 +300,7 @@ public sealed class Command
             var idx0 = 0;
             var k0 = 0;
 
-            while (idx0 == 0 || idx0 + 1 < listPdfFiles.Count)
+            while (idx0 == 0 || idx0 < listPdfFiles.Count)
             {
                 foreach (var fn in listPdfFiles)
                 {
@@ -319,11 +322,11 @@ public sealed class Command
                     }
                     catch (Autodesk.AutoCAD.Runtime.Exception ex)
                     {
-                        idx0--;
                         var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
                             MessageBoxButtons.YesNo);
                         if (rs == DialogResult.Yes)
                         {
+                            idx0--;
                             break;
                         }
                     }
@@ -332,7 +335,7 @@ public sealed class Command
                 // This variant gives up after two passes instead of three, so a file that keeps
                 // failing is retried once fewer than in the one-folder merge.
                 k0++;
-                if (k0 >= 2)
+                if (k0 >= 2 && (idx0 == 0 || idx0 < listPdfFiles.Count))
                 {
                     Sle.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
@@ -474,9 +477,9 @@ public sealed class Command
                 var k0 = 0;
 
                 // Unlike the other merge loops, this loop has no pass limit; it ends only when
-                // idx0 + 1 reaches the list count, so a file that always fails is retried until
-                // the third-failure branch moves past it.
-                while (idx0 == 0 || idx0 + 1 < dwgList.Count)
+                // idx0 reaches the list count, so a file that always fails is retried until the
+                // third-failure branch moves past it.
+                while (idx0 == 0 || idx0 < dwgList.Count)
                 {
                     foreach (var fn in dwgList)
                     {
@@ -495,11 +498,12 @@ public sealed class Command
                         try
                         {
                             microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
+                            k0 = 0;
                         }
                         catch (Autodesk.AutoCAD.Runtime.Exception ex)
                         {
-                            // Failures here are counted across files; on the third failure the
-                            // file is reported and skipped with continue, otherwise idx0 is
+                            // Failures here are counted until a file imports; on the third failure
+                            // the file is reported and skipped with continue, otherwise idx0 is
                             // stepped back and the inner loop breaks so the outer loop retries
                             // from the failed file.
                             k0++;
@@ -734,20 +738,20 @@ public sealed class Command
                                 DispatcherPriority.Background);
                             List<string> layerMasters = layers.Skip(1)
                                 .Select(l => l.FullName).ToList();
-                            LayerInfo layerReplace = null;
+                            // A non-candidate layer that already bears the group's name takes
+                            // the group's entities in place of the master layer.
+                            LayerInfo layerReplace = layerNoNames.FirstOrDefault(info =>
+                                string.Equals(info.FullName, idGroup.Key, StringComparison.OrdinalIgnoreCase));
                             foreach (Adt.ObjectId blockId in block)
                             {
                                 var btr = blockId.GetObjectAs<Adt.BlockTableRecord>(false, false, true);
                                 foreach (var entity in GetEntities(btr))
                                 {
-                                    // Each entity is first matched against the non-candidate
-                                    // layers by substring of the full name; a match moves it
-                                    // there, and only unmatched entities on a duplicate layer move
-                                    // to the master layer.
-                                    layerReplace = layerNoNames
-                                        .FirstOrDefault(info => entity.Layer
-                                            .Contains(info.FullName));
-                                    if (layerReplace != null)
+                                    // An entity on one of the group's layers moves to that
+                                    // layer when it exists; otherwise only entities on a
+                                    // duplicate layer move to the master layer.
+                                    if (layerReplace != null && (entity.Layer == layerMaster.FullName ||
+                                                                 layerMasters.Contains(entity.Layer)))
                                     {
                                         entity.SetLayerId(layerReplace.Layer.Id, false);
                                     }
@@ -979,11 +983,13 @@ public sealed class Command
         {
             // The viewports are deep-cloned into the same layout, then the unlocked ones that were
             // cloned are erased, so the clones take their place; locked ones survive the erase pass.
+            // When the clone fails, the viewports are kept as they are.
             db.DeepCloneObjects(vpIds, btrId, mapping, false);
         }
         catch (Autodesk.AutoCAD.Runtime.Exception e)
         {
             Sle.Show($"{layout.LayoutName}\n{e}");
+            return;
         }
 
         foreach (Adt.ObjectId vid in vpIds)
