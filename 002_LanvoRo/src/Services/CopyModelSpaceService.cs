@@ -50,7 +50,7 @@ namespace LanvoRo.Services
                         using (var rasterImage = im.TryOpenAs<RasterImage>())
                         {
                             if (rasterImage == null) continue;
-                            var oldRasterImageDef = rasterImage.ImageDefId.TryOpenAs<RasterImageDef>();
+                            using var oldRasterImageDef = rasterImage.ImageDefId.TryOpenAs<RasterImageDef>();
                             if (oldRasterImageDef == null) continue;
                             if (imageFileNames.ContainsKey(oldRasterImageDef.SourceFileName)) continue;
                             imageFileNames.Add(oldRasterImageDef.SourceFileName, oldRasterImageDef.ActiveFileName);

@@ -28,7 +28,7 @@ namespace LanvoRo.Services
         /// </summary>
         public void ImportSheets(string dwgFile, bool autorun, ref Point2d maxP)
         {
-            var importDb = new Database(false, true);
+            using var importDb = new Database(false, true);
             importDb.CloseInput(true);
             importDb.ReadDwgFile(dwgFile, FileShare.ReadWrite, true, string.Empty);
             _copyModelSpaceService.Copy(importDb, ref maxP, out var move,
@@ -40,7 +40,7 @@ namespace LanvoRo.Services
             {
                 foreach (var entry in importLayoutDict)
                 {
-                    var importLayout = entry.Value.OpenAs<Layout>();
+                    using var importLayout = entry.Value.OpenAs<Layout>();
                     // The Model layout is skipped. Only paper-space layouts are copied.
                     if (importLayout.ModelType) continue;
                     var docName = Path.GetFileNameWithoutExtension(dwgFile);
