@@ -68,14 +68,20 @@ public partial class ConvertHatch
                 HatchExtensions.Add(new HatchExtension(hatch));
             }
 
+            // Replaces the collection object after the loop, so only one row per pattern name
+            // remains, sorted semi-numerically.
+            HatchExtensions = new ObservableCollection<HatchExtension>(HatchExtensions
+                .DistinctBy(x => x.FullName)
+                .OrderBy(x => x.FullName, new SemiNumericComparer()).ToList());
+
+            // The scale offered is the first hatch row's, read while its transaction is open.
+            if (HatchExtensions.Count > 0)
+            {
+                PatternScale = HatchExtensions[0].HatchObj.PatternScale;
+            }
+
             transaction.Commit();
         }
-
-        // Replaces the collection object after the loop, so only one row per pattern name remains,
-        // sorted semi-numerically.
-        HatchExtensions = new ObservableCollection<HatchExtension>(HatchExtensions
-            .DistinctBy(x => x.FullName)
-            .OrderBy(x => x.FullName, new SemiNumericComparer()).ToList());
         
         foreach (var hatch in HatchPatterns.Instance.AllPatterns)
         {
@@ -87,13 +93,6 @@ public partial class ConvertHatch
         // Finds the index of the first entry, so this is 0 when the list has items and -1 when it
         // is empty.
         TargetHatchIndex = HatchList.FindIndex(ext => ext == HatchList.FirstOrDefault());
-        // The index belongs to HatchList but reads HatchExtensions; the bounds check only prevents
-        // an out-of-range read, and the scale comes from whichever hatch row sorts at that
-        // position.
-        if (TargetHatchIndex >= 0 && TargetHatchIndex < HatchExtensions.Count)
-        {
-            PatternScale = HatchExtensions[TargetHatchIndex].HatchObj.PatternScale;
-        }
     }
 
     private void TargetView_OnSelectionChanged(object sender, SelectionChangedEventArgs e) { }
@@ -136,8 +135,8 @@ public partial class ConvertHatch
         {
             foreach (SelectedObject selectedObject in psr.Value)
             {
-                // Open the hatch object for modification
-                var hatch = (Hatch)transaction.GetObject(selectedObject.ObjectId, OpenMode.ForWrite);
+                // Open the hatch object for modification, also on a locked layer
+                var hatch = (Hatch)transaction.GetObject(selectedObject.ObjectId, OpenMode.ForWrite, false, true);
                     
                 yield return hatch;
             }
