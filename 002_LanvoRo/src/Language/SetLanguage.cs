@@ -65,10 +65,10 @@ namespace LanvoRo.Language
                     resDict.Source = new Uri(shareAssembly + "fr_IF.xaml", UriKind.Absolute);
                     break;
                 case "cns": // chinese simplified                    
-                    resDict.Source = new Uri(shareAssembly + "cnt_IF.xaml", UriKind.Absolute);
+                    resDict.Source = new Uri(shareAssembly + "cns_IF.xaml", UriKind.Absolute);
                     break;
                 case "cnt": // chinese traditional
-                    resDict.Source = new Uri(shareAssembly + "cns_IF.xaml", UriKind.Absolute);
+                    resDict.Source = new Uri(shareAssembly + "cnt_IF.xaml", UriKind.Absolute);
                     break;
                 case "vi": // vietnamese
                     resDict.Source = new Uri(shareAssembly + "vi_IF.xaml", UriKind.Absolute);
