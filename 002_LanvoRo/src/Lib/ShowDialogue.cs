@@ -18,6 +18,7 @@ namespace LanvoRo.Lib
             {
                 WindowTitle = "LanvoRo Welcome!",
                 MainInstruction = mainContent,
+                VerificationText = verificationText,
                 UseCommandLinks = true,
                 AllowDialogCancellation = false
             };

@@ -52,6 +52,7 @@ public class TaskDialog
 {
     public string? WindowTitle { get; set; }
     public string? MainInstruction { get; set; }
+    public string? VerificationText { get; set; }
     public bool UseCommandLinks { get; set; }
     public bool AllowDialogCancellation { get; set; }
     public List<TaskDialogButton> Buttons { get; } = new();
@@ -83,6 +84,14 @@ public class TaskDialog
                 window.Close();
             };
             panel.Children.Add(control);
+        }
+        // A verification text adds a check box; a click on it is reported to Callback.
+        if (!string.IsNullOrEmpty(VerificationText))
+        {
+            var verification = new CheckBox { Content = VerificationText, Margin = new Thickness(0, 12, 0, 0) };
+            verification.Click += (_, _) =>
+                Callback?.Invoke(active, new TaskDialogCallbackArgs(TaskDialogNotification.VerificationClicked, 0), null);
+            panel.Children.Add(verification);
         }
         // Without cancellation the dialog closes only through a button.
         window.Closing += (_, e) => e.Cancel = !AllowDialogCancellation && !chosen;
