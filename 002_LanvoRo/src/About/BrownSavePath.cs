@@ -47,7 +47,7 @@ public class BrownSavePath
             OverwritePrompt = true,
             CheckPathExists = true,
             DefaultExt = "rfa",
-            Filter = "Text files (*.txt)|*.txt|All files (*.*)|*.*",
+            Filter = "Family files (*.rfa)|*.rfa|All files (*.*)|*.*",
             FilterIndex = 1,
             RestoreDirectory = true,
             FileName = fileName

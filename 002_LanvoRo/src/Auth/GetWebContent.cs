@@ -87,9 +87,9 @@ namespace LanvoRo.Auth
             {
                 foreach (var row in values)
                 {
-                    if ((row[1] as String) == AppId)
+                    if ((row.ElementAtOrDefault(1) as String) == AppId)
                     {
-                        return row[index] as String;
+                        return row.ElementAtOrDefault(index) as String;
                     }
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Numerics;
 using System.Text.RegularExpressions;
 
 namespace LanvoRo.Lib
@@ -50,13 +51,13 @@ namespace LanvoRo.Lib
                     }
                     else
                     {
-                        if (int.TryParse(xStrings[i], out var xInt))
+                        if (BigInteger.TryParse(xStrings[i], out var xInt))
                         {
-                            if (int.TryParse(yStrings[i], out var yInt))
+                            if (BigInteger.TryParse(yStrings[i], out var yInt))
                             {
                                 // When the values are equal, the longer digit run sorts later, so
                                 // "2" comes before "02".
-                                nReturn = xInt != yInt ? xInt - yInt : xStrings[i].Length - yStrings[i].Length;
+                                nReturn = xInt != yInt ? xInt.CompareTo(yInt) : xStrings[i].Length - yStrings[i].Length;
                             }
                             else
                             {

@@ -21,8 +21,8 @@ namespace LanvoRo.RasterToOle
         }
 
         /// <summary>
-        /// The Closed handler writes again, so OK saves twice. Closing by any path, including
-        /// Cancel, also saves the current values.
+        /// The Closed handler writes again, so OK saves twice. Closing the window by its own
+        /// button also saves the current values; Cancel does not.
         /// </summary>
         private void SaveSettingsClick(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -73,6 +73,7 @@ namespace LanvoRo.RasterToOle
 
         private void Cancel_btn(object sender, System.Windows.RoutedEventArgs e)
         {
+            Closed -= GeneralSettingsWD_OnClosed;
             Close();
         }
 
