@@ -637,7 +637,9 @@ namespace RvtSheetsToDWG
                                 {
                                     info.Layer.Erase();
                                 }
-                                // Rename new Layers
+                                // Rename new Layers; erase instead when the names of this whole
+                                // group hold a kept layer's name, as its entities went there
+                                countedLyrTblRec = restLayers.FirstOrDefault(info => orderLayers.All(l => l.FullName.Contains(info.FullName)));
                                 if (countedLyrTblRec == null)
                                 {
                                     newLayerInfo.Layer.Name = newLayerInfo.UniqLayerName;
