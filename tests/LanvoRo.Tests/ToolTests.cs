@@ -96,6 +96,20 @@ public class ToolTests
     }
 
     [Fact]
+    public void A_title_block_on_a_locked_layer_is_renamed_too()
+    {
+        var db = Drawing.Open();
+        var locked = db.AddLayer("LOCKED");
+        var block = TitleBlock(db, "ABC_TB-12-A");
+        block.LayerId = locked.Id;
+        locked.IsLocked = true;
+
+        ChangeMTextInBlock.ChangeTextBlockLayout();
+
+        Assert.Equal("_TB-12", block.Name);
+    }
+
+    [Fact]
     public void Model_space_images_become_OLE_pictures_of_the_same_place_and_size()
     {
         var db = Drawing.Open("raster.json");

@@ -33,7 +33,7 @@ namespace RvtSheetsToDWG.OtherTools
 
                     var brRefs =
                         (from id in resultSelectionSet.Value.GetObjectIds()
-                         let obj = transaction.GetObject(id, OpenMode.ForWrite)
+                         let obj = transaction.GetObject(id, OpenMode.ForWrite, false, true)
                          let br = (BlockReference)obj
                          select br).ToList();
 
@@ -167,7 +167,7 @@ namespace RvtSheetsToDWG.OtherTools
                 var brIds = oldBlkTblRec.GetBlockReferenceIds(true, true);
                 foreach (var brId in brIds)
                 {
-                    var br = (BlockReference)transaction.GetObject(brId, OpenMode.ForWrite);
+                    var br = (BlockReference)transaction.GetObject(brId, OpenMode.ForWrite, false, true);
                     br.BlockTableRecord = newBlkTblRecId;
                 }
                 transaction.Commit();
