@@ -738,6 +738,10 @@ namespace RvtSheetsToDWG
                                             }
                                         }
 
+                                        // Model has no sheet, so like a deleted layout it does
+                                        // not advance count.
+                                        if (importLayout.ModelType) continue;
+
                                         // Check whether the current tab is in the layout / model tab
                                         if (importLayout.ModelType == false)
                                         {
@@ -758,8 +762,7 @@ namespace RvtSheetsToDWG
                                             {
                                                 // Paper sizes are applied by position only when
                                                 // there is one width per sheet file; count includes
-                                                // the Model entry and every layout not deleted
-                                                // above.
+                                                // every paper layout not deleted above.
                                                 if (AutoRunCmd() == true
                                                     && _sheetFiles != null 
                                                     && _sheetFiles.Count == _paperWidthList.Count
