@@ -250,6 +250,8 @@ namespace RvtSheetsToDWG
 
         public void FoldersMergingCommand()
         {
+            SetLanguage();
+
             // Progress bar
             var progressWindow = new ProgressWindow();
 
