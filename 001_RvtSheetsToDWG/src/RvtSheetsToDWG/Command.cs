@@ -265,7 +265,7 @@ namespace RvtSheetsToDWG
                 #region auto naming Dwg
                 // With more than one folder, the output is named after the parent of the first
                 // folder. Example: C:\P\A and C:\P\B give C:\P\Merged_P.dwg.
-                if (_sheetFolders.FirstOrDefault() != null && _sheetFolders.Count > 1)
+                if (_sheetFolders?.FirstOrDefault() != null && _sheetFolders.Count > 1)
                 {
                     var parentFolder = new DirectoryInfo(_sheetFolders.FirstOrDefault() ?? "Default").Parent;
                     _filePath = Path.Combine(parentFolder.FullName, "Merged_" + parentFolder.Name + ".dwg");
