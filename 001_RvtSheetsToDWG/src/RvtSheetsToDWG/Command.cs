@@ -242,10 +242,10 @@ namespace RvtSheetsToDWG
             {
                 // Close Progress bar
                 progressWindow.Close();
-            }
 
-            // Reset the export settings
-            WriteExportSheets();
+                // Reset the export settings
+                WriteExportSheets();
+            }
         }
 
         public void FoldersMergingCommand()
@@ -283,13 +283,14 @@ namespace RvtSheetsToDWG
                     // The clicking cross button in wpf window
                     if (dialogResult == false)
                     {
+                        WriteExportSheets();
                         return;
                     }
                 }
 
                 // Select the FilePaths And Order By ascending
                 var folders = SelectMergingFolder();
-                if (folders == null) return;
+                if (folders == null) { WriteExportSheets(); return; }
                 var mergingFiles = new List<List<string>>();
 
                 // Only *.dwg files directly inside each folder are taken, and the flattened list
@@ -303,7 +304,7 @@ namespace RvtSheetsToDWG
                 }
                 
                 var mergedFiles = FlattenNestedList(mergingFiles);
-                if (mergedFiles == null || mergedFiles.Count == 0) return;
+                if (mergedFiles == null || mergedFiles.Count == 0) { WriteExportSheets(); return; }
 
                 // Show progress bar
                 ShowProgressBar(progressWindow);
