@@ -184,13 +184,14 @@ namespace RvtSheetsToDWG
                             try
                             {
                                 sheetsImportService.ImportSheets(rawFile, AutoRunCmd(), ref basePoint);
+                                restart = 0;
                             }
                             catch (Exception ex)
                             {
-                                // The counter is shared by all files and only cleared after a file
-                                // is given up on, so each file gets up to three attempts in a row;
-                                // on the third failure a warning is shown and the loop moves on to
-                                // the next file.
+                                // The counter is cleared after each import that succeeds and after
+                                // a file is given up on, so each file gets up to three attempts in a
+                                // row; on the third failure a warning is shown and the loop moves on
+                                // to the next file.
                                 restart++;
                                 if (restart > 2)
                                 {
@@ -360,6 +361,7 @@ namespace RvtSheetsToDWG
                             try
                             {
                                 sheetsImportService.ImportSheets(rawFile, AutoRunCmd(), ref basePoint);
+                                restart = 0;
                             }
                             catch (Exception ex)
                             {
