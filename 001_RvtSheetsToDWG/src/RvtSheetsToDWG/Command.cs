@@ -148,8 +148,9 @@ namespace RvtSheetsToDWG
                     // Restart if the import has an error
                     var restart = 0;
                     
-                    // Running steps
-                    while (i == 0 || i + 1 < mergingFiles.Count)
+                    // Running steps; restart > 0 means a file failed and is tried again,
+                    // the last one too
+                    while (i == 0 || i + 1 < mergingFiles.Count || restart > 0)
                     {
                         // Merging Files
                         foreach (var rawFile in mergingFiles)
@@ -327,8 +328,9 @@ namespace RvtSheetsToDWG
                     // Restart if the import has an error
                     var restart = 0;
                     
-                    // Running steps
-                    while (i == 0 || i + 1 < mergedFiles.Count)
+                    // Running steps; restart > 0 means a file failed and is tried again,
+                    // the last one too
+                    while (i == 0 || i + 1 < mergedFiles.Count || restart > 0)
                     {
                         // Merging Files
                         foreach (var rawFile in mergedFiles)
