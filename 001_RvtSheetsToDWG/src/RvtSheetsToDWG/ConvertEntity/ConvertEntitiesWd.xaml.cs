@@ -169,7 +169,8 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         /// <summary>
         /// Each preselection takes the style or pattern of the first matching object. IndexOf gives
-        /// -1 when that name is not in the list, which leaves the combo box with no selection.
+        /// -1 when that name is not in the list, which leaves the combo box with no selection; with
+        /// no dimension picked the dimension index is -1 too, so Convert All leaves dimensions alone.
         /// </summary>
         private void SetTargetList()
         {
@@ -183,6 +184,7 @@ namespace RvtSheetsToDWG.ConvertEntity
             if (dimEntity == null)
             {
                 DimListCtrl.IsEnabled = false;
+                TargetDimIndex = -1;
             }
             else
             {
@@ -343,6 +345,10 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         private void ConvertDimCmd(List<Entity> entities)
         {
+            if (TargetDimIndex < 0)
+            {
+                return;
+            }
             var dimBtr = _dimStyles[TargetDimIndex];
             foreach (var ent in entities)
             {
