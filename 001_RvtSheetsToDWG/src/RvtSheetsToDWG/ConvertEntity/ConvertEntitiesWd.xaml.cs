@@ -169,8 +169,8 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         /// <summary>
         /// Each preselection takes the style or pattern of the first matching object. IndexOf gives
-        /// -1 when that name is not in the list, which leaves the combo box with no selection; with
-        /// no dimension picked the dimension index is -1 too, so Convert All leaves dimensions alone.
+        /// -1 when that name is not in the list, which leaves the combo box with no selection; a
+        /// kind with no picked object also gets -1, so Convert All leaves that kind alone.
         /// </summary>
         private void SetTargetList()
         {
@@ -196,6 +196,7 @@ namespace RvtSheetsToDWG.ConvertEntity
             if (textEntity == null)
             {
                 TextListCtrl.IsEnabled = false;
+                TargetTextIndex = -1;
             }
             else
             {
@@ -215,6 +216,7 @@ namespace RvtSheetsToDWG.ConvertEntity
             if (hatchEntity == null)
             {
                 HatchListCtrl.IsEnabled = false;
+                TargetHatchIndex = -1;
             }
             else
             {
@@ -361,6 +363,10 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         private void ConvertTextCmd(List<Entity> entities)
         {
+            if (TargetTextIndex < 0)
+            {
+                return;
+            }
             var textBtr = _textStyles[TargetTextIndex];
             foreach (var ent in entities)
             {
@@ -379,8 +385,8 @@ namespace RvtSheetsToDWG.ConvertEntity
         private void ConvertHatchCmd(List<Entity> entities)
         {
             // An index of -1 means no pattern is selected, for example when the first hatch's
-            // pattern was not in the list. The hatch step is then skipped so the list is not
-            // indexed with -1.
+            // pattern was not in the list or no hatch was picked. The hatch step is then skipped
+            // so the list is not indexed with -1.
             if (TargetHatchIndex < 0)
             {
                 return;
