@@ -50,6 +50,9 @@ namespace RvtSheetsToDWG.ConvertEntity
             // The lists are filled before the bindings read them.
             EntityExtensions = new ObservableCollection<EntityExtension>();
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            // The picked objects stay open in this outer transaction until SetTargetList has read
+            // them.
+            using var tr = doc.TransactionManager.StartTransaction();
             
             // BuildEntityList is a lazy iterator. Its transaction opens on the first pass of this
             // loop and commits only after the last picked object has been read.
@@ -71,6 +74,7 @@ namespace RvtSheetsToDWG.ConvertEntity
 
             SetTargetList();
             DataContext = this;
+            tr.Commit();
         }
 
         /// <summary>
