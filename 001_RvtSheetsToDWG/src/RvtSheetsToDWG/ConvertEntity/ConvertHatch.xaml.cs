@@ -16,6 +16,7 @@ using MahApps.Metro.Controls;
 using QuateVik;
 using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
+using static LanvoRo.Lib.ObjectIdExtensions;
 using static RvtSheetsToDWG.ConvertEntity.HatchExtension;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
@@ -75,8 +76,10 @@ public partial class ConvertHatch
         HatchList = HatchList.OrderBy(s => s, new SemiNumericComparer()).ToList();
         // This gives 0 when the pattern list has entries and -1 when it is empty.
         TargetHatchIndex = HatchList.FindIndex(ext => ext == HatchList.FirstOrDefault());
+        // The hatch was closed with the transaction above, so it is opened again to be read.
         if (TargetHatchIndex >= 0 && TargetHatchIndex < HatchExtensions.Count)
-            PatternScale = HatchExtensions[TargetHatchIndex].HatchObj.PatternScale;
+            using (var hatch = HatchExtensions[TargetHatchIndex].HatchObj.Id.OpenAs<Hatch>())
+                PatternScale = hatch.PatternScale;
     }
 
     private void TargetView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
