@@ -40,12 +40,13 @@ public partial class ConvertHatch
     /// </summary>
     public ConvertHatch()
     {
+        // The lists are filled before the bindings read them.
+        BuildHatchList();
         InitializeComponent();
         MaterialDesignThemes.Wpf.ShadowAssist.SetShadowDepth(this, MaterialDesignThemes.Wpf.ShadowDepth.Depth0);
         DataContext = this;
         Icon = new BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, "About.ico")));
         MainWindow.Title = "CONVERT HATCH - VER: " + InitializeUtils.AssemVersion;
-        BuildHatchList();
     }
 
     private void BuildHatchList()

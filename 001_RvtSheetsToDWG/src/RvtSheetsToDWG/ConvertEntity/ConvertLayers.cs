@@ -32,6 +32,8 @@ namespace RvtSheetsToDWG.ConvertEntity
         
         public ConvertLayers()
         {
+            // The lists are filled before the bindings read them.
+            BuildLayerList();
             InitializeComponent();
             MaterialDesignThemes.Wpf.ShadowAssist.SetShadowDepth(this, MaterialDesignThemes.Wpf.ShadowDepth.Depth0);
             
@@ -40,8 +42,6 @@ namespace RvtSheetsToDWG.ConvertEntity
             // constructor throws.
             Icon = new BitmapImage(new Uri(Path.Combine(mlaConstraint.ResourcesFolder, "About.ico")));
             MainWindow.Title = "CONVERT LAYER - VER: " + InitializeUtils.AssemVersion;
-            
-            BuildLayerList();
         }
         
         private void BuildLayerList()
