@@ -79,14 +79,16 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         /// <summary>
         /// Reads the index through the static property that the combo's SelectedIndex binds to
-        /// two-way.
+        /// two-way. The style record was closed with BuildDimList's transaction, so it is opened
+        /// again by its id to be read.
         /// </summary>
         private void TargetView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var dimExtension = DimExtensions[TargetDimIndex];
-            var dimSyle = dimExtension.DimStyle;
-
-            DimProperties.Text = $"Scale: {dimSyle.Dimscale}";
+            using (var dimSyle = dimExtension.DimStyleId.OpenAs<DimStyleTableRecord>())
+            {
+                DimProperties.Text = $"Scale: {dimSyle.Dimscale}";
+            }
         }
         
         /// <summary>
