@@ -21,7 +21,7 @@ public class SheetsImportService
 
     public void ImportSheets(string dwgFile, bool autorun, ref Point2d maxP)
     {
-        var database = new Database(false, true);
+        using var database = new Database(false, true);
         database.CloseInput(true);
         database.ReadDwgFile(dwgFile, FileShare.ReadWrite, true, string.Empty);
         _copyModelSpaceService.Copy(database, ref maxP, out var offset, out var isScaled);
@@ -30,7 +30,7 @@ public class SheetsImportService
         using var dbDictionary = database.LayoutDictionaryId.OpenAs<DBDictionary>();
         foreach (var entry in dbDictionary)
         {
-            var layout = entry.Value.OpenAs<Layout>();
+            using var layout = entry.Value.OpenAs<Layout>();
             // Model space was already copied above.
             if (layout.ModelType) continue;
             var newName = Path.GetFileNameWithoutExtension(dwgFile);
