@@ -47,7 +47,7 @@ namespace RvtSheetsToDWG.Services
                             {
                                 if (image is null)
                                     continue;
-                                var imageDef = image.ImageDefId.TryOpenAs<RasterImageDef>();
+                                using var imageDef = image.ImageDefId.TryOpenAs<RasterImageDef>();
                                 if (imageDef is null)
                                     continue;
                                 if (imageFileNames.ContainsKey(imageDef.SourceFileName))
