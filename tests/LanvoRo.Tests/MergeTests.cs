@@ -108,5 +108,7 @@ public class MergeTests
 
         Assert.Equal(new[] { "a1.dwg", "A2.dwg", "A 3.dwg", "A10.dwg" }, files.OrderBy(f => f, new OrdinalStringComparer()));
         Assert.Equal(new[] { "2", "10", "a", "B" }, new[] { "B", "10", "a", "2" }.OrderBy(s => s, new SemiNumericComparer()));
+        // The sheet set's order (MSCreateSSM): a name sorts before the same name with a number added.
+        Assert.True(new RvtSheetsToDWG.Lib.OrdinalStringComparer().Compare("Plan", "Plan2") < 0);
     }
 }

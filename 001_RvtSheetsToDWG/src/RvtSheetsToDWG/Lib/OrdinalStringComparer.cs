@@ -29,7 +29,7 @@ namespace RvtSheetsToDWG.Lib
             var ySegments = Regex.Split(y.Replace(" ", string.Empty), "([0-9]+)");
             var result = 0;
             // Stops at the first segment that differs. When x has more segments than y, the extra
-            // segments make x compare as greater.
+            // segments make x compare as greater, and when it has fewer, as smaller.
             for (var i = 0; result == 0 && i < xSegments.Length; i++)
             {
                 result = ySegments.Length > i
@@ -42,7 +42,7 @@ namespace RvtSheetsToDWG.Lib
                         : string.Compare(xSegments[i], ySegments[i], xy)
                     : 1;
             }
-            return result;
+            return result == 0 && xSegments.Length < ySegments.Length ? -1 : result;
         }
     }
 
