@@ -60,8 +60,8 @@ namespace RvtSheetsToDWG.Lib
                 LayoutManager lm = LayoutManager.Current;
                 Layout layout = tr.GetObject(lm.GetLayoutId(lm.CurrentLayout), OpenMode.ForWrite) as Layout;
 
-                // Set the layout paper according to media settings
-                setClosestMediaName(psv, device, layout, pdr.Value, pdr1.Value, PlotPaperUnit.Millimeters, true);
+                // Set the layout paper according to media settings; the width was asked second
+                setClosestMediaName(psv, device, layout, pdr1.Value, pdr.Value, PlotPaperUnit.Millimeters, true);
 
                 tr.Commit();
             }
