@@ -165,6 +165,8 @@ namespace RvtSheetsToDWG.Lib
             if (String.IsNullOrEmpty(device)) return;
 
             psv.SetPlotConfigurationName(layout, device, null);
+            // The media names below must come from the device just set.
+            psv.RefreshLists(layout);
 
             // Get the closest matching media name.
             StringCollection mediaNames = psv.GetCanonicalMediaNameList(layout);
