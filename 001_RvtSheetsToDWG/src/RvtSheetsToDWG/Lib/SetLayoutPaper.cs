@@ -192,9 +192,10 @@ namespace RvtSheetsToDWG.Lib
                     closestMedia = mediaName;
                     offset = difference;
                     // Rotates when a portrait page meets landscape paper, or when a landscape or
-                    // square page meets portrait paper.
+                    // square page meets portrait paper; otherwise the media is not turned.
                     if ((pageWidth < pageHeight) && (printableAreaWidth > printableAreaHeight)) { rotation = PlotRotation.Degrees090; }
                     else if ((pageWidth >= pageHeight) && (printableAreaWidth < printableAreaHeight)) { rotation = PlotRotation.Degrees090; }
+                    else { rotation = PlotRotation.Degrees000; }
                     if (offset == 0)
                     {
                         break;
