@@ -83,10 +83,10 @@ namespace RvtSheetsToDWG.Language
                     dict.Source = new Uri(AssemblyName + "fr_IF.xaml", UriKind.Absolute);
                     break;
                 case "cns":
-                    dict.Source = new Uri(AssemblyName + "cnt_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(AssemblyName + "cns_IF.xaml", UriKind.Absolute);
                     break;
                 case "cnt":
-                    dict.Source = new Uri(AssemblyName + "cns_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(AssemblyName + "cnt_IF.xaml", UriKind.Absolute);
                     break;
                 case "vi":
                     dict.Source = new Uri(AssemblyName + "vi_IF.xaml", UriKind.Absolute);
