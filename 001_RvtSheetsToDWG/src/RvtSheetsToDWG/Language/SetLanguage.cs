@@ -30,7 +30,7 @@ namespace RvtSheetsToDWG.Language
         /// </summary>
         private static String AssemblyName()
         {
-            return "MergeDrawingsAcadRv";
+            return "LanvoRo";
         }
 
         /// <summary>
