@@ -190,8 +190,8 @@ namespace RvtSheetsToDWG.Windows
                 else
                 {
                     SePrinter = PrinterList.First();
-                    SeSize = PaperSizeList.First();
-                    SeMedia = _mediaList.First();
+                    SeSize = PaperSizeList.FirstOrDefault();
+                    SeMedia = _mediaList.FirstOrDefault();
                 }
             }
             catch (Exception)
