@@ -143,8 +143,9 @@ namespace RvtSheetsToDWG.Windows
                 PrinterSize.ItemsSource = PaperSizeList;
             }
 
-            // An earlier size survives a printer change, because SeSize is static.
-            if (string.IsNullOrEmpty(SeSize))
+            // An earlier size survives a printer change (SeSize is static) only when the new
+            // printer has it too.
+            if (string.IsNullOrEmpty(SeSize) || !PaperSizeList.Contains(SeSize))
             {
                 SeSize = PaperSizeList.FirstOrDefault();
                 PrinterSize.SelectedItem = SeSize;
