@@ -115,10 +115,11 @@ namespace RvtSheetsToDWG.Windows
             Document acDocco = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDocco.Database;
             Editor acEd = acDocco.Editor;
-            // With ByDefault selected, both lists stay empty and the size combo keeps its previous
-            // ItemsSource.
+            // With ByDefault selected, both lists stay empty and the size combo shows the empty
+            // list.
             if (SePrinter == ByDefault)
             {
+                PrinterSize.ItemsSource = PaperSizeList;
                 return;
             }
 
