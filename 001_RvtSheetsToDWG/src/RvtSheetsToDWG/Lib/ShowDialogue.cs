@@ -27,7 +27,8 @@ namespace RvtSheetsToDWG.Lib
                 WindowTitle = "LanvoRo Welcome!",
                 MainInstruction = mainContent,
                 UseCommandLinks = true,
-                AllowDialogCancellation = false
+                AllowDialogCancellation = false,
+                VerificationText = verificationText
             };
             taskDialog1.Buttons.Add(new TaskDialogButton(0, "Only import the first layout!"));
             taskDialog1.Buttons.Add(new TaskDialogButton(1, "Import all layouts"));
