@@ -921,7 +921,7 @@ namespace RvtSheetsToDWG
 
                 foreach (var objId in btrs)
                 {
-                    using (var dbObj = transaction.GetObject(objId, OpenMode.ForWrite))
+                    using (var dbObj = transaction.GetObject(objId, OpenMode.ForWrite, false, true))
                     {
                         if (dbObj is Viewport { } pView)
                         {
