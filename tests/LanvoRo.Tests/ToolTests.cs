@@ -96,17 +96,19 @@ public class ToolTests
     }
 
     [Fact]
-    public void A_title_block_on_a_locked_layer_is_renamed_too()
+    public void A_title_block_and_its_text_on_a_locked_layer_are_fixed_too()
     {
         var db = Drawing.Open();
         var locked = db.AddLayer("LOCKED");
         var block = TitleBlock(db, "ABC_TB-12-A");
-        block.LayerId = locked.Id;
+        var text = (MText)db.Entities(block.BlockTableRecord).Single();
+        block.LayerId = text.LayerId = locked.Id;
         locked.IsLocked = true;
 
         ChangeMTextInBlock.ChangeTextBlockLayout();
 
         Assert.Equal("_TB-12", block.Name);
+        Assert.False(text.BackgroundFill);
     }
 
     [Fact]

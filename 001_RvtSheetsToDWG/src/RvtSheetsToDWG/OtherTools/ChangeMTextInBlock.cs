@@ -113,7 +113,7 @@ namespace RvtSheetsToDWG.OtherTools
                     var ent = (Entity)entId.GetObject(OpenMode.ForRead, false, true);
                     if (ent.GetType() == typeof(MText))
                     {
-                        var m = (MText)transaction.GetObject(entId, OpenMode.ForWrite);
+                        var m = (MText)transaction.GetObject(entId, OpenMode.ForWrite, false, true);
                         m.BackgroundFill = false;
                     }
 
