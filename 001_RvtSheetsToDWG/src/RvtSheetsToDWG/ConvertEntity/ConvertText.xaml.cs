@@ -89,9 +89,10 @@ public partial class ConvertText
     private void TargetView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         // The combo box and TextExtensions share one order, so the bound index picks the matching
-        // style record.
-        var tr = TextExtensions[TargetTextIndex].TextStyle;
-        TextProperties.Text = "Font: " + tr.FileName + "\n" + $"Size: {tr.TextSize}\n";
+        // style record. It was closed with BuildTextList's transaction, so it is opened again by
+        // its id to be read.
+        using (var tr = TextExtensions[TargetTextIndex].TextStyleId.OpenAs<TextStyleTableRecord>())
+            TextProperties.Text = "Font: " + tr.FileName + "\n" + $"Size: {tr.TextSize}\n";
     }
 
     /// <summary>
