@@ -615,18 +615,21 @@ namespace RvtSheetsToDWG
                                 progressWindow.Dispatcher.Invoke(() => progressWindow.TbProgress.Text = _quatevik,
                                     System.Windows.Threading.DispatcherPriority.Background);
                                 var updateLayers = orderLayers.Skip(1).Select(l => l.FullName).ToList();
-                                LayerInfo countedLyrTblRec = null;
+                                // A kept layer that already bears the group's name takes the
+                                // group's entities in place of the first layer.
+                                LayerInfo countedLyrTblRec = restLayers.FirstOrDefault(info =>
+                                    string.Equals(info.FullName, mergeLayer.Key, StringComparison.OrdinalIgnoreCase));
 
                                 // Update the layers
                                 foreach (var blockTableRecordId in blkTbl)
                                 {
                                     foreach (var entity in GetEntities(blockTableRecordId.GetObjectAs<BlockTableRecord>()))
                                     {
-                                        // An entity whose layer name contains the full name of a
-                                        // kept layer is moved to that kept layer first, and the
-                                        // merge rule is not applied to it.
-                                        countedLyrTblRec = restLayers.FirstOrDefault(info => entity.Layer.Contains(info.FullName));
-                                        if (countedLyrTblRec != null)
+                                        // An entity on one of the group's layers is moved to that
+                                        // kept layer when it exists, and the merge rule is not
+                                        // applied to it.
+                                        if (countedLyrTblRec != null && (entity.Layer == newLayerInfo.FullName ||
+                                                                         updateLayers.Contains(entity.Layer)))
                                         {
                                             entity.SetLayerId(countedLyrTblRec.Layer.Id, false);
                                             continue;
@@ -644,9 +647,8 @@ namespace RvtSheetsToDWG
                                 {
                                     info.Layer.Erase();
                                 }
-                                // Rename new Layers; erase instead when the names of this whole
-                                // group hold a kept layer's name, as its entities went there
-                                countedLyrTblRec = restLayers.FirstOrDefault(info => orderLayers.All(l => l.FullName.Contains(info.FullName)));
+                                // Rename new Layers; erase instead when a kept layer bears the
+                                // group's name, as its entities went there
                                 if (countedLyrTblRec == null)
                                 {
                                     newLayerInfo.Layer.Name = newLayerInfo.UniqLayerName;
