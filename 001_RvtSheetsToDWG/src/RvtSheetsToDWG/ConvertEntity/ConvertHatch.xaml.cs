@@ -16,7 +16,6 @@ using MahApps.Metro.Controls;
 using QuateVik;
 using MNConstraint = LanvoRo.Resources.MNConstraint;
 using RvtSheetsToDWG.Lib;
-using static LanvoRo.Lib.ObjectIdExtensions;
 using static RvtSheetsToDWG.ConvertEntity.HatchExtension;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
@@ -62,25 +61,25 @@ public partial class ConvertHatch
             var hatches = GetAllHatches(doc, transaction);
             foreach (var hatch in hatches) HatchExtensions.Add(new HatchExtension(hatch));
 
+            // One row per pattern name, because many hatches share a pattern. Semi-numeric
+            // ordering puts names with numbers in numeric order.
+            HatchExtensions = new ObservableCollection<HatchExtension>(HatchExtensions
+                .DistinctBy(ext => ext.FullName)
+                .OrderBy(ext => ext.FullName, new SemiNumericComparer())
+                .ToList());
+
+            // The scale offered is the first hatch row's, read while its transaction is open.
+            if (HatchExtensions.Count > 0)
+                PatternScale = HatchExtensions[0].HatchObj.PatternScale;
+
             transaction.Commit();
         }
-
-        // One row per pattern name, because many hatches share a pattern. Semi-numeric ordering
-        // puts names with numbers in numeric order.
-        HatchExtensions = new ObservableCollection<HatchExtension>(HatchExtensions
-            .DistinctBy(ext => ext.FullName)
-            .OrderBy(ext => ext.FullName, new SemiNumericComparer())
-            .ToList());
 
         foreach (var item in HatchPatterns.Instance.AllPatterns) HatchList.Add(item.ToString());
 
         HatchList = HatchList.OrderBy(s => s, new SemiNumericComparer()).ToList();
         // This gives 0 when the pattern list has entries and -1 when it is empty.
         TargetHatchIndex = HatchList.FindIndex(ext => ext == HatchList.FirstOrDefault());
-        // The hatch was closed with the transaction above, so it is opened again to be read.
-        if (TargetHatchIndex >= 0 && TargetHatchIndex < HatchExtensions.Count)
-            using (var hatch = HatchExtensions[TargetHatchIndex].HatchObj.Id.OpenAs<Hatch>())
-                PatternScale = hatch.PatternScale;
     }
 
     private void TargetView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -117,9 +116,9 @@ public partial class ConvertHatch
         {
             foreach (SelectedObject selectedObject in psr.Value)
             {
-                // Opened for write so callers can change the pattern in place within the caller's
-                // transaction.
-                var hatch = (Hatch)transaction.GetObject(selectedObject.ObjectId, OpenMode.ForWrite);
+                // Opened for write, also on a locked layer, so callers can change the pattern in
+                // place within the caller's transaction.
+                var hatch = (Hatch)transaction.GetObject(selectedObject.ObjectId, OpenMode.ForWrite, false, true);
                 yield return hatch;
             }
         }
