@@ -88,12 +88,13 @@ public partial class ConvertDims : MetroWindow
 
     /// <summary>
     /// This reads TargetDimIndex rather than the event arguments, so it relies on the combo box
-    /// index matching the order of DimExtensions.
+    /// index matching the order of DimExtensions. The style record was closed with BuildDimList's
+    /// transaction, so it is opened again by its id to be read.
     /// </summary>
     private void TargetView_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
         // Get the information of selected DimensionStyle
-        var dimsNTextStyle = DimExtensions[TargetDimIndex].DimStyle;
+        using var dimsNTextStyle = DimExtensions[TargetDimIndex].DimStyleId.OpenAs<DimStyleTableRecord>();
         DimProperties.Text = $"Scale: {dimsNTextStyle.Dimscale}";
     }
 
