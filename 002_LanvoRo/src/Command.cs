@@ -440,6 +440,7 @@ public sealed class Command
                 var dialogResult = warningDialogue.ShowDialog();
                 if (dialogResult == false)
                 {
+                    WriteExportSheets();
                     return;
                 }
             }
@@ -447,6 +448,7 @@ public sealed class Command
             var folderDwgs = SelectMergingFolder();
             if (folderDwgs == null)
             {
+                WriteExportSheets();
                 return;
             }
 
@@ -464,6 +466,7 @@ public sealed class Command
 
             if (dwgList == null || dwgList.Count == 0)
             {
+                WriteExportSheets();
                 return;
             }
 
@@ -476,10 +479,10 @@ public sealed class Command
                 var idx0 = 0;
                 var k0 = 0;
 
-                // Unlike the other merge loops, this loop has no pass limit; it ends only when
-                // idx0 reaches the list count, so a file that always fails is retried until the
-                // third-failure branch moves past it.
-                while (idx0 == 0 || idx0 < dwgList.Count)
+                // Unlike the other merge loops, this loop has no pass limit; it ends when idx0 + 1
+                // reaches the list count and no failed file waits for a retry (k0 > 0), so a file
+                // that always fails is retried until the third-failure branch moves past it.
+                while (idx0 == 0 || idx0 + 1 < dwgList.Count || k0 > 0)
                 {
                     foreach (var fn in dwgList)
                     {
