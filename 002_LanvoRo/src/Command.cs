@@ -23,7 +23,7 @@ using LanvoRo.Windows;
 using Newtonsoft.Json;
 using Path = System.IO.Path;
 using SetLayoutPaper = RvtSheetsToDWG.Lib.SetLayoutPaper;
-using Sle = System.Windows.Forms.MessageBox;
+using MessageBox = System.Windows.Forms.MessageBox;
 // ReSharper disable InconsistentNaming
 
 namespace LanvoRo;
@@ -90,21 +90,20 @@ public sealed class Command
 
     private void ShowProgressBar(ProgressWindow progressWindow)
     {
-        switch (_runAcadSilent)
+        if (_runAcadSilent)
         {
-            case true:
-                progressWindow.Topmost = true;
-                progressWindow.WindowStartupLocation = WindowStartupLocation.Manual;
-                progressWindow.TbProgress.FontSize = 12;
-                progressWindow.TbProgress.FontWeight = FontWeight.FromOpenTypeWeight(500);
-                progressWindow.TbProgress.Foreground = new SolidColorBrush(Colors.Red);
-                progressWindow.Top = 0;
-                progressWindow.Left = 0;
-                progressWindow.Show();
-                break;
-            default:
-                Acap.Core.Application.ShowModelessWindow(Acap.Core.Application.MainWindow.Handle, progressWindow);
-                break;
+            progressWindow.Topmost = true;
+            progressWindow.WindowStartupLocation = WindowStartupLocation.Manual;
+            progressWindow.TbProgress.FontSize = 12;
+            progressWindow.TbProgress.FontWeight = FontWeights.Medium;
+            progressWindow.TbProgress.Foreground = new SolidColorBrush(Colors.Red);
+            progressWindow.Top = 0;
+            progressWindow.Left = 0;
+            progressWindow.Show();
+        }
+        else
+        {
+            Acap.Core.Application.ShowModelessWindow(Acap.Core.Application.MainWindow.Handle, progressWindow);
         }
     }
 
@@ -124,9 +123,8 @@ public sealed class Command
     {
         // The extension is compared without regard to case, so files ending in ".DWG" are picked
         // up too.
-        var PdfFiles = Directory.GetFiles(drawingFolder)
+        return Directory.GetFiles(drawingFolder)
             .Where(s => s.Substring(s.Length - 4).Equals(".dwg", StringComparison.OrdinalIgnoreCase)).ToArray();
-        return PdfFiles;
     }
 
     private Autodesk.AutoCAD.Geometry.Point2d GetExtraPoint(Adt.Database db, Autodesk.AutoCAD.Geometry.Point2d maxP)
@@ -134,9 +132,9 @@ public sealed class Command
         // The next folder is stacked above the current drawing: its height plus the offset times
         // 1000. For example, extents from 0 to 500 with offset 2 place the next base point at Y =
         // 0 + 500 + 2000 = 2500.
-        var ff = db.Extmax.Y - db.Extmin.Y;
-        var m = maxP.Y + ff + _offset * 1000;
-        return new Autodesk.AutoCAD.Geometry.Point2d(0, m);
+        var height = db.Extmax.Y - db.Extmin.Y;
+        var nextY = maxP.Y + height + _offset * 1000;
+        return new Autodesk.AutoCAD.Geometry.Point2d(0, nextY);
     }
 
     //Merging Folders in Drawings
@@ -154,53 +152,45 @@ public sealed class Command
 
         using (doc.LockDocument())
         {
-            var i0 = 0;
+            var step = 0;
             foreach (var drawingFolder in drawingFolders)
             {
-                var PdfFiles = GetDwgFiles(drawingFolder);
-                numbersList.Add(PdfFiles.Length);
+                var dwgFiles = GetDwgFiles(drawingFolder);
+                numbersList.Add(dwgFiles.Length);
 
-                Autodesk.AutoCAD.Geometry.Point2d oP = Autodesk.AutoCAD.Geometry.Point2d.Origin;
+                Autodesk.AutoCAD.Geometry.Point2d basePoint = Autodesk.AutoCAD.Geometry.Point2d.Origin;
 
                 // The first folder starts at the origin; only later folders are shifted up by the
                 // drawing height.
-                switch (i0)
+                if (step > 0)
                 {
-                    case > 0:
-                    {
-                        oP = GetExtraPoint(acCurDb, oP);
-                        break;
-                    }
+                    basePoint = GetExtraPoint(acCurDb, basePoint);
                 }
 
-                var microStationActions = new SheetsImportService();
+                var sheetsImportService = new SheetsImportService();
                 // With more than one folder, progress counts folders; with one, it counts files.
-                switch (drawingFolders.Length)
+                if (drawingFolders.Length > 1)
                 {
-                    case > 1:
-                        i0++;
-                        progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i0,
-                            DispatcherPriority.Background);
-                        progressWindow.TbProgress.Text =  $"{_setLanguage.Content5} -> {i0}/{drawingFolders.Length}";
-                        break;
+                    step++;
+                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = step,
+                        DispatcherPriority.Background);
+                    progressWindow.TbProgress.Text =  $"{_setLanguage.Content5} -> {step}/{drawingFolders.Length}";
                 }
 
-                var listPdfFiles = PdfFiles.OrderBy(s => s, new SemiNumericComparer()).ToList();
-                foreach (var f in listPdfFiles)
+                var sortedDwgFiles = dwgFiles.OrderBy(s => s, new SemiNumericComparer()).ToList();
+                foreach (var dwgFile in sortedDwgFiles)
                 {
-                    switch (drawingFolders.Length)
+                    if (drawingFolders.Length == 1)
                     {
-                        case 1:
-                            i0++;
-                            progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i0,
-                                DispatcherPriority.Background);
-                            progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {i0}/{listPdfFiles.Count}";
-                            break;
+                        step++;
+                        progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = step,
+                            DispatcherPriority.Background);
+                        progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {step}/{sortedDwgFiles.Count}";
                     }
 
-                    _quatevik = Path.GetFileNameWithoutExtension(f);
+                    _quatevik = Path.GetFileNameWithoutExtension(dwgFile);
                     _layoutNames.Add(_quatevik);
-                    microStationActions.ImportSheets(f, AutoRunCmd(), ref oP);
+                    sheetsImportService.ImportSheets(dwgFile, AutoRunCmd(), ref basePoint);
                 }
             }
 
@@ -214,69 +204,69 @@ public sealed class Command
     private void MergeDrawingsInOneFolder(ProgressWindow progressWindow)
 
     {
-        var bPoint = GetPoint();
-        var listPdfFiles = SelectMergingFiles().OrderBy(s => s, new SemiNumericComparer()).ToList();
+        var basePoint = GetPoint();
+        var dwgFiles = SelectMergingFiles().OrderBy(s => s, new SemiNumericComparer()).ToList();
 
-        var microStationActions = new SheetsImportService();
+        var sheetsImportService = new SheetsImportService();
 
         ShowProgressBar(progressWindow);
         // The drawing count and the progress bar maximum are set to the same number so layout
         // handling later can compare against it.
-        _numberDwgs = progressWindow.ProgressBar.Maximum = listPdfFiles.Count;
+        _numberDwgs = progressWindow.ProgressBar.Maximum = dwgFiles.Count;
 
         var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
         using (doc.LockDocument())
         {
-            var idx0 = 0;
-            var k0 = 0;
+            var i = 0;
+            var passes = 0;
 
             // The outer loop restarts the file list after a failed import; when the user answers
-            // Yes, idx0 is stepped back so the inner loop resumes at the file that failed; with No
+            // Yes, i is stepped back so the inner loop resumes at the file that failed; with No
             // that file is skipped.
-            while (idx0 == 0 || idx0 < listPdfFiles.Count)
+            while (i == 0 || i < dwgFiles.Count)
             {
-                foreach (var fn in listPdfFiles)
+                foreach (var dwgFile in dwgFiles)
                 {
                     // IndexOf returns the first match, so a path listed twice is counted at its
                     // first position and is skipped after the first pass moves past it.
-                    var iK = listPdfFiles.IndexOf(fn);
-                    if (iK < idx0)
+                    var index = dwgFiles.IndexOf(dwgFile);
+                    if (index < i)
                     {
                         continue;
                     }
 
-                    idx0++; //Bắt đầu từ số 1
-                    _quatevik = Path.GetFileNameWithoutExtension(fn);
+                    i++; //Bắt đầu từ số 1
+                    _quatevik = Path.GetFileNameWithoutExtension(dwgFile);
                     _layoutNames.Add(_quatevik);
-                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = idx0,
+                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i,
                         DispatcherPriority.Background);
-                    progressWindow.TbProgress.Text =  $"{_setLanguage.Content5} -> {idx0}/{listPdfFiles.Count}";
+                    progressWindow.TbProgress.Text =  $"{_setLanguage.Content5} -> {i}/{dwgFiles.Count}";
                     try
                     {
-                        microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
+                        sheetsImportService.ImportSheets(dwgFile, AutoRunCmd(), ref basePoint);
                     }
                     catch (Autodesk.AutoCAD.Runtime.Exception ex)
                     {
-                        var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
+                        var retry = MessageBox.Show($"\"{Path.GetFileName(dwgFile)}\" \n->\n {ex}\n\nTry again?", string.Empty,
                             MessageBoxButtons.YesNo);
-                        if (rs == DialogResult.Yes)
+                        if (retry == DialogResult.Yes)
                         {
-                            idx0--;
+                            i--;
                             break;
                         }
                     }
                 }
 
-                // k0 counts passes of the outer loop; after three passes that leave files to do,
-                // the merge gives up with an error message so a file that keeps failing cannot
-                // loop forever.
-                k0++;
-                if (k0 <= 2 || (idx0 > 0 && idx0 >= listPdfFiles.Count))
+                // passes counts the passes of the outer loop; after three passes that leave files
+                // to do, the merge gives up with an error message so a file that keeps failing
+                // cannot loop forever.
+                passes++;
+                if (passes <= 2 || (i > 0 && i >= dwgFiles.Count))
                 {
                     continue;
                 }
 
-                Sle.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
+                MessageBox.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
                 break;
             }
@@ -287,46 +277,46 @@ public sealed class Command
     private void MergeDrawingsManually(ProgressWindow progressWindow)
 
     {
-        var bPoint = GetPoint();
-        var listPdfFiles = SelectMergingFiles().OrderBy(s => s, new SemiNumericComparer()).ToList();
+        var basePoint = GetPoint();
+        var dwgFiles = SelectMergingFiles().OrderBy(s => s, new SemiNumericComparer()).ToList();
         
         ShowProgressBar(progressWindow);
-        var microStationActions = new SheetsImportService();
-        _numberDwgs = progressWindow.ProgressBar.Maximum = listPdfFiles.Count;
+        var sheetsImportService = new SheetsImportService();
+        _numberDwgs = progressWindow.ProgressBar.Maximum = dwgFiles.Count;
 
         var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
         using (doc.LockDocument())
         {
-            var idx0 = 0;
-            var k0 = 0;
+            var i = 0;
+            var passes = 0;
 
-            while (idx0 == 0 || idx0 < listPdfFiles.Count)
+            while (i == 0 || i < dwgFiles.Count)
             {
-                foreach (var fn in listPdfFiles)
+                foreach (var dwgFile in dwgFiles)
                 {
-                    var iK = listPdfFiles.IndexOf(fn);
-                    if (iK < idx0)
+                    var index = dwgFiles.IndexOf(dwgFile);
+                    if (index < i)
                     {
                         continue;
                     }
 
-                    idx0++; //Bắt đầu từ số 1
-                    _quatevik = Path.GetFileNameWithoutExtension(fn);
+                    i++; //Bắt đầu từ số 1
+                    _quatevik = Path.GetFileNameWithoutExtension(dwgFile);
                     _layoutNames.Add(_quatevik);
-                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = idx0,
+                    progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i,
                         DispatcherPriority.Background);
-                    progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {idx0}/{listPdfFiles.Count}";
+                    progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {i}/{dwgFiles.Count}";
                     try
                     {
-                        microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
+                        sheetsImportService.ImportSheets(dwgFile, AutoRunCmd(), ref basePoint);
                     }
                     catch (Autodesk.AutoCAD.Runtime.Exception ex)
                     {
-                        var rs = Sle.Show($"\"{Path.GetFileName(fn)}\" \n->\n {ex}\n\nTry again?", string.Empty,
+                        var retry = MessageBox.Show($"\"{Path.GetFileName(dwgFile)}\" \n->\n {ex}\n\nTry again?", string.Empty,
                             MessageBoxButtons.YesNo);
-                        if (rs == DialogResult.Yes)
+                        if (retry == DialogResult.Yes)
                         {
-                            idx0--;
+                            i--;
                             break;
                         }
                     }
@@ -334,10 +324,10 @@ public sealed class Command
 
                 // This variant gives up after two passes instead of three, so a file that keeps
                 // failing is retried once fewer than in the one-folder merge.
-                k0++;
-                if (k0 >= 2 && (idx0 == 0 || idx0 < listPdfFiles.Count))
+                passes++;
+                if (passes >= 2 && (i == 0 || i < dwgFiles.Count))
                 {
-                    Sle.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
+                    MessageBox.Show("The process was broken! Please try again!", string.Empty, MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
                     break;
                 }
@@ -397,7 +387,7 @@ public sealed class Command
         }
         catch (Autodesk.AutoCAD.Runtime.Exception ex)
         {
-            Sle.Show(ex.Message);
+            MessageBox.Show(ex.Message);
             TotalError.Add(ex.ToString());
         }
         finally
@@ -420,19 +410,15 @@ public sealed class Command
         {
             ReadExportSheets();
 
-            switch (_sheetFolders.FirstOrDefault())
+            // With more than one sheet folder, the output file is named after their common
+            // parent, for example "Merged_Project.dwg" beside the folders.
+            if (_sheetFolders.FirstOrDefault() != null && _sheetFolders.Count > 1)
             {
-                // With more than one sheet folder, the output file is named after their common
-                // parent, for example "Merged_Project.dwg" beside the folders.
-                case not null when _sheetFolders.Count > 1:
-                {
-                    var parent = new DirectoryInfo(_sheetFolders.FirstOrDefault()!).Parent;
-                    _filePath = Path.Combine(parent!.FullName, "Merged_" + parent.Name + ".dwg");
-                    break;
-                }
+                var parent = new DirectoryInfo(_sheetFolders.FirstOrDefault()!).Parent;
+                _filePath = Path.Combine(parent!.FullName, "Merged_" + parent.Name + ".dwg");
             }
 
-            var bPoint = GetPoint();
+            var basePoint = GetPoint();
 
             if (!AutoRunCmd() || !_sheetFolders.Any())
             {
@@ -445,17 +431,17 @@ public sealed class Command
                 }
             }
 
-            var folderDwgs = SelectMergingFolder();
-            if (folderDwgs == null)
+            var folders = SelectMergingFolder();
+            if (folders == null)
             {
                 WriteExportSheets();
                 return;
             }
 
             var nestedList = new List<List<string>>();
-            foreach (var f in folderDwgs)
+            foreach (var folder in folders)
             {
-                var files = new DirectoryInfo(f)
+                var files = new DirectoryInfo(folder)
                     .GetFiles("*.dwg")
                     .Select(file => file.FullName)
                     .ToList();
@@ -471,55 +457,55 @@ public sealed class Command
             }
 
             ShowProgressBar(progressWindow);
-            var microStationActions = new SheetsImportService();
+            var sheetsImportService = new SheetsImportService();
             _numberDwgs = progressWindow.ProgressBar.Maximum = dwgList.Count;
 
             using (doc.LockDocument())
             {
-                var idx0 = 0;
-                var k0 = 0;
+                var i = 0;
+                var restart = 0;
 
-                // Unlike the other merge loops, this loop has no pass limit; it ends when idx0 + 1
-                // reaches the list count and no failed file waits for a retry (k0 > 0), so a file
-                // that always fails is retried until the third-failure branch moves past it.
-                while (idx0 == 0 || idx0 + 1 < dwgList.Count || k0 > 0)
+                // Unlike the other merge loops, this loop has no pass limit; it ends when i + 1
+                // reaches the list count and no failed file waits for a retry (restart > 0), so a
+                // file that always fails is retried until the third-failure branch moves past it.
+                while (i == 0 || i + 1 < dwgList.Count || restart > 0)
                 {
-                    foreach (var fn in dwgList)
+                    foreach (var dwgFile in dwgList)
                     {
-                        var iK = dwgList.IndexOf(fn);
-                        if (iK < idx0)
+                        var index = dwgList.IndexOf(dwgFile);
+                        if (index < i)
                         {
                             continue;
                         }
 
-                        idx0++; //Bắt đầu từ số 1
-                        _quatevik = Path.GetFileNameWithoutExtension(fn);
+                        i++; //Bắt đầu từ số 1
+                        _quatevik = Path.GetFileNameWithoutExtension(dwgFile);
                         _layoutNames.Add(_quatevik);
-                        progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = idx0,
+                        progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.ProgressBar.Value = i,
                             DispatcherPriority.Background);
-                        progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {idx0}/{dwgList.Count}";
+                        progressWindow.TbProgress.Text = $"{_setLanguage.Content5} -> {i}/{dwgList.Count}";
                         try
                         {
-                            microStationActions.ImportSheets(fn, AutoRunCmd(), ref bPoint);
-                            k0 = 0;
+                            sheetsImportService.ImportSheets(dwgFile, AutoRunCmd(), ref basePoint);
+                            restart = 0;
                         }
                         catch (Autodesk.AutoCAD.Runtime.Exception ex)
                         {
                             // Failures here are counted until a file imports; on the third failure
-                            // the file is reported and skipped with continue, otherwise idx0 is
+                            // the file is reported and skipped with continue, otherwise i is
                             // stepped back and the inner loop breaks so the outer loop retries
                             // from the failed file.
-                            k0++;
-                            if (k0 > 2)
+                            restart++;
+                            if (restart > 2)
                             {
-                                Sle.Show($"\"{Path.GetFileName(fn)}\" {_setLanguage.Content6}\n\n{ex}", _quatevik,
+                                MessageBox.Show($"\"{Path.GetFileName(dwgFile)}\" {_setLanguage.Content6}\n\n{ex}", _quatevik,
                                     MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                                k0 = 0;
+                                restart = 0;
                                 continue;
                             }
 
-                            idx0--;
-                            doc.Editor.WriteMessage(ex.Message + " -> \"" + Path.GetFileName(fn) + "\"");
+                            i--;
+                            doc.Editor.WriteMessage(ex.Message + " -> \"" + Path.GetFileName(dwgFile) + "\"");
                             break;
                         }
                     }
@@ -591,29 +577,25 @@ public sealed class Command
         {
             // Automated runs always insert at the origin; interactive runs ask for a point, and a
             // cancelled prompt also falls back to the origin.
-            switch (AutoRunCmd())
+            if (AutoRunCmd())
             {
-                case true:
-                    return new Autodesk.AutoCAD.Geometry.Point2d(0, 0);
-                default:
-                {
-                    var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
-                    var ed = doc.Editor;
-                    var pPtOpts = new Autodesk.AutoCAD.EditorInput.PromptPointOptions("")
-                    {
-                        Message = _setLanguage.Content1
-                    };
-                    var pPtRes = ed.GetPoint(pPtOpts);
-                    if (pPtRes.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Cancel)
-                    {
-                        return new Autodesk.AutoCAD.Geometry.Point2d(0, 0);
-                    }
-
-                    var pt = pPtRes.Value;
-                    var basePoint = new Autodesk.AutoCAD.Geometry.Point2d(pt.X, pt.Y);
-                    return basePoint;
-                }
+                return new Autodesk.AutoCAD.Geometry.Point2d(0, 0);
             }
+
+            var doc = Acap.Core.Application.DocumentManager.MdiActiveDocument;
+            var ed = doc.Editor;
+            var pPtOpts = new Autodesk.AutoCAD.EditorInput.PromptPointOptions("")
+            {
+                Message = _setLanguage.Content1
+            };
+            var pPtRes = ed.GetPoint(pPtOpts);
+            if (pPtRes.Status == Autodesk.AutoCAD.EditorInput.PromptStatus.Cancel)
+            {
+                return new Autodesk.AutoCAD.Geometry.Point2d(0, 0);
+            }
+
+            var pt = pPtRes.Value;
+            return new Autodesk.AutoCAD.Geometry.Point2d(pt.X, pt.Y);
         }
     }
 
@@ -621,24 +603,20 @@ public sealed class Command
     {
         try
         {
-            switch (AutoRunCmd())
+            if (AutoRunCmd())
             {
-                case true:
-                    return GetDwgFiles(_projectDir).ToList();
+                return GetDwgFiles(_projectDir).ToList();
             }
 
-            var ad = new Autodesk.AutoCAD.Windows.OpenFileDialog("Select DWG files",
+            var openFileDialog = new Autodesk.AutoCAD.Windows.OpenFileDialog("Select DWG files",
                   string.Empty, "dwg", string.Empty,
                 Autodesk.AutoCAD.Windows.OpenFileDialog.OpenFileDialogFlags.AllowMultiple);
-            var dr = ad.ShowModal();
+            var dialogResult = openFileDialog.ShowModal();
 
             // A cancelled file dialog becomes OperationCanceledException, which the commands catch
             // to end quietly.
-            if (dr != true) throw new OperationCanceledException();
-            {
-                var n1 = ad.GetFilenames().OrderBy(i => i, new OrdinalStringComparer()).ToList();
-                return n1;
-            }
+            if (dialogResult != true) throw new OperationCanceledException();
+            return openFileDialog.GetFilenames().OrderBy(i => i, new OrdinalStringComparer()).ToList();
         }
         catch (Autodesk.AutoCAD.Runtime.Exception)
         {
@@ -650,16 +628,15 @@ public sealed class Command
     {
         try
         {
-            switch (AutoRunCmd())
+            if (AutoRunCmd())
             {
-                case true:
-                    return _sheetFolders;
+                return _sheetFolders;
             }
             var brownCmd = new BrownSavePath();
-            var dr = brownCmd.BrownFolder();
+            var dialogResult = brownCmd.BrownFolder();
             // Returns null when the folder dialog is dismissed; the caller treats null as a
             // cancel.
-            if (dr == false)
+            if (dialogResult == false)
             {
                 return null;
             }
@@ -678,8 +655,8 @@ public sealed class Command
         Adt.Database db = doc.Database;
         Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
 
-        List<LayerInfo> layerKeeps = [];
-        List<LayerInfo> layerNoNames = [];
+        List<LayerInfo> mergeLayers = [];
+        List<LayerInfo> restLayers = [];
 
         using (doc.LockDocument())
         {
@@ -694,10 +671,10 @@ public sealed class Command
                         try
                         {
                             var layer = id.GetObjectAs<Adt.LayerTableRecord>(true, false, true);
-                            var n = layer.Name;
+                            var layerName = layer.Name;
                             // Layer "0" cannot be renamed or erased, so it is left out of both
                             // groups.
-                            if (n == "0")
+                            if (layerName == "0")
                             {
                                 continue;
                             }
@@ -705,15 +682,14 @@ public sealed class Command
                             // Only unlocked, non-current layers whose names start with "$" and
                             // hold at least two "$" are merge candidates; all others go to the
                             // replacement list.
-                            switch (!layer.IsLocked && db.Clayer != layer.Id && n.StartsWith("$") &&
-                                    n.Count(c => c == '$') > 1)
+                            if (!layer.IsLocked && db.Clayer != layer.Id && layerName.StartsWith("$") &&
+                                layerName.Count(c => c == '$') > 1)
                             {
-                                case true:
-                                    layerKeeps.Add(new LayerInfo(layer));
-                                    break;
-                                default:
-                                    layerNoNames.Add(new LayerInfo(layer));
-                                    break;
+                                mergeLayers.Add(new LayerInfo(layer));
+                            }
+                            else
+                            {
+                                restLayers.Add(new LayerInfo(layer));
                             }
                         }
                         catch (Autodesk.AutoCAD.Runtime.Exception exception)
@@ -724,28 +700,28 @@ public sealed class Command
                 }
 
                 //Gom Nhóm LAYER
-                using (var block = ObjectIdExtensions.GetObjectAs<Adt.BlockTable>
+                using (var blockTable = ObjectIdExtensions.GetObjectAs<Adt.BlockTable>
                            (db.BlockTableId, false, false, true))
                 {
-                    foreach (var idGroup in layerKeeps.GroupBy(l => l.UniqLayerName))
+                    foreach (var layerGroup in mergeLayers.GroupBy(l => l.UniqLayerName))
                     {
                         try
                         {
                             // Sorting by full name makes the choice of master stable: the first
                             // name in order keeps its layer, the rest are merged into it and
                             // erased.
-                            var layers = idGroup.OrderBy(l => l.FullName).ToList();
+                            var layers = layerGroup.OrderBy(l => l.FullName).ToList();
                             var layerMaster = layers[0];
                             _quatevik = "MERGE LAYERS... " + layerMaster.UniqLayerName;
                             progressWindow.Dispatcher.Invoke(() => progressWindow.TbProgress.Text = _quatevik,
                                 DispatcherPriority.Background);
-                            List<string> layerMasters = layers.Skip(1)
+                            List<string> updateLayers = layers.Skip(1)
                                 .Select(l => l.FullName).ToList();
                             // A non-candidate layer that already bears the group's name takes
                             // the group's entities in place of the master layer.
-                            LayerInfo layerReplace = layerNoNames.FirstOrDefault(info =>
-                                string.Equals(info.FullName, idGroup.Key, StringComparison.OrdinalIgnoreCase));
-                            foreach (Adt.ObjectId blockId in block)
+                            LayerInfo layerReplace = restLayers.FirstOrDefault(info =>
+                                string.Equals(info.FullName, layerGroup.Key, StringComparison.OrdinalIgnoreCase));
+                            foreach (Adt.ObjectId blockId in blockTable)
                             {
                                 var btr = blockId.GetObjectAs<Adt.BlockTableRecord>(false, false, true);
                                 foreach (var entity in GetEntities(btr))
@@ -754,13 +730,13 @@ public sealed class Command
                                     // layer when it exists; otherwise only entities on a
                                     // duplicate layer move to the master layer.
                                     if (layerReplace != null && (entity.Layer == layerMaster.FullName ||
-                                                                 layerMasters.Contains(entity.Layer)))
+                                                                 updateLayers.Contains(entity.Layer)))
                                     {
                                         entity.SetLayerId(layerReplace.Layer.Id, false);
                                     }
                                     else
                                     {
-                                        if (!layerMasters.Contains(entity.Layer))
+                                        if (!updateLayers.Contains(entity.Layer))
                                         {
                                             continue;
                                         }
@@ -772,22 +748,20 @@ public sealed class Command
                             }
 
                             //Erase other layer
-                            var layersOthers = layers.Skip(1);
-                            foreach (var lo in layersOthers)
+                            foreach (var otherLayer in layers.Skip(1))
                             {
-                                lo.Layer.Erase(true);
+                                otherLayer.Layer.Erase(true);
                             }
 
                             //Remane Layermaster from layerList
                             //Chỉ rename nếu không có layer replace
-                            switch (layerReplace)
+                            if (layerReplace == null)
                             {
-                                case null:
-                                    layerMaster.Layer.Name = layerMaster.UniqLayerName;
-                                    break;
-                                case not null:
-                                    layerMaster.Layer.Erase(true);
-                                    break;
+                                layerMaster.Layer.Name = layerMaster.UniqLayerName;
+                            }
+                            else
+                            {
+                                layerMaster.Layer.Erase(true);
                             }
                         }
                         catch (Autodesk.AutoCAD.Runtime.Exception e)
@@ -820,7 +794,7 @@ public sealed class Command
                 {
                     var lanvoro = trans.GetObject(db.LayoutDictionaryId,
                         Adt.OpenMode.ForRead) as Adt.DBDictionary;
-                    var dCnt = lanvoro.Count;
+                    var totalLayout = lanvoro.Count;
                     var i = 0;
                     foreach (Adt.DBDictionaryEntry entry in lanvoro)
                     {
@@ -848,74 +822,64 @@ public sealed class Command
                                     if (AutoRunCmd() && i >= _numberDwgs)
                                     {
                                         var numbers = ExtractLastNumbers(layout.LayoutName);
-                                        if (int.TryParse(numbers, out var n))
+                                        if (int.TryParse(numbers, out var n) && n is > 0 and <= 2)
                                         {
-                                            switch (n)
-                                            {
-                                                case > 0 and <= 2:
-                                                    Adt.LayoutManager.Current.DeleteLayout(layout.LayoutName);
-                                                    dCnt--;
-                                                    continue;
-                                            }
+                                            Adt.LayoutManager.Current.DeleteLayout(layout.LayoutName);
+                                            totalLayout--;
+                                            continue;
                                         }
                                     }
 
                                     //Override
-                                    switch (layout.ModelType)
+                                    if (!layout.ModelType)
                                     {
-                                        case false:
+                                        var psv = Adt.PlotSettingsValidator.Current;
+                                        ReadPrinterSettings();
+                                        // Paper sizes are taken by position, so the i-th paper
+                                        // layout gets the i-th width and height; layouts past
+                                        // the end of the lists keep their current paper.
+                                        if (AutoRunCmd() && i < _paperWidthList.Count)
                                         {
-                                            var psv = Adt.PlotSettingsValidator.Current;
-                                            ReadPrinterSettings();
-                                            // Paper sizes are taken by position, so the i-th paper
-                                            // layout gets the i-th width and height; layouts past
-                                            // the end of the lists keep their current paper.
-                                            switch (AutoRunCmd() && i < _paperWidthList.Count)
+                                            // The saved printer and media are used only when a
+                                            // printer list exists, the chosen printer differs
+                                            // from the first entry and a media is set; otherwise
+                                            // the printer name from the sheet settings is used
+                                            // without media.
+                                            if (_printerList != null && _printerList.Any() && _sePrinter != _printerList.First()
+                                                && !string.IsNullOrEmpty(_seMedia))
                                             {
-                                                case true:
-                                                    switch (_printerList)
-                                                    {
-                                                        // The saved printer and media are used only when a
-                                                        // printer list exists, the chosen printer differs
-                                                        // from the first entry and a media is set; otherwise
-                                                        // the printer name from the sheet settings is used
-                                                        // without media.
-                                                        case not null when _printerList.Any() && _sePrinter != _printerList.First()
-                                                                                             && !string.IsNullOrEmpty(_seMedia):
-                                                            new SetLayoutPaper().SetPaperSize(psv, _sePrinter, layout,
-                                                                _paperWidthList[i], _paperHeightList[i], _seMedia);
-                                                            break;
-                                                        default:
-                                                            new SetLayoutPaper().SetPaperSize(psv, _printerName, layout,
-                                                                _paperWidthList[i], _paperHeightList[i], false);
-                                                            break;
-                                                    }
-                                                    break;
+                                                new SetLayoutPaper().SetPaperSize(psv, _sePrinter, layout,
+                                                    _paperWidthList[i], _paperHeightList[i], _seMedia);
                                             }
-
-                                            psv.SetPlotType(layout, Adt.PlotType.Extents);
-                                            psv.SetUseStandardScale(layout, true);
-                                            psv.SetPlotCentered(layout, true);
-                                            psv.SetStdScaleType(layout, Adt.StdScaleType.ScaleToFit);
-                                            psv.SetZoomToPaperOnUpdate(layout, true);
-                                            psv.RefreshLists(layout);
-                                            // i counts only paper layouts and is raised before
-                                            // CloneVp, so CloneVp receives a one-based count.
-                                            i++;
-                                            CloneVp(db, ed, layout, i);
-                                            break;
+                                            else
+                                            {
+                                                new SetLayoutPaper().SetPaperSize(psv, _printerName, layout,
+                                                    _paperWidthList[i], _paperHeightList[i], false);
+                                            }
                                         }
-                                        default:
-                                            Adt.LayoutManager.Current.CurrentLayout = layout.LayoutName;
-                                            ed.ZoomExtents();
-                                            break;
+
+                                        psv.SetPlotType(layout, Adt.PlotType.Extents);
+                                        psv.SetUseStandardScale(layout, true);
+                                        psv.SetPlotCentered(layout, true);
+                                        psv.SetStdScaleType(layout, Adt.StdScaleType.ScaleToFit);
+                                        psv.SetZoomToPaperOnUpdate(layout, true);
+                                        psv.RefreshLists(layout);
+                                        // i counts only paper layouts and is raised before
+                                        // CloneVp, so CloneVp receives a one-based count.
+                                        i++;
+                                        CloneVp(db, ed, layout, i);
+                                    }
+                                    else
+                                    {
+                                        Adt.LayoutManager.Current.CurrentLayout = layout.LayoutName;
+                                        ed.ZoomExtents();
                                     }
                                 }
                             }
                         }
                         catch (Autodesk.AutoCAD.Runtime.Exception e)
                         {
-                            Sle.Show(e.ToString());
+                            MessageBox.Show(e.ToString());
                         }
                     }
 
@@ -927,42 +891,34 @@ public sealed class Command
             progressWindow.ProgressBar.Dispatcher.Invoke(() => progressWindow.TbProgress.Text = _setLanguage.Content4,
                 DispatcherPriority.Background);
             ChangeMTextInBlock.ChangeTextBlockLayout();
-            switch (_autoAudit)
+            if (_autoAudit)
             {
-                case true:
-                    new Audit().AuditProject();
-                    new PurgeLayer().PurgeLayers();
-                    break;
+                new Audit().AuditProject();
+                new PurgeLayer().PurgeLayers();
             }
 
             // The drawing is saved only in automated runs with an output path; sheet set creation
             // and raster binding are queued after the save and run once the command returns.
-            switch (AutoRunCmd() && !string.IsNullOrEmpty(_filePath))
+            if (AutoRunCmd() && !string.IsNullOrEmpty(_filePath))
             {
-                case true:
-                    doc.Database.SaveAs(_filePath, true,
-                        Adt.DwgVersion.Current,
-                        null);
-                    switch (_genSheetSetManager)
-                    {
-                        case true:
-                            doc.SendStringToExecute("MSCreateSSM ", true, false, false);
-                            break;
-                    }
+                doc.Database.SaveAs(_filePath, true,
+                    Adt.DwgVersion.Current,
+                    null);
+                if (_genSheetSetManager)
+                {
+                    doc.SendStringToExecute("MSCreateSSM ", true, false, false);
+                }
 
-                    switch (_rasterToOle)
-                    {
-                        case true:
-                            doc.SendStringToExecute("MsBindRaster ", true, false, false);
-                            break;
-                    }
-                    break;
+                if (_rasterToOle)
+                {
+                    doc.SendStringToExecute("MsBindRaster ", true, false, false);
+                }
             }
         }
         catch (Autodesk.AutoCAD.Runtime.Exception ex)
         {
             ed.WriteMessage(ex.ToString());
-            Sle.Show(ex.ToString());
+            MessageBox.Show(ex.ToString());
             TotalError.Add(ex.ToString());
         }
     }
@@ -991,7 +947,7 @@ public sealed class Command
         }
         catch (Autodesk.AutoCAD.Runtime.Exception e)
         {
-            Sle.Show($"{layout.LayoutName}\n{e}");
+            MessageBox.Show($"{layout.LayoutName}\n{e}");
             return;
         }
 
@@ -1013,8 +969,7 @@ public sealed class Command
         // "Layout12" gives "12"; a name with no trailing digits, or made only of digits, gives an
         // empty string.
         var match = Regex.Match(input, @"\D+(\d+)$");
-        var number = match.Success ? match.Groups[1].Value : string.Empty;
-        return number;
+        return match.Success ? match.Groups[1].Value : string.Empty;
     }
 
     private void ExplodeBtr(Adt.Database database, Adt.Transaction transaction, Adt.BlockTableRecord btrs)
@@ -1038,14 +993,14 @@ public sealed class Command
 
     private void CreateNewVp(Adt.Transaction tran, Adt.Layout layout)
     {
-        Adt.BlockTableRecord black = (Adt.BlockTableRecord)tran.GetObject(layout.BlockTableRecordId,
+        Adt.BlockTableRecord btr = (Adt.BlockTableRecord)tran.GetObject(layout.BlockTableRecordId,
             Adt.OpenMode.ForWrite);
         var newVp = new Adt.Viewport();
         newVp.Height = 200;
         newVp.Width = 200;
 
 
-        black.AppendEntity(newVp);
+        btr.AppendEntity(newVp);
         tran.AddNewlyCreatedDBObject(newVp, true);
     }
 
@@ -1053,14 +1008,11 @@ public sealed class Command
     {
         foreach (Adt.ObjectId objectId in btr)
         {
-            var id = objectId;
-            var ent = id.TryGetObjectAs<Adt.Entity>(true, true);
+            var ent = objectId.TryGetObjectAs<Adt.Entity>(true, true);
 
-            switch (ent != null)
+            if (ent != null)
             {
-                case true:
-                    yield return ent;
-                    break;
+                yield return ent;
             }
         }
     }
@@ -1072,32 +1024,28 @@ public sealed class Command
 
     private void WriteExportSheets()
         {
-            switch (AutoRunCmd())
+            if (AutoRunCmd())
             {
-                case true:
+                //First Settings
+                var settingsJson = new GarvoRio
                 {
-                    //First Settings
-                    var settingsJson = new GarvoRio
-                    {
-                        ChangeColorEntity = false,
-                        RasterToOle = false,
-                        RunAcadSilent = false,
-                        RunAcadVisible = false,
-                        MergeLayers = _mergeLayers,
-                        AutoAudit = _autoAudit,
-                        GenSheetSetManager = _genSheetSetManager,
-                        ShowSettings = _showSettings
-                    };
+                    ChangeColorEntity = false,
+                    RasterToOle = false,
+                    RunAcadSilent = false,
+                    RunAcadVisible = false,
+                    MergeLayers = _mergeLayers,
+                    AutoAudit = _autoAudit,
+                    GenSheetSetManager = _genSheetSetManager,
+                    ShowSettings = _showSettings
+                };
 
-                    var asAString = JsonConvert.SerializeObject(settingsJson, Formatting.Indented);
-                    File.WriteAllText(AcadAppFolder.AcadCmd, asAString);
+                var json = JsonConvert.SerializeObject(settingsJson, Formatting.Indented);
+                File.WriteAllText(AcadAppFolder.AcadCmd, json);
 
-                    // Only automated runs write the settings file back; the run flags and the
-                    // colour and raster options are reset to false so the next start is
-                    // interactive unless the caller rewrites the file, while the merge, audit,
-                    // sheet set and show-settings choices are kept.
-                    break;
-                }
+                // Only automated runs write the settings file back; the run flags and the
+                // colour and raster options are reset to false so the next start is
+                // interactive unless the caller rewrites the file, while the merge, audit,
+                // sheet set and show-settings choices are kept.
             }
         }
 
@@ -1105,12 +1053,10 @@ public sealed class Command
         {
             try
             {
-                var file = Path.Combine(AcadAppFolder.AcadCmd);
-                var asText = File.ReadAllText(file);
-                var settingsJson = new GarvoRio();
+                var asText = File.ReadAllText(AcadAppFolder.AcadCmd);
                 // Any read or parse failure leaves all fields unchanged, so a missing settings
                 // file means an interactive run.
-                settingsJson = JsonConvert.DeserializeObject<GarvoRio>(asText);
+                var settingsJson = JsonConvert.DeserializeObject<GarvoRio>(asText);
 
                 _runAcadSilent = settingsJson.RunAcadSilent;
                 _runAcadVisible = settingsJson.RunAcadVisible;
@@ -1148,9 +1094,7 @@ public sealed class Command
             }
             string asText = File.ReadAllText(AcadAppFolder.PrinterSettings);
 
-            var settingsJson = new AcadPrinters();
-
-            settingsJson = JsonConvert.DeserializeObject<AcadPrinters>(asText);
+            var settingsJson = JsonConvert.DeserializeObject<AcadPrinters>(asText);
 
             _printerList = settingsJson.Printers;
             _sePrinter = settingsJson.SePrinter;
@@ -1167,10 +1111,8 @@ public sealed class Command
 
     private void SetPrinterSettings()
     {
-        //1. Read Settings From Config File
         ReadPrinterSettings();
 
-        //2. Show Windows
         var printerSettingsWd = new PrinterSettingsWd();
         // The printer dialog is shown only when the merge settings ask for it ("Show settings").
         if (_showSettings)
