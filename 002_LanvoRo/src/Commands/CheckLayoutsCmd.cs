@@ -44,13 +44,13 @@ public class CheckLayoutsCmd : ICadCommand
         {
             // A plain transaction with no document lock; opening layouts ForWrite here relies on
             // running in the command's own document context.
-            using (var lockDoc = doc.TransactionManager.StartTransaction())
+            using (var trans = doc.TransactionManager.StartTransaction())
             {
-                var layoutDict = lockDoc.GetObject(db.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
+                var layoutDict = trans.GetObject(db.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
                 foreach (DBDictionaryEntry entry in layoutDict)
                 {
                     var layoutId = entry.Value;
-                    var dbObject = lockDoc.GetObject(layoutId, OpenMode.ForWrite);
+                    var dbObject = trans.GetObject(layoutId, OpenMode.ForWrite);
                     // Layout dictionary entries are expected to be Layout objects; anything else
                     // is skipped rather than cast.
                     if (dbObject is not Layout layout) continue;
@@ -62,7 +62,7 @@ public class CheckLayoutsCmd : ICadCommand
                     var viewPortList = layout.GetViewports();
                     foreach (ObjectId vpId in viewPortList)
                     {
-                        if (lockDoc.GetObject(vpId, OpenMode.ForRead) is not Viewport vp) continue;
+                        if (trans.GetObject(vpId, OpenMode.ForRead) is not Viewport vp) continue;
                         // One blocking message box per viewport, so a drawing with many sheets
                         // shows many dialogs in a row.
                         MessageBox.Show(layout.LayoutName + "\nVH: " + vp.ViewHeight + 
@@ -72,7 +72,7 @@ public class CheckLayoutsCmd : ICadCommand
                 }
                 // Nothing is changed, but committing ends the transaction normally instead of
                 // aborting it.
-                lockDoc.Commit();
+                trans.Commit();
             }
         }
         
@@ -89,13 +89,13 @@ public class CheckLayoutsCmd : ICadCommand
         var ed = doc.Editor;
         try
         {
-            using (var lockDoc = doc.TransactionManager.StartTransaction())
+            using (var trans = doc.TransactionManager.StartTransaction())
             {
-                var layoutDict = lockDoc.GetObject(db.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
+                var layoutDict = trans.GetObject(db.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
                 foreach (DBDictionaryEntry entry in layoutDict)
                 {
                     var layoutId = entry.Value;
-                    var dbObject = lockDoc.GetObject(layoutId, OpenMode.ForWrite);
+                    var dbObject = trans.GetObject(layoutId, OpenMode.ForWrite);
                     if (dbObject is not Layout layout) continue;
                     if (layout.ModelType) continue;
 
@@ -104,7 +104,7 @@ public class CheckLayoutsCmd : ICadCommand
                     LayoutManager.Current.CurrentLayout = layout.LayoutName;
                     ed.ZoomExtents();
                 }
-                lockDoc.Commit();
+                trans.Commit();
             }
         }
         

@@ -32,6 +32,6 @@ public class CreateSsmCmd : ICadCommand
         
         GetWebContent.CommandName = "SSM";
         // Constructing SheetSetManager does the work; the instance itself is not used afterwards.
-        var ss = new SheetSetManager();
+        new SheetSetManager();
     }
 }

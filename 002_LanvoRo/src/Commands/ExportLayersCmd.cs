@@ -15,7 +15,7 @@ public class ExportLayersCmd : ICadCommand
         
         GetWebContent.CommandName = "ExportLayers";
         // Work runs in the constructor; the instance is not kept.
-        var exprLayers = new ExportLayers();
+        new ExportLayers();
         
     }
 }

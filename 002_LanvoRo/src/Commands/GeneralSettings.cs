@@ -15,7 +15,7 @@ public class GeneralSettings : ICadCommand
     public override void Execute()
     {
         GetWebContent.CommandName = "General Options";
-        var utils = new GeneralSettingWd();
-        Application.ShowModelessWindow(Application.MainWindow.Handle, utils);
+        var settingsWd = new GeneralSettingWd();
+        Application.ShowModelessWindow(Application.MainWindow.Handle, settingsWd);
     }
 }

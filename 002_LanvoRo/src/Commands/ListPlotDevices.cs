@@ -16,7 +16,7 @@ public class ListPlotDevices : ICadCommand
         Application.ShowModelessWindow(Application.MainWindow.Handle, loading);
         // The loading window is closed before the modal dialog opens, so it only flashes.
         loading.Close();
-        var plotter = new PrinterSettingsWd();
-        plotter.ShowDialog();
+        var printerSettingsWd = new PrinterSettingsWd();
+        printerSettingsWd.ShowDialog();
     }
 }

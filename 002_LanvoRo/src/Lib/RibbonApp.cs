@@ -21,10 +21,6 @@ namespace LanvoRo.Lib
     /// </summary>
     public class RibbonApp : ICadCommand
     {
-        /// <summary>
-        /// CreateRibbon uses the literal "LanvoRo" rather than these constants, so any rename must
-        /// change both.
-        /// </summary>
         public const string RibbonTitle = "LanvoRo";
         public const string RibbonId = "LanvoRo";
         /// <summary>
@@ -39,16 +35,6 @@ namespace LanvoRo.Lib
         /// </summary>
         private static readonly MNConstraint mlaConstraint = new();
 
-
-
-
-        // *********************
-        // Code Flow
-        // *********************
-
-        // 1. Initialize Assembly
-
-
         [CommandMethod("InitMergeMla2")]
         public override void Execute()
         {
@@ -57,8 +43,6 @@ namespace LanvoRo.Lib
             directoryName = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             CreateRibbon();
         }
-
-        // 2. Construct Ribbon
 
         private void CreateRibbon()
         {
@@ -74,10 +58,9 @@ namespace LanvoRo.Lib
 
             // Remove tab if exists
 
-            RibbonTab? rtab = ribbon.FindTab("LanvoRo");
+            RibbonTab? rtab = ribbon.FindTab(RibbonId);
 
-            // FindTab matches on Id, so this lookup only finds the tab while the Id set below
-            // stays "LanvoRo".
+            // FindTab matches on Id, so this lookup finds the tab that the Id set below names.
             if (rtab != null)
             {
 
@@ -88,8 +71,8 @@ namespace LanvoRo.Lib
             // Create Tab
             RibbonTab? ribbonTab = new()
             {
-                Title = "LanvoRo",
-                Id = "LanvoRo"
+                Title = RibbonTitle,
+                Id = RibbonId
             };
 
             // Add Tab to Ribbon's tabs
@@ -99,26 +82,22 @@ namespace LanvoRo.Lib
             AddContentToTab(ribbonTab);
         }
 
-        // 3. Load Tab Content By Adding Panels
-
         private void AddContentToTab(RibbonTab rtab)
         {
             // Add panels to tab
 
-            _ = rtab.Panels.Add(AddPanelOne());
+            _ = rtab.Panels.Add(AddMergePanel());
 
             // Panels appear on the tab in the order they are added.
-            _ = rtab.Panels.Add(AddPanel2());
+            _ = rtab.Panels.Add(AddUtilitiesPanel());
 
-            _ = rtab.Panels.Add(AddPanel3());
+            _ = rtab.Panels.Add(AddAboutPanel());
 
 
         }
 
 
-        // 3. Build panels with putting the buttons
-
-        private static RibbonPanel AddPanelOne()
+        private static RibbonPanel AddMergePanel()
         {
             RibbonPanelSource ribbonPanelSource = new()
             {
@@ -136,7 +115,7 @@ namespace LanvoRo.Lib
 
             // The command object is created once, when the tab is built. Every click calls Execute
             // on that same instance, so any state it keeps carries over between clicks.
-            RibbonButton ribbonButton0 = new()
+            RibbonButton mergeButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -151,11 +130,11 @@ namespace LanvoRo.Lib
             };
 
             // Buttons appear in the panel in the order they are added.
-            _ = ribbonPanelSource.Items.Add(ribbonButton0);
+            _ = ribbonPanelSource.Items.Add(mergeButton);
 
 
             // Icon file names must match the files in ResourcesFolder exactly, spaces included.
-            RibbonButton ribbonButton1 = new()
+            RibbonButton settingsButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -170,7 +149,7 @@ namespace LanvoRo.Lib
             };
 
             // Help paths are joined with a backslash, so they assume a Windows path layout.
-            _ = ribbonPanelSource.Items.Add(ribbonButton1);
+            _ = ribbonPanelSource.Items.Add(settingsButton);
 
             return panel;
         }
@@ -179,7 +158,7 @@ namespace LanvoRo.Lib
         /// Utilities panel: five commands, each bound to its own single command instance like the
         /// first panel's buttons.
         /// </summary>
-        private static RibbonPanel AddPanel2()
+        private static RibbonPanel AddUtilitiesPanel()
         {
             RibbonPanelSource ribbonPanelSource = new()
             {
@@ -193,7 +172,7 @@ namespace LanvoRo.Lib
             };
 #pragma warning restore IDE0028
 
-            RibbonButton ribbonButton0 = new()
+            RibbonButton toolBoxButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -207,9 +186,9 @@ namespace LanvoRo.Lib
                 HelpSource = new Uri(directoryName + "\\Help\\Help_EN.html", UriKind.RelativeOrAbsolute),
             };
 
-            _ = ribbonPanelSource.Items.Add(ribbonButton0);
+            _ = ribbonPanelSource.Items.Add(toolBoxButton);
 
-            RibbonButton ribbonButton1 = new()
+            RibbonButton rasterToOleButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -223,9 +202,9 @@ namespace LanvoRo.Lib
                 HelpSource = new Uri(directoryName + "\\Help\\Help_EN.html", UriKind.RelativeOrAbsolute),
             };
 
-            _ = ribbonPanelSource.Items.Add(ribbonButton1);
+            _ = ribbonPanelSource.Items.Add(rasterToOleButton);
 
-            RibbonButton ribbonButton2 = new()
+            RibbonButton createSsmButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -239,9 +218,9 @@ namespace LanvoRo.Lib
                 HelpSource = new Uri(directoryName + "\\Help\\Help_EN.html", UriKind.RelativeOrAbsolute),
             };
 
-            _ = ribbonPanelSource.Items.Add(ribbonButton2);
+            _ = ribbonPanelSource.Items.Add(createSsmButton);
 
-            RibbonButton ribbonButton3 = new()
+            RibbonButton convertStyleButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -255,9 +234,9 @@ namespace LanvoRo.Lib
                 HelpSource = new Uri(directoryName + "\\Help\\Help_EN.html", UriKind.RelativeOrAbsolute),
             };
 
-            _ = ribbonPanelSource.Items.Add(ribbonButton3);
+            _ = ribbonPanelSource.Items.Add(convertStyleButton);
 
-            RibbonButton ribbonButton4 = new()
+            RibbonButton quickConvertButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -271,7 +250,7 @@ namespace LanvoRo.Lib
                 HelpSource = new Uri(directoryName + "\\Help\\Help_EN.html", UriKind.RelativeOrAbsolute),
             };
 
-            _ = ribbonPanelSource.Items.Add(ribbonButton4);
+            _ = ribbonPanelSource.Items.Add(quickConvertButton);
 
             return panel;
         }
@@ -279,7 +258,7 @@ namespace LanvoRo.Lib
         /// <summary>
         /// About panel, holding one button.
         /// </summary>
-        private static RibbonPanel AddPanel3()
+        private static RibbonPanel AddAboutPanel()
         {
             RibbonPanelSource ribbonPanelSource = new()
             {
@@ -293,7 +272,7 @@ namespace LanvoRo.Lib
             };
 #pragma warning restore IDE0028
 
-            RibbonButton ribbonButton0 = new()
+            RibbonButton aboutButton = new()
             {
                 Orientation = System.Windows.Controls.Orientation.Vertical,
                 AllowInStatusBar = true,
@@ -307,7 +286,7 @@ namespace LanvoRo.Lib
                 HelpSource = new Uri(directoryName + "\\Help\\Help_EN.html", UriKind.RelativeOrAbsolute),
             };
 
-            _ = ribbonPanelSource.Items.Add(ribbonButton0);
+            _ = ribbonPanelSource.Items.Add(aboutButton);
 
             return panel;
         }
