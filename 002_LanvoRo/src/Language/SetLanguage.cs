@@ -36,8 +36,7 @@ namespace LanvoRo.Language
         {
             // Called only from SetLanguageDictionary, so this names the assembly holding this
             // class.
-            var assName = Assembly.GetCallingAssembly().GetName().Name;
-            return assName;
+            return Assembly.GetCallingAssembly().GetName().Name;
         }
         /// <summary>
         /// Turns a null code into empty, so callers always get a non-null string.

@@ -45,9 +45,9 @@ namespace LanvoRo.Services
 
                     //copy rasters
                     var imageFileNames = new Dictionary<string, string>();
-                    foreach (ObjectId im in importIdsCollection)
+                    foreach (ObjectId id in importIdsCollection)
                     {
-                        using (var rasterImage = im.TryOpenAs<RasterImage>())
+                        using (var rasterImage = id.TryOpenAs<RasterImage>())
                         {
                             if (rasterImage == null) continue;
                             using var oldRasterImageDef = rasterImage.ImageDefId.TryOpenAs<RasterImageDef>();
@@ -85,7 +85,6 @@ namespace LanvoRo.Services
             // paper-space layout.
             if (importDb.TileMode == false)
                 importDb.TileMode = true;
-            move = new Vector3d(maxP.X, maxP.Y, 0);
             // Aligns the source extents' lower-left corner with maxP. For example, maxP (100,0)
             // and Extmin (20,5) give move (80,-5).
             move = new Vector3d(maxP.X - importDb.Extmin.X, maxP.Y - importDb.Extmin.Y, 0);

@@ -43,12 +43,12 @@ namespace LanvoRo.Services
                     using var importLayout = entry.Value.OpenAs<Layout>();
                     // The Model layout is skipped. Only paper-space layouts are copied.
                     if (importLayout.ModelType) continue;
-                    var docName = Path.GetFileNameWithoutExtension(dwgFile);
+                    var newName = Path.GetFileNameWithoutExtension(dwgFile);
                     // Result 2 names the copy after the source layout. Otherwise the file name is
                     // used.
                     if (!autorun && WarningDialogueAcad.WarningResultNumber == 2)
-                        docName = importLayout.LayoutName;
-                    _copyLayoutService.Copy(importLayout, docName, move,
+                        newName = importLayout.LayoutName;
+                    _copyLayoutService.Copy(importLayout, newName, move,
                         isEmptyModelSpace);
                     // Under autorun or result 1, only the first paper-space layout in dictionary
                     // order is copied.
