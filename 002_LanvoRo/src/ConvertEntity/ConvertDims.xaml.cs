@@ -94,8 +94,8 @@ public partial class ConvertDims : MetroWindow
     private void TargetView_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
         // Get the information of selected DimensionStyle
-        using var dimsNTextStyle = DimExtensions[TargetDimIndex].DimStyleId.OpenAs<DimStyleTableRecord>();
-        DimProperties.Text = $"Scale: {dimsNTextStyle.Dimscale}";
+        using var dimStyle = DimExtensions[TargetDimIndex].DimStyleId.OpenAs<DimStyleTableRecord>();
+        DimProperties.Text = $"Scale: {dimStyle.Dimscale}";
     }
 
     /// <summary>

@@ -43,30 +43,26 @@ public partial class ConvertFeaturesWd : INotifyPropertyChanged
         // this chooser is gone. Every button handler keeps this order.
         Close();
 
-        string commandName = "ConvertLayers";
-        
         // The choice is recorded as the current command before the tool window is created and
         // shown.
-        GetWebContent.CommandName = commandName;
+        GetWebContent.CommandName = "ConvertLayers";
         
-        var read = new ConvertLayers();
+        var window = new ConvertLayers();
 
         // Owned by the drafting program's main window and shown modeless, so the tool floats
         // beside it and does not block work in the drawing.
-        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+        Application.ShowModelessWindow(Application.MainWindow.Handle, window);
     }
 
     private void btnDim_Click(object sender, RoutedEventArgs e)
     {
         Close();
 
-        string commandName = "ConvertDims";
-        
-        GetWebContent.CommandName = commandName;
+        GetWebContent.CommandName = "ConvertDims";
 
-        var read = new ConvertDims();
+        var window = new ConvertDims();
 
-        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+        Application.ShowModelessWindow(Application.MainWindow.Handle, window);
     }
 
     private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -78,26 +74,22 @@ public partial class ConvertFeaturesWd : INotifyPropertyChanged
     {
         Close();
 
-        string commandName = "ConvertText";
-        
-        GetWebContent.CommandName = commandName;
+        GetWebContent.CommandName = "ConvertText";
 
-        var read = new ConvertText();
+        var window = new ConvertText();
 
-        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+        Application.ShowModelessWindow(Application.MainWindow.Handle, window);
     }
 
     private void btnHatch_Click(object sender, RoutedEventArgs e)
     {
         Close();
 
-        string commandName = "ConvertHatch";
-        
-        GetWebContent.CommandName = commandName;
+        GetWebContent.CommandName = "ConvertHatch";
 
-        var read = new ConvertHatch();
+        var window = new ConvertHatch();
 
-        Application.ShowModelessWindow(Application.MainWindow.Handle, read);
+        Application.ShowModelessWindow(Application.MainWindow.Handle, window);
     }
 
     public event PropertyChangedEventHandler PropertyChanged;

@@ -83,9 +83,9 @@ public partial class ConvertHatch
             transaction.Commit();
         }
         
-        foreach (var hatch in HatchPatterns.Instance.AllPatterns)
+        foreach (var pattern in HatchPatterns.Instance.AllPatterns)
         {
-            HatchList.Add(hatch.ToString());
+            HatchList.Add(pattern.ToString());
         }
         
         HatchList = HatchList.OrderBy(s => s, new SemiNumericComparer()).ToList();

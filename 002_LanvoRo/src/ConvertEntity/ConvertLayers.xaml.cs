@@ -63,11 +63,11 @@ public partial class ConvertLayers
         
             // Opened through the library's helpers while the transaction is active; each record is
             // wrapped in a LayerExtension.
-            using var lt = db.LayerTableId.OpenAs<LayerTable>(true, true, true);
-            foreach (var id in lt)
+            using var layerTable = db.LayerTableId.OpenAs<LayerTable>(true, true, true);
+            foreach (var id in layerTable)
             {
-                var ltr = id.GetObjectAs<LayerTableRecord>(true, false, true);
-                LayerExtensions.Add(new LayerExtension(ltr));
+                var layer = id.GetObjectAs<LayerTableRecord>(true, false, true);
+                LayerExtensions.Add(new LayerExtension(layer));
             }
             
             tr.Commit();
@@ -102,15 +102,15 @@ public partial class ConvertLayers
     /// </summary>
     private static List<Entity> GetSelectedEntities(Database database)
     {
-        var selectedLayers = new List<Entity>();
+        var selectedEntities = new List<Entity>();
         
         var selectedExtensions = LayerExtensions.Where(ext => ext.IsSelected).ToList();
         // Compares by ObjectId, so layers with similar names cannot be confused.
         var selectedLayerIds = selectedExtensions.Select(ext => ext.LayerId).ToList();
 
-        using (var bt = database.BlockTableId.GetObjectAs<BlockTable>(false, false, true))
+        using (var blockTable = database.BlockTableId.GetObjectAs<BlockTable>(false, false, true))
         {
-            foreach (var id in bt)
+            foreach (var id in blockTable)
             {
                 var blockTableRecord = id.GetObjectAs<BlockTableRecord>(false, false, true);
                 var entities = GetEntities(blockTableRecord);
@@ -119,12 +119,12 @@ public partial class ConvertLayers
 
                 foreach (var entity in entities.Where(entity => selectedLayerIds.Contains(entity.LayerId)))
                 {
-                    selectedLayers.Add(entity);
+                    selectedEntities.Add(entity);
                 }
             }
         }
 
-        return selectedLayers;
+        return selectedEntities;
     }
     
     // Event handler for the "Convert Layers" button click
@@ -170,17 +170,17 @@ public partial class ConvertLayers
     
     private void SelectAll_Checked(object sender, RoutedEventArgs e)
     {
-        foreach (var hatchInfo in LayerExtensions)
+        foreach (var ext in LayerExtensions)
         {
-            hatchInfo.IsSelected = true;
+            ext.IsSelected = true;
         }
     }
 
     private void SelectNone_Checked(object sender, RoutedEventArgs e)
     {
-        foreach (var hatchInfo in LayerExtensions)
+        foreach (var ext in LayerExtensions)
         {
-            hatchInfo.IsSelected = false;
+            ext.IsSelected = false;
         }
     }
 

@@ -45,11 +45,11 @@ namespace LanvoRo.RasterToOle
             try
             {
                 var json = File.ReadAllText(AcadAppFolder.OleCmd);
-                var mayMan = JsonConvert.DeserializeObject<GarvoRio>(json);
+                var settings = JsonConvert.DeserializeObject<GarvoRio>(json);
 
-                _ole.ConvertInLayout = mayMan.ConvertInLayout;
-                _ole.ConvertInModel = mayMan.ConvertInModel;
-                _ole.Explode = mayMan.Explode;
+                _ole.ConvertInLayout = settings.ConvertInLayout;
+                _ole.ConvertInModel = settings.ConvertInModel;
+                _ole.Explode = settings.Explode;
             }
             catch (Exception)
             {
@@ -61,14 +61,14 @@ namespace LanvoRo.RasterToOle
         /// </summary>
         public void WriteJSon()
         {
-            var mayMan = new GarvoRio
+            var settings = new GarvoRio
             {
                 ConvertInLayout = _ole.ConvertInLayout,
                 ConvertInModel = _ole.ConvertInModel,
                 Explode = _ole.Explode,
             };
-            var jsonSer = JsonConvert.SerializeObject(mayMan, Formatting.Indented);
-            File.WriteAllText(AcadAppFolder.OleCmd, jsonSer);
+            var json = JsonConvert.SerializeObject(settings, Formatting.Indented);
+            File.WriteAllText(AcadAppFolder.OleCmd, json);
         }
 
         private void Cancel_btn(object sender, System.Windows.RoutedEventArgs e)

@@ -101,11 +101,11 @@ public partial class GeneralSettingWd
         try
         {
             var jsonString = File.ReadAllText(AcadAppFolder.AcadCmd);
-            var jsonKetQua = JsonConvert.DeserializeObject<GarvoRio>(jsonString);
-            MergeLayers = jsonKetQua.MergeLayers;
-            AutoAudit = jsonKetQua.AutoAudit;
-            GenSheetSetManager = jsonKetQua.GenSheetSetManager;
-            ShowSettings = jsonKetQua.ShowSettings;
+            var settings = JsonConvert.DeserializeObject<GarvoRio>(jsonString);
+            MergeLayers = settings.MergeLayers;
+            AutoAudit = settings.AutoAudit;
+            GenSheetSetManager = settings.GenSheetSetManager;
+            ShowSettings = settings.ShowSettings;
         }
         catch (Exception)
         {
@@ -113,15 +113,15 @@ public partial class GeneralSettingWd
     }
     public void WriteJSon()
     {
-        var person = new GarvoRio
+        var settings = new GarvoRio
         {
             MergeLayers = MergeLayers,
             AutoAudit = AutoAudit,
             GenSheetSetManager = GenSheetSetManager,
             ShowSettings = ShowSettings,
         };
-        var personAdd = JsonConvert.SerializeObject(person, Newtonsoft.Json.Formatting.Indented);
-        File.WriteAllText(LanvoRo.Resources.AcadAppFolder.AcadCmd, personAdd);
+        var json = JsonConvert.SerializeObject(settings, Newtonsoft.Json.Formatting.Indented);
+        File.WriteAllText(LanvoRo.Resources.AcadAppFolder.AcadCmd, json);
     }
 
     private void Cancel_btn(object sender, RoutedEventArgs e)

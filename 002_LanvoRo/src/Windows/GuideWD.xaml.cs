@@ -15,12 +15,12 @@ public partial class GuideWD
 
     private static void ShowSubForm()
     {
-        var gWd = new GuideWD();
-        gWd.GuideText.Text = "PICK A START POINT - Press ESC = (0, 0, 0)";
-        gWd.Show();
+        var guideWd = new GuideWD();
+        guideWd.GuideText.Text = "PICK A START POINT - Press ESC = (0, 0, 0)";
+        guideWd.Show();
         // Top is set after Show so the window sits near the top of the screen once its size is
         // known.
-        gWd.Top = 50;
+        guideWd.Top = 50;
         Dispatcher.Run();
     }
 

@@ -88,19 +88,19 @@ public partial class PrinterSettingsWd : Window
 
     private void WritePrinterSettings()
     {
-        var app = new AcadPrinters();
-        app.Printers = PrinterList;
-        app.SePrinter = SePrinter;
-        app.PaperSizeList = PaperSizeList;
-        app.SeSize = SeSize;
-        app.MediaList = _mediaList;
-        app.TurnOnPrinterSettings = false;
+        var printers = new AcadPrinters();
+        printers.Printers = PrinterList;
+        printers.SePrinter = SePrinter;
+        printers.PaperSizeList = PaperSizeList;
+        printers.SeSize = SeSize;
+        printers.MediaList = _mediaList;
+        printers.TurnOnPrinterSettings = false;
         // Media shares the size's index: a size at 2 saves _mediaList[2]; otherwise SeMedia stays
         // null.
         if (!string.IsNullOrEmpty(SeSize) && PaperSizeList.IndexOf(SeSize) >= 0)
-            app.SeMedia = _mediaList[PaperSizeList.IndexOf(SeSize)];
+            printers.SeMedia = _mediaList[PaperSizeList.IndexOf(SeSize)];
 
-        var data = JsonConvert.SerializeObject(app, Formatting.Indented);
+        var data = JsonConvert.SerializeObject(printers, Formatting.Indented);
         File.WriteAllText(AcadAppFolder.PrinterSettings, data);
     }
 
@@ -110,13 +110,12 @@ public partial class PrinterSettingsWd : Window
         {
             // A missing file or bad JSON lands in the catch and leaves the current choices.
             var jsonData = File.ReadAllText(AcadAppFolder.PrinterSettings);
-            var app = new AcadPrinters();
-            app = JsonConvert.DeserializeObject<AcadPrinters>(jsonData);
-            SePrinter = app.SePrinter;
+            var printers = JsonConvert.DeserializeObject<AcadPrinters>(jsonData);
+            SePrinter = printers.SePrinter;
             if (PrinterList.Contains(SePrinter))
             {
-                SeSize = app.SeSize;
-                SeMedia = app.SeMedia;
+                SeSize = printers.SeSize;
+                SeMedia = printers.SeMedia;
             }
             else
             {
