@@ -66,7 +66,7 @@ namespace RvtSheetsToDWG
                 progressWindow.Topmost = true;                
                 progressWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
                 progressWindow.TbProgress.FontSize = 12;
-                progressWindow.TbProgress.FontWeight = System.Windows.FontWeight.FromOpenTypeWeight(500);
+                progressWindow.TbProgress.FontWeight = System.Windows.FontWeights.Medium;
                 progressWindow.TbProgress.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
                 progressWindow.Top = 0;
                 progressWindow.Left = 0;
@@ -161,11 +161,7 @@ namespace RvtSheetsToDWG
                                 continue;
                             }
 
-                            // Current Steps
-                            var i1 = i;
-
-                            // New Steps
-                            i = i1 + 1;
+                            i++;
 
                             // Each file name becomes the expected layout name and also the caption
                             // of any warning box for this file.
@@ -209,8 +205,7 @@ namespace RvtSheetsToDWG
                                 // this same file again. Example: with five files, a failure on the
                                 // third leaves i at 3; it drops to 2 and the next pass retries
                                 // index 2.
-                                var i2 = i;
-                                i = i2 - 1;
+                                i--;
                                 acDoc.Editor.WriteMessage(ex.Message + @" -> """ + Path.GetFileName(rawFile) + @"""");
 
                                 // Back To main Step
@@ -341,11 +336,7 @@ namespace RvtSheetsToDWG
                                 continue;
                             }
 
-                            // Current Steps
-                            var i1 = i;
-
-                            // New Steps
-                            i = i1 + 1;
+                            i++;
 
                             _quatevik = Path.GetFileNameWithoutExtension(rawFile);
                             _layoutNames.Add(_quatevik);
@@ -382,8 +373,7 @@ namespace RvtSheetsToDWG
 
                                 // Undo the step taken for this file and break, so the while loop
                                 // begins a new pass that resumes at this same index.
-                                var i2 = i;
-                                i = i2 - 1;
+                                i--;
                                 acDoc.Editor.WriteMessage(ex.Message + @" -> """ + Path.GetFileName(rawFile) + @"""");
 
                                 // Back To main Step
@@ -497,7 +487,7 @@ namespace RvtSheetsToDWG
             {
                 if (AutoRunCmd() == true)
                 {
-                    return _sheetFiles.Select(x => x).ToList();
+                    return _sheetFiles.ToList();
                 }
 
                 var openFileDialog = new OpenFileDialog("Select DWG files", string.Empty,
@@ -507,8 +497,7 @@ namespace RvtSheetsToDWG
                 {
                     // Picked files are first sorted by ordinal string order; the caller then sorts
                     // them again with SemiNumericComparer.
-                    var mergingFiles = openFileDialog.GetFilenames().OrderBy(i => i, new OrdinalStringComparer()).ToList();
-                    return mergingFiles;
+                    return openFileDialog.GetFilenames().OrderBy(i => i, new OrdinalStringComparer()).ToList();
                 }
 
             }
@@ -539,8 +528,7 @@ namespace RvtSheetsToDWG
                     return null;
                 }
                 
-                var mergingFolder = BrownSavePath.FolderPathXs.Select(x => x).ToList();
-                return mergingFolder;
+                return BrownSavePath.FolderPathXs.ToList();
             }
             catch (Exception)
             {
@@ -617,7 +605,7 @@ namespace RvtSheetsToDWG
                                 var updateLayers = orderLayers.Skip(1).Select(l => l.FullName).ToList();
                                 // A kept layer that already bears the group's name takes the
                                 // group's entities in place of the first layer.
-                                LayerInfo countedLyrTblRec = restLayers.FirstOrDefault(info =>
+                                LayerInfo layerReplace = restLayers.FirstOrDefault(info =>
                                     string.Equals(info.FullName, mergeLayer.Key, StringComparison.OrdinalIgnoreCase));
 
                                 // Update the layers
@@ -628,10 +616,10 @@ namespace RvtSheetsToDWG
                                         // An entity on one of the group's layers is moved to that
                                         // kept layer when it exists, and the merge rule is not
                                         // applied to it.
-                                        if (countedLyrTblRec != null && (entity.Layer == newLayerInfo.FullName ||
-                                                                         updateLayers.Contains(entity.Layer)))
+                                        if (layerReplace != null && (entity.Layer == newLayerInfo.FullName ||
+                                                                     updateLayers.Contains(entity.Layer)))
                                         {
-                                            entity.SetLayerId(countedLyrTblRec.Layer.Id, false);
+                                            entity.SetLayerId(layerReplace.Layer.Id, false);
                                             continue;
                                         }
 
@@ -649,7 +637,7 @@ namespace RvtSheetsToDWG
                                 }
                                 // Rename new Layers; erase instead when a kept layer bears the
                                 // group's name, as its entities went there
-                                if (countedLyrTblRec == null)
+                                if (layerReplace == null)
                                 {
                                     newLayerInfo.Layer.Name = newLayerInfo.UniqLayerName;
                                 }
@@ -832,8 +820,7 @@ namespace RvtSheetsToDWG
         private static string ExtractLastNumbers(string input)
         {
             Match match = Regex.Match(input, @"\D+(\d+)$");
-            string result = match.Success ? match.Groups[1].Value : "";
-            return result;
+            return match.Success ? match.Groups[1].Value : "";
         }
 
         private void LastStepForExport(ProgressWindow progressWindow,
@@ -925,7 +912,7 @@ namespace RvtSheetsToDWG
                 {
                     using (var dbObj = transaction.GetObject(objId, OpenMode.ForWrite, false, true))
                     {
-                        if (dbObj is Viewport { } pView)
+                        if (dbObj is Viewport pView)
                         {
                             if (pView.On == false)
                             {
@@ -1012,12 +999,10 @@ namespace RvtSheetsToDWG
         {
             try
             {
-                var jsonPath = Path.Combine(CustomMn.AcadAppFolder.AcadCmd);
-                var convert = File.ReadAllText(jsonPath);
-                var garvoRio = new GarvoRio();
+                var convert = File.ReadAllText(CustomMn.AcadAppFolder.AcadCmd);
 
                 // Then read from a file with JsonConvert
-                garvoRio = JsonConvert.DeserializeObject<GarvoRio>(convert);
+                var garvoRio = JsonConvert.DeserializeObject<GarvoRio>(convert);
                 _runAcadSilent = garvoRio.RunAcadSilent;
                 _runAcadVisible = garvoRio.RunAcadVisible;
                 _sheetFiles = garvoRio.SheetFiles;
@@ -1054,11 +1039,10 @@ namespace RvtSheetsToDWG
                     return;
                 }
 
-                var jsonPath = File.ReadAllText(CustomMn.AcadAppFolder.PrinterSettings);
-                var converted = new AcadPrinters();
+                var json = File.ReadAllText(CustomMn.AcadAppFolder.PrinterSettings);
 
                 // Then read from a file with JsonConvert
-                converted = JsonConvert.DeserializeObject<AcadPrinters>(jsonPath);
+                var converted = JsonConvert.DeserializeObject<AcadPrinters>(json);
                 _printerList = converted.Printers;
                 _sePrinter = converted.SePrinter;
                 _seSize = converted.SeSize;
