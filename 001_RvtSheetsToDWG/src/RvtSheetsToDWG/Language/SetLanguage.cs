@@ -49,15 +49,15 @@ namespace RvtSheetsToDWG.Language
         protected static String SetLanguageCmd()
         {
 
-            String LanguageSet = GetLanguageSet();
+            String languageSet = GetLanguageSet();
 
-            if (String.IsNullOrEmpty(LanguageSet))
+            if (String.IsNullOrEmpty(languageSet))
             {
                 return String.Empty;
             }
             else
             {
-                return LanguageSet;
+                return languageSet;
             }
         }
 
@@ -71,29 +71,29 @@ namespace RvtSheetsToDWG.Language
         {
             string langset = SetLanguageCmd();
             ResourceDictionary dict = new ResourceDictionary();
-            string AssemblyName = "pack://application:,,,/" + RvtSheetsToDWG.Language.SetLanguage.AssemblyName() + ";component/Language/"; ;
+            string shareAssembly = "pack://application:,,,/" + AssemblyName() + ";component/Language/";
 
             switch (langset)
 
             {
                 case "sp":
-                    dict.Source = new Uri(AssemblyName + "sp_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(shareAssembly + "sp_IF.xaml", UriKind.Absolute);
                     break;
                 case "fr":
-                    dict.Source = new Uri(AssemblyName + "fr_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(shareAssembly + "fr_IF.xaml", UriKind.Absolute);
                     break;
                 case "cns":
-                    dict.Source = new Uri(AssemblyName + "cns_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(shareAssembly + "cns_IF.xaml", UriKind.Absolute);
                     break;
                 case "cnt":
-                    dict.Source = new Uri(AssemblyName + "cnt_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(shareAssembly + "cnt_IF.xaml", UriKind.Absolute);
                     break;
                 case "vi":
-                    dict.Source = new Uri(AssemblyName + "vi_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(shareAssembly + "vi_IF.xaml", UriKind.Absolute);
                     break;
                 default:
                     // English is the fallback for an empty or unknown code.
-                    dict.Source = new Uri(AssemblyName + "en_IF.xaml", UriKind.Absolute);
+                    dict.Source = new Uri(shareAssembly + "en_IF.xaml", UriKind.Absolute);
                     break;
             }
             
@@ -110,7 +110,7 @@ namespace RvtSheetsToDWG.Language
             {
                 string jsonstring = File.ReadAllText(RvtSheetsToDWG.Resources.LanguageFolderClass.LanguageJson);
                 // The deserializer ignores JSON properties other than LanguageSet.
-                RvtSheetsToDWG.Language.SetLanguage.LanguageSettings languageSettings = JsonConvert.DeserializeObject<RvtSheetsToDWG.Language.SetLanguage.LanguageSettings>(jsonstring);
+                LanguageSettings languageSettings = JsonConvert.DeserializeObject<LanguageSettings>(jsonstring);
                 return languageSettings.LanguageSet;
             }
             else

@@ -22,7 +22,7 @@ namespace RvtSheetsToDWG.Lib
             else if (x == null) return -1;
             else if (y == null) return 1;
 
-            var xy = _ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture;
+            var comparisonType = _ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture;
             // Spaces are removed and the text is split into alternating text and digit runs,
             // keeping the digits; "A 10b" becomes "A", "10", "b".
             var xSegments = Regex.Split(x.Replace(" ", string.Empty), "([0-9]+)");
@@ -39,7 +39,7 @@ namespace RvtSheetsToDWG.Lib
                                 ? xValue - yValue
                                 : xSegments[i].Length - ySegments[i].Length
                             : 1
-                        : string.Compare(xSegments[i], ySegments[i], xy)
+                        : string.Compare(xSegments[i], ySegments[i], comparisonType)
                     : 1;
             }
             return result == 0 && xSegments.Length < ySegments.Length ? -1 : result;

@@ -41,10 +41,10 @@ namespace RvtSheetsToDWG.Lib
 
         private void AddContentToTab(RibbonTab rtab)
         {
-            rtab.Panels.Add(AddPanelOne());
+            rtab.Panels.Add(AddToolboxPanel());
         }
 
-        private static RibbonPanel AddPanelOne()
+        private static RibbonPanel AddToolboxPanel()
         {
             var panelSource = new RibbonPanelSource { Title = "Rv Toolbox" };
             var newPanel = new RibbonPanel { Source = panelSource };

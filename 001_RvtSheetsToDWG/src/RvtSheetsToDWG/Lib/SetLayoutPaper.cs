@@ -43,14 +43,14 @@ namespace RvtSheetsToDWG.Lib
             // LowerLimit 1 and UpperLimit Count keep Value - 1 a valid index into the list.
             string device = devicesList[pir.Value - 1];
 
-            PromptDoubleOptions pdo = new PromptDoubleOptions("\nEnter Media Height(mm): ");
-            PromptDoubleResult pdr = ed.GetDouble(pdo);
-            if (pdr.Status != PromptStatus.OK)
+            PromptDoubleOptions heightOptions = new PromptDoubleOptions("\nEnter Media Height(mm): ");
+            PromptDoubleResult heightResult = ed.GetDouble(heightOptions);
+            if (heightResult.Status != PromptStatus.OK)
                 return;
 
-            PromptDoubleOptions pdo1 = new PromptDoubleOptions("\nEnter Media Width(mm): ");
-            PromptDoubleResult pdr1 = ed.GetDouble(pdo1);
-            if (pdr1.Status != PromptStatus.OK)
+            PromptDoubleOptions widthOptions = new PromptDoubleOptions("\nEnter Media Width(mm): ");
+            PromptDoubleResult widthResult = ed.GetDouble(widthOptions);
+            if (widthResult.Status != PromptStatus.OK)
                 return;
 
             // The layout is opened for write inside a transaction, and the validator's changes
@@ -61,7 +61,7 @@ namespace RvtSheetsToDWG.Lib
                 Layout layout = tr.GetObject(lm.GetLayoutId(lm.CurrentLayout), OpenMode.ForWrite) as Layout;
 
                 // Set the layout paper according to media settings; the width was asked second
-                setClosestMediaName(psv, device, layout, pdr1.Value, pdr.Value, PlotPaperUnit.Millimeters, true);
+                setClosestMediaName(psv, device, layout, widthResult.Value, heightResult.Value, PlotPaperUnit.Millimeters, true);
 
                 tr.Commit();
             }
@@ -157,10 +157,10 @@ namespace RvtSheetsToDWG.Lib
             String device = null;
             // The first device whose name contains printerName wins, and the match is a
             // case-sensitive substring test.
-            foreach (var x in devicesList)
-                if (x.Contains(printerName))
+            foreach (var deviceName in devicesList)
+                if (deviceName.Contains(printerName))
                 {
-                    device = x; break;
+                    device = deviceName; break;
                 }
             if (String.IsNullOrEmpty(device)) return;
 

@@ -22,7 +22,7 @@ namespace RvtSheetsToDWG.Lib
         {
             // With dialog cancellation off, Escape and the close button cannot dismiss the dialog,
             // so a button must be chosen.
-            TaskDialog taskDialog1 = new TaskDialog()
+            TaskDialog taskDialog = new TaskDialog()
             {
                 WindowTitle = "LanvoRo Welcome!",
                 MainInstruction = mainContent,
@@ -30,13 +30,13 @@ namespace RvtSheetsToDWG.Lib
                 AllowDialogCancellation = false,
                 VerificationText = verificationText
             };
-            taskDialog1.Buttons.Add(new TaskDialogButton(0, "Only import the first layout!"));
-            taskDialog1.Buttons.Add(new TaskDialogButton(1, "Import all layouts"));
-            taskDialog1.Buttons.Add(new TaskDialogButton(2, "Do not import any layouts, only import model space"));
-            taskDialog1.Buttons.Add(new TaskDialogButton(3, "Cancel"));
+            taskDialog.Buttons.Add(new TaskDialogButton(0, "Only import the first layout!"));
+            taskDialog.Buttons.Add(new TaskDialogButton(1, "Import all layouts"));
+            taskDialog.Buttons.Add(new TaskDialogButton(2, "Do not import any layouts, only import model space"));
+            taskDialog.Buttons.Add(new TaskDialogButton(3, "Cancel"));
 
             // Specify a callback method
-            taskDialog1.Callback = (ActiveTaskDialog atd, TaskDialogCallbackArgs e, object sender)
+            taskDialog.Callback = (ActiveTaskDialog atd, TaskDialogCallbackArgs e, object sender)
                     => {
                         if (e.Notification == TaskDialogNotification.ButtonClicked)
                         {
@@ -63,7 +63,7 @@ namespace RvtSheetsToDWG.Lib
                     };
 
             // Show the dialog
-            taskDialog1.Show(Application.MainWindow.Handle);
+            taskDialog.Show(Application.MainWindow.Handle);
         }
     }
 }
