@@ -85,9 +85,9 @@ namespace RvtSheetsToDWG.ConvertEntity
         private void TargetView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var dimExtension = DimExtensions[TargetDimIndex];
-            using (var dimSyle = dimExtension.DimStyleId.OpenAs<DimStyleTableRecord>())
+            using (var dimStyle = dimExtension.DimStyleId.OpenAs<DimStyleTableRecord>())
             {
-                DimProperties.Text = $"Scale: {dimSyle.Dimscale}";
+                DimProperties.Text = $"Scale: {dimStyle.Dimscale}";
             }
         }
         
@@ -137,9 +137,9 @@ namespace RvtSheetsToDWG.ConvertEntity
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
                     var dims = GetSelectedEntities(db);
-                    foreach (var layer in dims)
+                    foreach (var dim in dims)
                     {
-                        layer.DimensionStyle = targetDim.Id;
+                        dim.DimensionStyle = targetDim.Id;
                     }
                     tr.Commit();
                 }
@@ -157,9 +157,7 @@ namespace RvtSheetsToDWG.ConvertEntity
         {
             foreach (ObjectId objectId in btr)
             {
-                var id = objectId;
-
-                var ent = id.TryGetObjectAs<Entity>(true, true);
+                var ent = objectId.TryGetObjectAs<Entity>(true, true);
                 if (ent != null)
                 {
                     yield return ent;

@@ -85,9 +85,9 @@ namespace RvtSheetsToDWG.ConvertEntity
         {
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                foreach (SelectedObject objectId in psr.Value)
+                foreach (SelectedObject selectedObject in psr.Value)
                 {
-                    yield return (Entity)tr.GetObject(objectId.ObjectId, OpenMode.ForRead);
+                    yield return (Entity)tr.GetObject(selectedObject.ObjectId, OpenMode.ForRead);
                 }
                 tr.Commit();
             }
@@ -103,13 +103,13 @@ namespace RvtSheetsToDWG.ConvertEntity
                     // The table and its records are opened by library extension methods. The
                     // records are kept in _layers after the transaction ends, and only their Id is
                     // read later.
-                    using (var banTable = db.LayerTableId.OpenAs<LayerTable>(true, true, true))
+                    using (var layerTable = db.LayerTableId.OpenAs<LayerTable>(true, true, true))
                     {
-                        foreach (var objId in banTable)
+                        foreach (var objId in layerTable)
                         {
-                            var banTableRec = objId.GetObjectAs<LayerTableRecord>(true, false, true);
-                            _layers.Add(banTableRec);
-                            LayerNameList.Add(banTableRec.Name);
+                            var layer = objId.GetObjectAs<LayerTableRecord>(true, false, true);
+                            _layers.Add(layer);
+                            LayerNameList.Add(layer.Name);
                         }
                     }
                     tr.Commit();
@@ -124,13 +124,13 @@ namespace RvtSheetsToDWG.ConvertEntity
             {
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    using (var banTable = db.DimStyleTableId.OpenAs<DimStyleTable>(true, true, true))
+                    using (var dimStyleTable = db.DimStyleTableId.OpenAs<DimStyleTable>(true, true, true))
                     {
-                        foreach (var objId in banTable)
+                        foreach (var objId in dimStyleTable)
                         {
-                            var banTableRec = objId.GetObjectAs<DimStyleTableRecord>(true, false, true);
-                            _dimStyles.Add(banTableRec);
-                            DimStyleList.Add(banTableRec.Name);
+                            var dimStyle = objId.GetObjectAs<DimStyleTableRecord>(true, false, true);
+                            _dimStyles.Add(dimStyle);
+                            DimStyleList.Add(dimStyle.Name);
                         }
                     }
                     tr.Commit();
@@ -145,13 +145,13 @@ namespace RvtSheetsToDWG.ConvertEntity
             {
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
-                    using (var banTable = db.TextStyleTableId.OpenAs<TextStyleTable>(true, true, true))
+                    using (var textStyleTable = db.TextStyleTableId.OpenAs<TextStyleTable>(true, true, true))
                     {
-                        foreach (var objId in banTable)
+                        foreach (var objId in textStyleTable)
                         {
-                            var banTableRec = objId.GetObjectAs<TextStyleTableRecord>(true, false, true);
-                            _textStyles.Add(banTableRec);
-                            TextStyleList.Add(banTableRec.Name);
+                            var textStyle = objId.GetObjectAs<TextStyleTableRecord>(true, false, true);
+                            _textStyles.Add(textStyle);
+                            TextStyleList.Add(textStyle.Name);
                         }
                     }
                     tr.Commit();
@@ -161,9 +161,9 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         private void BuildHatchList()
         {
-            foreach (var ribbonItem in HatchPatterns.Instance.AllPatterns)
+            foreach (var pattern in HatchPatterns.Instance.AllPatterns)
             {
-                HatchList.Add(ribbonItem.ToString());
+                HatchList.Add(pattern.ToString());
             }
 
             // The list is sorted before SetTargetList runs, so IndexOf and the combo box both work
@@ -179,9 +179,9 @@ namespace RvtSheetsToDWG.ConvertEntity
         private void SetTargetList()
         {
             var entities = EntityExtensions.Select(ext => ext.EntityObj).ToList();
-            var ent1 = entities.FirstOrDefault();
+            var firstEntity = entities.FirstOrDefault();
             // Layer has no disabled case, so the first picked object decides the starting layer.
-            TargetLayerIndex = LayerNameList.IndexOf(ent1.Layer);
+            TargetLayerIndex = LayerNameList.IndexOf(firstEntity.Layer);
 
             //- get dimension style
             var dimEntity = entities.FirstOrDefault(ent => ent is Dimension) as Dimension;
@@ -206,13 +206,13 @@ namespace RvtSheetsToDWG.ConvertEntity
             {
                 // Only one of these two tests can match, because an object is either MText or
                 // DBText.
-                if (textEntity is MText textEnt)
+                if (textEntity is MText mText)
                 {
-                    TargetTextIndex = TextStyleList.IndexOf(textEnt.TextStyleName);
+                    TargetTextIndex = TextStyleList.IndexOf(mText.TextStyleName);
                 }
-                if (textEntity is DBText textEnt1)
+                if (textEntity is DBText dbText)
                 {
-                    TargetTextIndex = TextStyleList.IndexOf(textEnt1.TextStyleName);
+                    TargetTextIndex = TextStyleList.IndexOf(dbText.TextStyleName);
                 }
             }
 
@@ -241,9 +241,8 @@ namespace RvtSheetsToDWG.ConvertEntity
         {
             foreach (var objectId in btr)
             {
-                var id = objectId;
                 // Ids that do not open as an Entity are skipped, not treated as errors.
-                var ent = id.TryGetObjectAs<Entity>(true, true);
+                var ent = objectId.TryGetObjectAs<Entity>(true, true);
                 if (ent is null)
                 {
                     continue;
@@ -337,7 +336,7 @@ namespace RvtSheetsToDWG.ConvertEntity
 
         private void ConvertLayerCmd(List<Entity> entities)
         {
-            var layerBtr = _layers[TargetLayerIndex];
+            var layer = _layers[TargetLayerIndex];
             foreach (var ent in entities)
             {
                 if (!ent.IsWriteEnabled)
@@ -345,7 +344,7 @@ namespace RvtSheetsToDWG.ConvertEntity
                     ent.UpgradeOpen();
                 }
                 // The second argument also applies the layer to sub-entities.
-                ent.SetLayerId(layerBtr.Id, true);
+                ent.SetLayerId(layer.Id, true);
             }
         }
 
@@ -355,12 +354,12 @@ namespace RvtSheetsToDWG.ConvertEntity
             {
                 return;
             }
-            var dimBtr = _dimStyles[TargetDimIndex];
+            var dimStyle = _dimStyles[TargetDimIndex];
             foreach (var ent in entities)
             {
                 if (ent is Dimension dim)
                 {
-                    dim.DimensionStyle = dimBtr.Id;
+                    dim.DimensionStyle = dimStyle.Id;
                 }
             }
         }
@@ -371,17 +370,17 @@ namespace RvtSheetsToDWG.ConvertEntity
             {
                 return;
             }
-            var textBtr = _textStyles[TargetTextIndex];
+            var textStyle = _textStyles[TargetTextIndex];
             foreach (var ent in entities)
             {
                 if (ent is MText mtext)
                 {
-                    mtext.TextStyleId = textBtr.Id;
+                    mtext.TextStyleId = textStyle.Id;
                 }
 
                 if (ent is DBText dbtext)
                 {
-                    dbtext.TextStyleId = textBtr.Id;
+                    dbtext.TextStyleId = textStyle.Id;
                 }
             }
         }

@@ -148,9 +148,7 @@ namespace RvtSheetsToDWG.ConvertEntity
         {
             foreach (ObjectId objectId in btr)
             {
-                var id = objectId;
-
-                var ent = id.TryGetObjectAs<Entity>(true, true);
+                var ent = objectId.TryGetObjectAs<Entity>(true, true);
                 if (ent != null)
                 {
                     yield return ent;

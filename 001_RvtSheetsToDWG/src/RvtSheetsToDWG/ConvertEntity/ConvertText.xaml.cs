@@ -60,12 +60,12 @@ public partial class ConvertText
         {
             using (var transaction = database.TransactionManager.StartTransaction())
             {
-                using (var tst = database.TextStyleTableId.OpenAs<TextStyleTable>(true, true, true))
+                using (var textStyleTable = database.TextStyleTableId.OpenAs<TextStyleTable>(true, true, true))
                 {
-                    foreach (var tsId in tst)
+                    foreach (var textStyleId in textStyleTable)
                     {
                         // Every record in the table is listed, including styles no text uses.
-                        var textStyle = tsId.GetObjectAs<TextStyleTableRecord>(true, false, true);
+                        var textStyle = textStyleId.GetObjectAs<TextStyleTableRecord>(true, false, true);
                         TextExtensions.Add(new TextExtension(textStyle));
                     }
                 }
@@ -91,8 +91,8 @@ public partial class ConvertText
         // The combo box and TextExtensions share one order, so the bound index picks the matching
         // style record. It was closed with BuildTextList's transaction, so it is opened again by
         // its id to be read.
-        using (var tr = TextExtensions[TargetTextIndex].TextStyleId.OpenAs<TextStyleTableRecord>())
-            TextProperties.Text = "Font: " + tr.FileName + "\n" + $"Size: {tr.TextSize}\n";
+        using (var textStyle = TextExtensions[TargetTextIndex].TextStyleId.OpenAs<TextStyleTableRecord>())
+            TextProperties.Text = "Font: " + textStyle.FileName + "\n" + $"Size: {textStyle.TextSize}\n";
     }
 
     /// <summary>
@@ -105,9 +105,9 @@ public partial class ConvertText
         var dbTexts = new List<DBText>();
         var extensions = TextExtensions.Where(ext => ext.IsSelected).ToList();
         var textStyleIds = extensions.Select(ext => ext.TextStyleId).ToList();
-        using (var btr = database.BlockTableId.GetObjectAs<BlockTable>(false, false, true))
+        using (var blockTable = database.BlockTableId.GetObjectAs<BlockTable>(false, false, true))
         {
-            foreach (var btrId in btr)
+            foreach (var btrId in blockTable)
             foreach (var entity in GetEntities(btrId.GetObjectAs<BlockTableRecord>(false, false, true)))
             {
                 // MText and DBText are separate types with their own TextStyleId, so they are
@@ -161,8 +161,7 @@ public partial class ConvertText
     {
         foreach (var objectId in btr)
         {
-            var id = objectId;
-            var ent = id.TryGetObjectAs<Entity>(true, true);
+            var ent = objectId.TryGetObjectAs<Entity>(true, true);
             if (ent != null) yield return ent;
         }
     }
