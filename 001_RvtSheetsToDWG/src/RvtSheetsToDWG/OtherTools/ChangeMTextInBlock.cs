@@ -55,10 +55,10 @@ namespace RvtSheetsToDWG.OtherTools
                         if (string.IsNullOrEmpty(numberId)) continue;
                         var tbName = GetTbName(br.Name, numberId);
                         RenameBlock(br.Name, tbName);
-                        foreach (var br2 in brList)
+                        foreach (var reference in brList)
                         {
                             // Replace block
-                            ReplaceBlock(db, br2.Name, br.Name);
+                            ReplaceBlock(db, reference.Name, br.Name);
                         }
                     }
                     ChangeMtextBg(transaction, brNestedList);
@@ -113,8 +113,8 @@ namespace RvtSheetsToDWG.OtherTools
                     var ent = (Entity)entId.GetObject(OpenMode.ForRead, false, true);
                     if (ent.GetType() == typeof(MText))
                     {
-                        var m = (MText)transaction.GetObject(entId, OpenMode.ForWrite, false, true);
-                        m.BackgroundFill = false;
+                        var mText = (MText)transaction.GetObject(entId, OpenMode.ForWrite, false, true);
+                        mText.BackgroundFill = false;
                     }
 
                 }
@@ -179,8 +179,7 @@ namespace RvtSheetsToDWG.OtherTools
             var db = HostApplicationServices.WorkingDatabase;
             using (var transaction = db.TransactionManager.StartTransaction())
             {
-                BlockTable acBlkTbl;
-                acBlkTbl = (BlockTable)transaction.GetObject(db.BlockTableId, OpenMode.ForRead);
+                var acBlkTbl = (BlockTable)transaction.GetObject(db.BlockTableId, OpenMode.ForRead);
                 if (acBlkTbl.Has(oldName))
                 {
                     // The rename can only occur if the new name doesn't exist

@@ -28,7 +28,7 @@ namespace RvtSheetsToDWG.OtherTools
         /// The async void methods return to AutoCAD at the first await; exceptions after that are
         /// not seen by the caller.
         /// </summary>
-        public async void Cmd1()
+        public async void LineAndCircleCmd()
         {
             var ed = app.DocumentManager.MdiActiveDocument.Editor;
             // Runs a LINE and then a CIRCLE in one call; the empty string ends the LINE prompt.
@@ -37,7 +37,7 @@ namespace RvtSheetsToDWG.OtherTools
             ZoomEntLast();
         }
 
-        public async void Cmd2()
+        public async void CircleCmd()
         {
             var ed = app.DocumentManager.MdiActiveDocument.Editor;
             // Each call feeds one input to the still-running command: centre, then radius.
@@ -47,7 +47,7 @@ namespace RvtSheetsToDWG.OtherTools
             ZoomEntLast();
         }
 
-        public async void Cmd3()
+        public async void PolylineCmd()
         {
             var ed = app.DocumentManager.MdiActiveDocument.Editor;
             var pts = new Point2d[] {new Point2d(0, -10), new Point2d(10, 0),

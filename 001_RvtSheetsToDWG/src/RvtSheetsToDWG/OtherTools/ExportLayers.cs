@@ -35,10 +35,8 @@ namespace RvtSheetsToDWG.OtherTools
                         foreach (ObjectId layerId in layTbl)
                         {
                             // Get layer
-                            var layerInfo = layerId.GetObjectAs<LayerTableRecord>();
-                            // Get layer name
-                            var layerName = layerInfo.Name;
-                            layerInfos.Add(new LayerInfo(layerInfo));
+                            var layer = layerId.GetObjectAs<LayerTableRecord>();
+                            layerInfos.Add(new LayerInfo(layer));
                         }
                     }
                     trans.Commit();
@@ -50,8 +48,8 @@ namespace RvtSheetsToDWG.OtherTools
         private void ExportLayersCmd(List<LayerInfo> layerInfos)
         {
             // Returns false when the user cancels, in which case nothing is written.
-            bool stt = new BrownSavePath().BrownSaveLayerFile();
-            if (!stt) return;
+            bool saved = new BrownSavePath().BrownSaveLayerFile();
+            if (!saved) return;
             StringBuilder textAll = new StringBuilder();
             textAll.AppendLine("# QuateVik (SellaTro) - AutoCAD Export Layers\t\t\t\t");
             textAll.AppendLine("# Layer name <> Color number\t\t\t\t");

@@ -119,10 +119,9 @@ namespace RvtSheetsToDWG.OtherTools
             if (!string.IsNullOrEmpty(newSheetLocation)) { locationReference.SetFileName(newSheetLocation); }
             else { locationReference.SetFileName(dwgFolderPath); }
             createSubset.SetNewSheetLocation(locationReference);
-            var newSheetDwtLocation = new ACSMCOMPONENTS24Lib.AcSmAcDbLayoutReference();
-            // The new layout reference is replaced straight away by the subset's own default
-            // template layout, and only that object is changed and written back.
-            newSheetDwtLocation = createSubset.GetDefDwtLayout();
+            // The subset's own default template layout is the object that is changed and written
+            // back.
+            var newSheetDwtLocation = createSubset.GetDefDwtLayout();
             if (newSheetDWTLocation != "")
             {
                 newSheetDwtLocation.SetFileName(newSheetDWTLocation);
@@ -200,8 +199,8 @@ namespace RvtSheetsToDWG.OtherTools
             using (Application.DocumentManager.MdiActiveDocument.LockDocument())
             using (var trans = document.TransactionManager.StartTransaction())
             {
-                var LayoutDictionary = trans.GetObject(document.Database.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
-                foreach (var entry in LayoutDictionary)
+                var layoutDictionary = trans.GetObject(document.Database.LayoutDictionaryId, OpenMode.ForRead) as DBDictionary;
+                foreach (var entry in layoutDictionary)
                 {
                     var entryId = entry.Value;
                     using (var layoutObj = trans.GetObject(entryId, OpenMode.ForWrite))

@@ -81,9 +81,8 @@ namespace RvtSheetsToDWG.Services
             if (!importDb.TileMode)
                 importDb.TileMode = true;
             move = new Vector3d(maxP.X, maxP.Y, 0) - new Vector3d(importDb.Extmin.X, importDb.Extmin.Y, 0);
-            var side2D = importDb.Extmax.X - importDb.Extmin.X;
-            side2D = maxP.X + (side2D + side2D * 0.3);
-            maxP = new Point2d(side2D, maxP.Y); // Export separate by a 30% free space
+            var width = importDb.Extmax.X - importDb.Extmin.X;
+            maxP = new Point2d(maxP.X + (width + width * 0.3), maxP.Y); // Export separate by a 30% free space
             var transform = Matrix3d.Displacement(move);
             foreach (ObjectId id in copyIds)
                 id.GetObjectAs<Entity>().TransformBy(transform);

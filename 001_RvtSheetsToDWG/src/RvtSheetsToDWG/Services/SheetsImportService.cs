@@ -24,7 +24,7 @@ public class SheetsImportService
         using var database = new Database(false, true);
         database.CloseInput(true);
         database.ReadDwgFile(dwgFile, FileShare.ReadWrite, true, string.Empty);
-        _copyModelSpaceService.Copy(database, ref maxP, out var offset, out var isScaled);
+        _copyModelSpaceService.Copy(database, ref maxP, out var offset, out var isEmptyModelSpace);
         // Result 3 stops after the model space copy, so no layout is imported.
         if (WarningDialogueAcad.WarningResultNumber == 3) return;
         using var dbDictionary = database.LayoutDictionaryId.OpenAs<DBDictionary>();
@@ -36,7 +36,7 @@ public class SheetsImportService
             var newName = Path.GetFileNameWithoutExtension(dwgFile);
             // Result 2 keeps the original layout names, except in autorun.
             if (!autorun && WarningDialogueAcad.WarningResultNumber == 2) newName = layout.LayoutName;
-            _copyLayoutService.Copy(layout, newName, offset, isScaled);
+            _copyLayoutService.Copy(layout, newName, offset, isEmptyModelSpace);
             // In autorun, or when the user chose 1, only the first paper-space layout is copied.
             if (autorun || WarningDialogueAcad.WarningResultNumber == 1) break;
         }

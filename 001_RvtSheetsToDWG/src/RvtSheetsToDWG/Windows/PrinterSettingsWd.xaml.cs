@@ -112,9 +112,9 @@ namespace RvtSheetsToDWG.Windows
             PaperSizeList = new List<string>();
             _mediaList = new List<string>();
             PlotSettingsValidator psv = PlotSettingsValidator.Current;
-            Document acDocco = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Database acCurDb = acDocco.Database;
-            Editor acEd = acDocco.Editor;
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+            Editor ed = doc.Editor;
             // With ByDefault selected, both lists stay empty and the size combo shows the empty
             // list.
             if (SePrinter == ByDefault)
@@ -181,13 +181,12 @@ namespace RvtSheetsToDWG.Windows
             try
             {
                 string jsonSettings = File.ReadAllText(CustomMn.AcadAppFolder.PrinterSettings);
-                AcadPrinters objectSet = new AcadPrinters();
-                objectSet = JsonConvert.DeserializeObject<AcadPrinters>(jsonSettings);
-                SePrinter = objectSet.SePrinter;
+                AcadPrinters settings = JsonConvert.DeserializeObject<AcadPrinters>(jsonSettings);
+                SePrinter = settings.SePrinter;
                 if (PrinterList.Contains(SePrinter))
                 {
-                    SeSize = objectSet.SeSize;
-                    SeMedia = objectSet.SeMedia;
+                    SeSize = settings.SeSize;
+                    SeMedia = settings.SeMedia;
                 }
                 else
                 {
