@@ -21,7 +21,7 @@ using Exception = System.Exception;
 namespace RvtSheetsToDWG.Windows
 {
     /// <summary>
-    /// Interaction logic for PrinterSettings.xaml
+    /// Interaction logic for PrinterSettingsWd.xaml
     /// </summary>
     public partial class PrinterSettingsWd
     {

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using Autodesk.AutoCAD.ApplicationServices;
 
-namespace QuateVik._2Layout
+namespace QuateVik.Windows
 {
     public partial class ProgressBarWd
     {
